@@ -1,0 +1,10 @@
+namespace App.Singletons
+{
+    /// <summary>
+    /// No members besides the static field, which starts null until assigned.
+    /// </summary>
+    internal sealed class SingletonQueue
+    {
+        internal static SingletonQueue Instance;
+    }
+}

@@ -1,0 +1,26 @@
+using ModelBase;
+
+namespace ForeignKeyModel;
+
+public partial class ForeignKeyInfo : ModelObject
+   {
+   public int ColumnOrdinal;
+   public int ReferenceOrdinal;
+   public string ColumnName;
+   public string TableName;
+   public string ForeignKeyName;
+   public string ReferencedColumn;
+   /// <summary>
+   /// Key names for the cascade rules and the referencing column and table.
+   /// </summary>
+   public const string CascadeDeleteRule = "CascadeDelete";
+   public const string CascadeUpdateRule = "CascadeUpdate";
+   /// <summary>
+   /// Suffixed so it does not hide ModelObject.ColumnKey, same text.
+   /// </summary>
+   public const string ColumnKey2 = "Column";
+   public const string TableKey = "Table";
+   public const string TableColumnKey = "TableColumn";
+   public const string ForeignKeyKind = "ForeignKey";
+   private bool isModified;
+   }

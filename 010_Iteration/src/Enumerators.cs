@@ -1,0 +1,124 @@
+using System;
+using System.Diagnostics;
+using System.Threading;
+
+namespace Iteration
+{
+	internal static class Enumerators
+	{
+		/// <summary>
+		/// Yields a fixed sequence of seven ints. Two of them are XORed with the Seed value
+		/// captured when the enumerator was obtained.
+		/// </summary>
+		internal sealed class ValueIterator : ITypedSequence<int>, ISequence, ITypedCursor<int>, IReleasable, ICursor
+		{
+			private int state;
+
+			private int current;
+
+			private int initialThreadId;
+
+			private int seedCopy;
+
+			public int Seed;
+
+			[DebuggerHidden]
+			public ValueIterator(int state)
+			{
+				this.state = state;
+				initialThreadId = Thread.CurrentThread.ManagedThreadId;
+			}
+
+			[DebuggerHidden]
+			void IReleasable.Release()
+			{
+			}
+
+			bool ICursor.MoveNext()
+			{
+				switch (state)
+				{
+				case 0:
+					current = -679926947;
+					state = 1;
+					return true;
+				case 1:
+					current = seedCopy ^ 1820712644;
+					state = 2;
+					return true;
+				case 2:
+					current = -1054776524;
+					state = 3;
+					return true;
+				case 3:
+					current = 415244302;
+					state = 4;
+					return true;
+				case 4:
+					current = -141162069;
+					state = 5;
+					return true;
+				case 5:
+					current = seedCopy ^ 1238065247;
+					state = 6;
+					return true;
+				case 6:
+					current = 2001162742;
+					state = 7;
+					return true;
+				case 7:
+					// Setting -1 makes every further MoveNext return false.
+					state = -1;
+					return false;
+				default:
+					return false;
+				}
+			}
+
+			[DebuggerHidden]
+			int ITypedCursor<int>.GetCurrent()
+			{
+				return current;
+			}
+
+			[DebuggerHidden]
+			void ICursor.Reset()
+			{
+				throw new NotSupportedException();
+			}
+
+			[DebuggerHidden]
+			object ICursor.GetCurrent()
+			{
+				return current;
+			}
+
+			[DebuggerHidden]
+			ITypedCursor<int> ITypedSequence<int>.GetEnumerator()
+			{
+				ValueIterator iterator;
+				// Self-reuse is limited to the creating thread and to the first enumeration; later
+				// calls get a new iterator.
+				if (state == -2 && initialThreadId == Thread.CurrentThread.ManagedThreadId)
+				{
+					state = 0;
+					iterator = this;
+				}
+				else
+				{
+					iterator = new ValueIterator(0);
+				}
+				// Seed is copied at this point, so changing it afterwards does not change a
+				// running enumeration.
+				iterator.seedCopy = Seed;
+				return iterator;
+			}
+
+			[DebuggerHidden]
+			ICursor ISequence.GetEnumerator()
+			{
+				return ((ITypedSequence<int>)this).GetEnumerator();
+			}
+		}
+	}
+}

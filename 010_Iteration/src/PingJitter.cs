@@ -1,0 +1,189 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.CodeDom.Compiler;
+using System.ComponentModel;
+using System.ComponentModel.Design;
+using System.Net.NetworkInformation;
+using System.Threading;
+using Microsoft.VisualBasic.ApplicationServices;
+using Microsoft.VisualBasic.CompilerServices;
+using CustomSensors;
+
+namespace Iteration
+{
+    [GeneratedCode("MyTemplate", "11.0.0.0")]
+    [EditorBrowsable(EditorBrowsableState.Never)]
+    internal sealed class ConsoleApp : ConsoleApplicationBase
+    {
+        public ConsoleApp()
+        {
+        }
+    }
+}
+
+namespace Iteration
+{
+    [StandardModule]
+    internal sealed class ProgramMain
+    {
+        private static PingMonitor m_Pinger;
+        private static DebugWriter theDebug = new DebugWriter();
+        private static string Query = string.Empty;
+        private static int n = 5;
+        private static double Total = 0.0;
+        private static int LastTime = 0;
+        private static List<double> jitterValues = new List<double>();
+        private static double previousTrip = -1.0;
+        private static int nDrops = 0;
+        private static AutoResetEvent autoEvent = new AutoResetEvent(false);
+        private static int maxTimeout = 60;
+        private static DateTime scriptStartTime = DateTime.Now;
+        private static bool debug = false;
+
+        [STAThread]
+        public static void Run()
+        {
+            try
+            {
+                GetArguments();
+                CallPinger();
+            }
+            catch (Exception ex)
+            {
+                ProjectData.SetProjectError(ex);
+                Globals.HandleError(ex, theDebug, false);
+                ProjectData.ClearProjectError();
+            }
+        }
+
+        private static void GetArguments()
+        {
+            ReadOnlyCollection<string> commandLineArgs = MyProject.Application.CommandLineArgs;
+            Globals.CheckPipe(ref commandLineArgs, theDebug);
+            if (commandLineArgs == null || commandLineArgs.Count == 0)
+            {
+                ShowHelp();
+            }
+            Query = commandLineArgs[0];
+            foreach (string item in commandLineArgs)
+            {
+                if (Operators.CompareString(item, StringResolver.ResolveString(113761613), TextCompare: false) == 0)
+                {
+                    debug = true;
+                }
+                if (item.Length > 3)
+                {
+                    string text = item.Substring(0, 3);
+                    if (Operators.CompareString(text, StringResolver.ResolveString(113761604), TextCompare: false) == 0 || Operators.CompareString(text, StringResolver.ResolveString(113761630), TextCompare: false) == 0)
+                    {
+                        if (Versioned.IsNumeric(item.Substring(3)))
+                        {
+                            n = Conversions.ToInteger(item.Substring(3));
+                        }
+                    }
+                }
+                if (item.Length > 4)
+                {
+                    string text2 = item.Substring(0, 4);
+                    if (Operators.CompareString(text2, StringResolver.ResolveString(113761640), TextCompare: false) == 0 || Operators.CompareString(text2, StringResolver.ResolveString(113761637), TextCompare: false) == 0)
+                    {
+                        if (Versioned.IsNumeric(item.Substring(4)))
+                        {
+                            maxTimeout = Conversions.ToInteger(item.Substring(4));
+                        }
+                    }
+                }
+            }
+            theDebug.Init(commandLineArgs, new string[0], true);
+            EnforceMininumMeasures();
+        }
+
+        private static void EnforceMininumMeasures()
+        {
+            if (n < 5)
+            {
+                n = 5;
+            }
+        }
+
+        private static void CallPinger()
+        {
+            m_Pinger = new PingMonitor(Query, Globals.RunByService());
+            m_Pinger.AddResultHandler(new PingMonitor.ResultHandler(ProcessSuccessPingfromCaller));
+            m_Pinger.AddErrorHandler(new PingMonitor.ErrorHandler(ProcessFailurePingfromCaller));
+            m_Pinger.StartPing(-1.0);
+            autoEvent.WaitOne();
+        }
+
+        private static void ProcessFailurePingfromCaller(string errorMessage)
+        {
+            Globals.HandleError(errorMessage, theDebug, exitIfManaged: false, ExitResult: false);
+            autoEvent.Set();
+        }
+
+        private static void ProcessSuccessPingfromCaller(double jitter, double latency, bool success)
+        {
+            previousTrip = latency;
+            if (success)
+            {
+                jitterValues.Add(jitter);
+                Total += jitter;
+                checked
+                {
+                    LastTime++;
+                    nDrops = 0;
+                }
+            }
+            else
+            {
+                checked
+                {
+                    nDrops++;
+                }
+            }
+            if (nDrops == n)
+            {
+                Globals.HandleError(string.Format(StringResolver.ResolveString(113761662), Query), theDebug, exitIfManaged: false, ExitResult: false);
+                autoEvent.Set();
+            }
+            else
+            {
+                if (LastTime < n)
+                {
+                    checked
+                    {
+                        DateTime now = DateTime.Now;
+                        if (now.Subtract(scriptStartTime).TotalSeconds > (double)(maxTimeout - 3))
+                        {
+                            Globals.HandleError(StringResolver.ResolveString(113761542), theDebug, exitIfManaged: false, ExitResult: false);
+                        }
+                    }
+                    Thread.Sleep(1000);
+                    m_Pinger.StartPing(previousTrip);
+                    return;
+                }
+                double num = Total / (double)LastTime;
+                double num2 = 0.0;
+                foreach (double item in jitterValues)
+                {
+                    double num3 = item;
+                    num2 += (num3 - num) * (num3 - num);
+                }
+                double num4 = checked(Math.Sqrt(num2 / (double)(jitterValues.Count - 1)));
+                theDebug.AppendLine(string.Empty, true);
+                theDebug.AppendLine(string.Format(StringResolver.ResolveString(113761349), num4), true);
+                Globals.ExitToPRTG(num4.ToString(StringResolver.ResolveString(113761400)).Replace(StringResolver.ResolveString(113761397), StringResolver.ResolveString(113761293)), StringResolver.ResolveString(113761285), Result: Globals.eReturn.OK, ExitResult: false, theDebug);
+                autoEvent.Set();
+            }
+        }
+
+        private static void ShowHelp()
+        {
+            List<string> list = new List<string>();
+            list.Add(StringResolver.ResolveString(113761308));
+            list.Add(StringResolver.ResolveString(113761502));
+            Globals.ShowHelp(StringResolver.ResolveString(113761453), list, theDebug, StringResolver.ResolveString(113762133), false, true);
+        }
+    }
+}

@@ -1,0 +1,164 @@
+using System;
+using System.Configuration;
+using System.Diagnostics;
+using System.Reflection;
+using System.Threading;
+using Rad.RPCBroker.Common.Network;
+
+namespace Rad.RPCBroker.Common.Client
+{
+    public class ViewerServiceExternal : IViewerService
+    {
+        private ViewerServiceClient _ViewerServiceClient = null;
+
+        private object _SyncLock = new object();
+
+        private string _ViewerPath;
+        private string _ViewerUri;
+
+        public Action<string> CredentialsEvent;
+
+        public ViewerServiceExternal()
+        {
+            // ReadConfigurationSection returns null on any failure, so a missing or bad
+            // Login.config fails here with NullReferenceException.
+            LoginConfigurationSection loginConfig = ReadConfigurationSection();
+            _ViewerPath = loginConfig.ViewerPath;
+            _ViewerUri = loginConfig.ViewerUri;
+        }
+
+        public void Connect()
+        {
+            lock (_SyncLock)
+            {
+                //set maximum trials to start a process and connect 
+                int maxProcessMaxTrials = 3;
+                int numberOfProcessRuns = 0;
+                bool wasClientConnected = false;
+                bool wasProcessRun = false;
+                do
+                {
+                    try
+                    {
+                        // A new client is created each try; a failed one is not closed, only
+                        // replaced.
+                        _ViewerServiceClient = new ViewerServiceClient(_ViewerUri);
+                        _ViewerServiceClient.Connect();
+                        wasClientConnected = true;
+                    }
+                    catch (Exception)
+                    {
+                        if (wasProcessRun == false)
+                        {
+                            // Connect blocks until the helper exits, not just until it is up, so a
+                            // retry only succeeds if another process is still hosting the pipe.
+                            using (Process process = Process.Start(
+                                    new ProcessStartInfo
+                                    {
+                                        FileName = _ViewerPath,
+                                        UseShellExecute = false,
+                                        RedirectStandardError = true,
+                                        RedirectStandardOutput = true,
+                                        RedirectStandardInput = true,
+                                        WorkingDirectory = System.IO.Path.GetDirectoryName(_ViewerPath),
+                                        EnvironmentVariables = { { "Uri",_ViewerUri } }
+                                    }
+                            ))
+                            {
+                                using (System.Threading.ManualResetEvent mreOut = new System.Threading.ManualResetEvent(false))
+                                using (System.Threading.ManualResetEvent mreErr = new System.Threading.ManualResetEvent(false))
+                                {
+
+                                    // A null line marks end of stream; every other stdout or
+                                    // stderr line goes to CredentialsEvent, which throws if no
+                                    // handler is set.
+                                    process.OutputDataReceived += (o, e) => { if (e.Data == null) mreOut.Set(); else CredentialsEvent(e.Data); };
+                                    process.BeginOutputReadLine();
+
+                                    process.ErrorDataReceived += (o, e) => { if (e.Data == null) mreErr.Set(); else CredentialsEvent(e.Data); };
+                                    process.BeginErrorReadLine();
+
+                                    // Closing stdin signals the helper that no input will come.
+                                    process.StandardInput.Close();
+                                    process.WaitForExit();
+
+                                    // WaitForExit can return before the async readers drain, so
+                                    // both end-of-stream events are awaited to deliver every line.
+                                    mreOut.WaitOne();
+                                    mreErr.WaitOne();
+                                }
+
+                            }
+                            wasProcessRun = true;
+                        }
+                    }
+                    // Counts connect attempts, not process runs.
+                    numberOfProcessRuns++;
+                } while (!wasClientConnected && numberOfProcessRuns < maxProcessMaxTrials);
+            }
+        }
+
+        public void Shutdown()
+        {
+            if (_ViewerServiceClient != null)
+            {
+                _ViewerServiceClient.Shutdown();
+            }
+        }
+
+        /// <summary>
+        /// Reports true when no client exists, since nothing is called; only a throwing Connect
+        /// gives false.
+        /// </summary>
+        public bool IsConnectionAlive()
+        {
+            try
+            {
+                if (_ViewerServiceClient != null)
+                {
+                    _ViewerServiceClient.Connect();
+                }
+                return true;
+            }
+            catch (Exception)
+            {
+            }
+            return false;
+        }
+
+        public string ViewerPath
+        {
+            get
+            {
+                return _ViewerPath;
+            }
+            set
+            {
+                _ViewerPath = value;
+            }
+        }
+
+        private LoginConfigurationSection ReadConfigurationSection()
+        {
+            try
+            {
+                // Login.config is looked up beside this assembly, not the host executable.
+                string filePath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Login.config");
+                if (!System.IO.File.Exists(filePath))
+                {
+                    throw new ArgumentException("Config file does not exist");
+                }
+                ExeConfigurationFileMap fileMap = new ExeConfigurationFileMap();
+                fileMap.ExeConfigFilename = filePath;
+                var configurationSection = ConfigurationManager.OpenMappedExeConfiguration(
+                    fileMap, ConfigurationUserLevel.None).GetSection("loginConfig") as LoginConfigurationSection;
+                return configurationSection;
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine(ex.Message);
+            }
+            return null;
+        }
+    }
+}
