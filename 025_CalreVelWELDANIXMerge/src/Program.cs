@@ -104,6 +104,15 @@ namespace CalreVel.WELDANIX.Merge
                     combinedIniSettings.PutIniValue(destIniSection.SectionName, iniItem.Value.ItemKey, iniItem.Value.ItemValue, iniItem.Value.ItemComment);
                 }
             }
+
+            //Sections only in source (current installation) are preserved as they are
+            foreach (var sourceIniSection in sourceIni.INISections.Where(s => !destIni.INISections.Any(d => d.SectionName == s.SectionName)))
+            {
+                foreach (IniItem iniItem in sourceIniSection.SectionMap.Values)
+                {
+                    combinedIniSettings.PutIniValue(sourceIniSection.SectionName, iniItem.ItemKey, iniItem.ItemValue, iniItem.ItemComment);
+                }
+            }
             //END: Write out the new combined content of source and dest (with preference dest's new key-value pairs)
             
             //Save the contents of dest file (to be merged) to a new file (to support rollbacks)
