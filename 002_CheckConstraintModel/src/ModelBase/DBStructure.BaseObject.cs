@@ -7,7 +7,7 @@ namespace ModelBase;
 /// <summary>
 /// Base for every model object; each subclass must name its type and build its node.
 /// </summary>
-public abstract class ModelObject 
+public abstract partial class ModelObject 
    {
    public const string IndexKey = "Index";
    public const string NameKey = "Name";
