@@ -163,7 +163,7 @@ namespace Lordalix
                     DecimalMode = DecimalModeType.Emit1
                 });
 
-                long total_space_saved = deduplication_space_saved;
+                long total_space_saved = deduplication_space_saved + compression_space_saved;
                 prtg.Results.Add(new Result("Total savings bytes", total_space_saved)
                 {
                     Unit = UnitType.BytesBandwidth,

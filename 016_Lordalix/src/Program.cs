@@ -13,7 +13,7 @@ namespace Lordalix
         static void Main(string[] args)
         {
             Prtg xml;
-            Config config = Config.Instance;
+            Config.Config config = Config.Config.Instance;
 
             config.Items.Add(new ConfigItem("Host", "host", "The host address of the server", true, true));
             config.Items.Add(new ConfigItem("User", "user", "The user to login", true, true));
