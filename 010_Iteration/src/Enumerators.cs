@@ -115,7 +115,7 @@ namespace Iteration
 			}
 
 			[DebuggerHidden]
-			ICursor ISequence.GetEnumerator()
+			ICursor ISequence.GetCursor()
 			{
 				return ((ITypedSequence<int>)this).GetEnumerator();
 			}

@@ -57,7 +57,7 @@ namespace FtpTransfer
 			// BuildDirectoryUrl also records currentDirectory as a side effect, so it has to run
 			// before any listing that relies on it.
 			System.Net.FtpWebRequest request = CreateRequest(BuildDirectoryUrl(directory));
-			request.Method = WebRequestMethods.Ftp.ListDirectoryDetails;
+			request.Method = WebRequestMethods.Ftp.ListDirectory;
 			string listing = ReadResponse(request);
 			// CRLF pairs are collapsed to CR and trailing CRs are trimmed, so the split yields no
 			// empty last element. An empty listing still yields one empty string.
@@ -232,7 +232,7 @@ namespace FtpTransfer
 			bool result;
 			string url = GetHostUrl() + ResolvePath(directory);
 			System.Net.FtpWebRequest request = CreateRequest(url);
-			request.Method = WebRequestMethods.Ftp.GetFileSize;
+			request.Method = WebRequestMethods.Ftp.ListDirectory;
 			try
 			{
 				ReadResponse(request);
@@ -258,9 +258,9 @@ namespace FtpTransfer
 			catch (Exception ex)
 			{
 				ProjectData.SetProjectError(ex);
-				// Only a WebException whose message reports a missing file maps to false. Any
+				// Only a WebException whose reply is 550 (file unavailable) maps to false. Any
 				// other failure propagates to the caller.
-				if (ex is System.Net.WebException && ex.Message.Contains("No such file or directory"))
+				if (ex is System.Net.WebException webError && webError.Response is System.Net.FtpWebResponse reply && reply.StatusCode == System.Net.FtpStatusCode.ActionNotTakenFileUnavailable)
 				{
 					result = false;
 					ProjectData.ClearProjectError();
@@ -334,7 +334,7 @@ namespace FtpTransfer
 			bool result;
 			string url = GetHostUrl() + EnsureLeadingSlash(path);
 			System.Net.FtpWebRequest request = CreateRequest(url);
-			request.Method = WebRequestMethods.Ftp.MakeDirectory;
+			request.Method = WebRequestMethods.Ftp.DeleteFile;
 			try
 			{
 				ReadResponse(request);

@@ -7,13 +7,13 @@ using Microsoft.VisualBasic.CompilerServices;
 
 namespace FtpTransfer
 {
-	public sealed partial class FtpFileRecord
+	public sealed partial class FtpEntry
 	{
 		private string path;
 
 		private string baseUrl;
 
-		private FtpFileRecord.EntryKind kind;
+		private FtpEntry.EntryKind kind;
 
 		private long size;
 
@@ -34,7 +34,7 @@ namespace FtpTransfer
 			StringDecryptor.LookupString(1549987717)
 		};
 
-		public FtpFileRecord(string line, string baseUrl)
+		public FtpEntry(string line, string baseUrl)
 		{
 			Match match = this.MatchLine(line);
 			if (match == null)
@@ -51,11 +51,11 @@ namespace FtpTransfer
 			// MatchLine; both tests always run.
 			if (!Operators.CompareString(dirFlag, string.Empty, false).Equals(0) & !Operators.CompareString(dirFlag, StringDecryptor.LookupString(1549985870), false).Equals(0))
 			{
-				this.kind = FtpFileRecord.EntryKind.UnixDirectory;
+				this.kind = FtpEntry.EntryKind.Directory;
 			}
 			else
 			{
-				this.kind = FtpFileRecord.EntryKind.File;
+				this.kind = FtpEntry.EntryKind.File;
 			}
 			this.dateText = match.Groups[StringDecryptor.LookupString(1549985878)].Value;
 			try
@@ -88,7 +88,7 @@ namespace FtpTransfer
 			return this.baseUrl;
 		}
 
-		public FtpFileRecord.EntryKind GetKind()
+		public FtpEntry.EntryKind GetKind()
 		{
 			return this.kind;
 		}
@@ -158,12 +158,12 @@ namespace FtpTransfer
 			line = head + StringDecryptor.LookupString(1549985894) + tail;
 			checked
 			{
-				int last = FtpFileRecord.patterns.Length - 1;
+				int last = FtpEntry.patterns.Length - 1;
 				// Patterns are tried in array order and the first match wins, so earlier patterns
 				// take precedence.
 				for (int i = 0; i <= last; i++)
 				{
-					Regex regex = new Regex(FtpFileRecord.patterns[i]);
+					Regex regex = new Regex(FtpEntry.patterns[i]);
 					Match candidate = regex.Match(line);
 					if (candidate.Success)
 					{

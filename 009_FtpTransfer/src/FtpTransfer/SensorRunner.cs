@@ -142,43 +142,43 @@ namespace FtpTransfer
 					// branch and is taken as the target.
 					if (rawArg.Length > 3)
 					{
-						string prefix3 = rawArg.Substring(0, 3);
+						string prefix3 = rawArg.Substring(0, 4);
 						switch (prefix3)
 						{
 							case "-pw=":
 							case "/pw=":
 								{
-									includeFilter = rawArg.Substring(3);
+									includeFilter = rawArg.Substring(4);
 									break;
 								}
 							case "-lf=":
 							case "/lf=":
 								{
-									excludeFilter = rawArg.Substring(3);
+									excludeFilter = rawArg.Substring(4);
 									break;
 								}
 							case "-fu=":
 							case "/fu=":
 								{
-									userName = rawArg.Substring(3);
+									userName = rawArg.Substring(4);
 									break;
 								}
 							case "-fp=":
 							case "/fp=":
 								{
-									password = rawArg.Substring(3);
+									password = rawArg.Substring(4);
 									break;
 								}
 							case "-ff=":
 							case "/ff=":
 								{
-									host = rawArg.Substring(3);
+									host = rawArg.Substring(4);
 									break;
 								}
 							case "-ft=":
 							case "/ft=":
 								{
-									remotePath = rawArg.Substring(3);
+									remotePath = rawArg.Substring(4);
 									break;
 								}
 							default:

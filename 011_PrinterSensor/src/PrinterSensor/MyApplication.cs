@@ -1,0 +1,26 @@
+using System.CodeDom.Compiler;
+using System.ComponentModel;
+using Microsoft.VisualBasic.ApplicationServices;
+
+namespace PrinterSensor
+{
+    /// <summary>
+    /// The program's My.Application: gives the command-line arguments.
+    /// </summary>
+    [GeneratedCode("MyTemplate", "11.0.0.0")]
+    [EditorBrowsable(EditorBrowsableState.Never)]
+    internal sealed class j : ConsoleApplicationBase
+    {
+    }
+
+    internal static class ApplicationContext
+    {
+        internal static j jz
+        {
+            get
+            {
+                return MyServices2.Application;
+            }
+        }
+    }
+}
