@@ -393,7 +393,7 @@ namespace Rad.RPCBroker
 							_Logger.Trace(string.Format("Connection parameter is: S: {0}, P: {1}", brokerConnParam.Server, brokerConnParam.Port));
 						}
 					}
-					VRadViewerService.Login(brokerConnParam, out calreVelLoginContext);
+					VRadViewerService.Login(brokerConnParam, ref calreVelLoginContext);
 					if (calreVelLoginContext == null || !calreVelLoginContext.Connected)
 					{
 						FireErrorLog("Failed to login");
@@ -557,7 +557,7 @@ namespace Rad.RPCBroker
 						MethodName = rpcContext.MethodName,
 						Params = GetCalreVelBrokerRequestParams(rpcContext)
 					};
-					VRadViewerService.GetResponse(brokerRpcContext, out rpcResponse);
+					VRadViewerService.GetResponse(brokerRpcContext, ref rpcResponse);
 					if (_Logger.IsTraceEnabled)
 					{
 						_Logger.Trace(string.Format("Counter: {0}, Method: {1} => completed", responseCounter, rpcContext.MethodName));
@@ -581,7 +581,7 @@ namespace Rad.RPCBroker
 				if (string.IsNullOrEmpty(text)) throw new NullReferenceException("GetDelphiUtilsCryptoText => input is empty");
 
 				var output = string.Empty;
-				VRadViewerService.GetCryptoText(text, isEncrypt, out output);
+				VRadViewerService.GetCryptoText(text, isEncrypt, ref output);
 				return output;
 			}
 			catch (Exception ex)

@@ -64,16 +64,16 @@ namespace Rad.RPCBroker
                 }
                 var rpcRequest = new XElement("method",
                         new XElement("methodName", rpcContext.MethodName),
-                        literalParams.Count > 0 ?
+                        literalParams.Count > 0 || multiParams.Count > 0 ?
                             new XElement("parameters",
-                                       new XElement("parameter",
+                                       literalParams.Count == 0 ? null : new XElement("parameter",
                                            new XElement("index", 0),
                                            new XElement("parameterType", "literal"),
                                            new XElement("value", literalParams[0])),
                                            multiParams.Count > 0 ?
 
                                            new XElement("parameter",
-                                               new XElement("index", 1),
+                                               new XElement("index", literalParams.Count > 0 ? 1 : 0),
                                                new XElement("multiples",
                                                     from value in multiParams
                                                     select new XElement("multiple",
