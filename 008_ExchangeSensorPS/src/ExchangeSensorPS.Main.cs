@@ -786,7 +786,7 @@ namespace ExchangeSensorPS
                     // is not checked again in this run.
                     if (lookup == "mounted" && StatsDictionary[lookup] != null && !Convert.ToBoolean(StatsDictionary[lookup]))
                     {
-                        ResultOutput.Text +=  "The Database is currently not mounted.";
+                        ResultOutput.Text +=  " The Database is currently not mounted.";
                         if (Convert.ToBoolean(Lordalix.Config.Config.Instance["remount"]))
                         {
                             // The identity is taken from "name" when present, otherwise from
@@ -1004,7 +1004,7 @@ namespace ExchangeSensorPS
                 //ExchangeLegacy (2010 and earlier):  AdminDisplayVersion: Version 14.0 (Build 427.0)
                 //ExchangeODataOnline (Exchange 2013 and later online):  AdminDisplayVersion: Version 15.0 (Build 787.7)
                 //ExchangeOfflineOnPremises (Exchange 2013 and later on-premises):  AdminDisplayVersion: Version 15.1 (Build 913.22)
-                if (isExchange2010)
+                if (!isExchange2010)
                 {
                     if (Item.Properties["IsE14OrLater"] == null ||
                         !Item.Properties["IsE14OrLater"].Value.Equals(false) ||
