@@ -118,12 +118,10 @@ namespace Rad.DotNetCtrls
             wpfUserCtrl.SetEEcgFileTypeChanged(fileType);
         }
 
-        /// <summary>
-        /// Takes the value and does nothing with it.
-        /// </summary>
         [ComVisible(true)]
         public void SetEcgGridColorChanged(long gridColor)
         {
+            wpfUserCtrl.SetEcgGridColorChanged(gridColor);
         }
 
         [ComVisible(true)]

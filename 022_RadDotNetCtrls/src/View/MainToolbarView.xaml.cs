@@ -683,8 +683,8 @@ namespace Rad.DotNetCtrls.View
                     switch (itemValue)
                     {
                         
-                        case "SelectHP": return "pack://application:,,,Rad.DotNetCtrls;component/Resources/HangingProtocol.png";
-                        case "SelectTemplate": return "pack://application:,,,Rad.DotNetCtrls;component/Resources/SelectTemplate.png";
+                        case "SelectHP": return "pack://application:,,,/Rad.DotNetCtrls;component/Resources/HangingProtocol.png";
+                        case "SelectTemplate": return "pack://application:,,,/Rad.DotNetCtrls;component/Resources/SelectTemplate.png";
                         default: return null;
                     }
                 }
@@ -692,13 +692,13 @@ namespace Rad.DotNetCtrls.View
                 {
                     switch (itemValue)
                     {
-                        case "Text": return "pack://application:,,,Rad.DotNetCtrls;component/Resources/TextAnnotation.png";
-                        case "Line": return "pack://application:,,,Rad.DotNetCtrls;component/Resources/Line.png";
-                        case "Arrow": return "pack://application:,,,Rad.DotNetCtrls;component/Resources/Arrow.png";
-                        case "Rectangle": return "pack://application:,,,Rad.DotNetCtrls;component/Resources/RectangleAnnotation.png";
-                        case "Ellipse": return "pack://application:,,,Rad.DotNetCtrls;component/Resources/EllipseAnnotation.png";
-                        case "Free Hand": return "pack://application:,,,Rad.DotNetCtrls;component/Resources/FreeHandAnnotation.png";
-                        case "Auto Number": return "pack://application:,,,Rad.DotNetCtrls;component/Resources/AutoNumber.png";
+                        case "Text": return "pack://application:,,,/Rad.DotNetCtrls;component/Resources/TextAnnotation.png";
+                        case "Line": return "pack://application:,,,/Rad.DotNetCtrls;component/Resources/Line.png";
+                        case "Arrow": return "pack://application:,,,/Rad.DotNetCtrls;component/Resources/Arrow.png";
+                        case "Rectangle": return "pack://application:,,,/Rad.DotNetCtrls;component/Resources/RectangleAnnotation.png";
+                        case "Ellipse": return "pack://application:,,,/Rad.DotNetCtrls;component/Resources/EllipseAnnotation.png";
+                        case "Free Hand": return "pack://application:,,,/Rad.DotNetCtrls;component/Resources/FreeHandAnnotation.png";
+                        case "Auto Number": return "pack://application:,,,/Rad.DotNetCtrls;component/Resources/AutoNumber.png";
                         default: return null;
                     }
                 }
@@ -706,9 +706,9 @@ namespace Rad.DotNetCtrls.View
                 {
                     switch (itemValue)
                     {
-                        case "Length": return "pack://application:,,,Rad.DotNetCtrls;component/Resources/LengthMeasurement.png";
-                        case "Angle": return "pack://application:,,,Rad.DotNetCtrls;component/Resources/AngleMeasurement.png";
-                        case "Cobb Angle": return "pack://application:,,,Rad.DotNetCtrls;component/Resources/CobbAngleMeasurement.png";
+                        case "Length": return "pack://application:,,,/Rad.DotNetCtrls;component/Resources/LengthMeasurement.png";
+                        case "Angle": return "pack://application:,,,/Rad.DotNetCtrls;component/Resources/AngleMeasurement.png";
+                        case "Cobb Angle": return "pack://application:,,,/Rad.DotNetCtrls;component/Resources/CobbAngleMeasurement.png";
                         default: return null;
                     }
                 }
@@ -716,9 +716,9 @@ namespace Rad.DotNetCtrls.View
                 {
                     switch (itemValue)
                     {
-                        case "Rectangle": return "pack://application:,,,Rad.DotNetCtrls;component/Resources/RectangularAreaMeasurement.png";
-                        case "Ellipse": return "pack://application:,,,Rad.DotNetCtrls;component/Resources/EllipseAreaMeasurement.png";
-                        case "Free Hand": return "pack://application:,,,Rad.DotNetCtrls;component/Resources/FreeHandAreaMeasurement.png";
+                        case "Rectangle": return "pack://application:,,,/Rad.DotNetCtrls;component/Resources/RectangularAreaMeasurement.png";
+                        case "Ellipse": return "pack://application:,,,/Rad.DotNetCtrls;component/Resources/EllipseAreaMeasurement.png";
+                        case "Free Hand": return "pack://application:,,,/Rad.DotNetCtrls;component/Resources/FreeHandAreaMeasurement.png";
                         default: return null;
                     }
                 }
@@ -726,9 +726,9 @@ namespace Rad.DotNetCtrls.View
                 {
                     switch (itemValue)
                     {
-                        case "ShowSessionAnnotations": return "pack://application:,,,Rad.DotNetCtrls;component/Resources/ShowSessionAnnotations.png";
-                        case "ShowStoredAnnotations": return "pack://application:,,,Rad.DotNetCtrls;component/Resources/ShowStoredAnnotations.png";
-                        case "ShowAllAnnotations": return "pack://application:,,,Rad.DotNetCtrls;component/Resources/ShowAllAnnotations.png";
+                        case "ShowSessionAnnotations": return "pack://application:,,,/Rad.DotNetCtrls;component/Resources/ShowSessionAnnotations.png";
+                        case "ShowStoredAnnotations": return "pack://application:,,,/Rad.DotNetCtrls;component/Resources/ShowStoredAnnotations.png";
+                        case "ShowAllAnnotations": return "pack://application:,,,/Rad.DotNetCtrls;component/Resources/ShowAllAnnotations.png";
                         default: return null;
                     }
                 }
@@ -736,7 +736,8 @@ namespace Rad.DotNetCtrls.View
                 {
                     switch (itemValue)
                     {
-                        case "TeachingFiles": return "pack://application:,,,Rad.DotNetCtrls;component/Resources/TeachingFiles.png";
+                        case "KeyImages": return "pack://application:,,,/Rad.DotNetCtrls;component/Resources/KeyImages.png";
+                        case "TeachingFiles": return "pack://application:,,,/Rad.DotNetCtrls;component/Resources/TeachingFiles.png";
                         default: return null;
                     }
                 }
@@ -801,7 +802,7 @@ namespace Rad.DotNetCtrls.View
                 }
                 else if (ContextMenuName == "ScrapbookTool")
                 {
-                    ScrapbookImage.Source = ScrapbookImage.Source;
+                    ScrapbookImage.Source = AnnotationImage.Source;
                     ScrapbookButton.Focusable = false;
                     ScrapbookButton.Focus();
                     TargetButton = ScrapbookButton;
@@ -895,7 +896,6 @@ namespace Rad.DotNetCtrls.View
                     }
                 }
                 defaultRadioButton.Icon = GetRadioIcon();
-                RightClickContextMenu.Items.Add(defaultRadioButton);
 
             }
             catch (Exception ex)
@@ -1052,7 +1052,7 @@ namespace Rad.DotNetCtrls.View
         {
             try
             {
-                var iconPath = "pack://application:,,,Rad.DotNetCtrls;component/Resources/ActivePatientIcon.png";
+                var iconPath = "pack://application:,,,/Rad.DotNetCtrls;component/Resources/ActivePatientIcon.png";
                 System.Windows.Controls.Image image = new System.Windows.Controls.Image
                 {
                     Source = new BitmapImage(new Uri(iconPath, UriKind.RelativeOrAbsolute))
@@ -1172,8 +1172,7 @@ namespace Rad.DotNetCtrls.View
         {
             try
             {
-                // The tooltip is set first, so it still changes when no image path exists, as for
-                // KeyImages.
+                // The tooltip is set first, so it still changes when no image path exists.
                 SetToolTip(value);
                 var uriSource = new Uri(GetImagePath(value), UriKind.Absolute);
                 BitmapImage theBitmap = new BitmapImage(uriSource);

@@ -1448,7 +1448,6 @@ namespace Rad.DotNetCtrls.View
                 // If no header matches the stored name, currentMenuItem stays null. This line then
                 // throws after the menu is already open, and the method returns false.
                 currentMenuItem.Icon = GetRadioIcon();
-                cm.Items.Add(currentMenuItem);
 
                 return true;
             }

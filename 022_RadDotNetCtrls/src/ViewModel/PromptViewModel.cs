@@ -583,10 +583,9 @@ namespace Rad.DotNetCtrls.ViewModel
 
         public int GetUpperLimit()
         {
-            int val = int.MaxValue;
-            // TryParse writes 0 on failure, overwriting the int.MaxValue start value.
-            int.TryParse(UPPER_LIMIT, out val);
-            return val;
+            int val;
+            // A missing or non-integer limit means no upper limit.
+            return int.TryParse(UPPER_LIMIT, out val) ? val : int.MaxValue;
         }
 
         public string GetDefaultNumeric()

@@ -50,7 +50,7 @@ namespace Rad.DotNetCtrls.ViewModel {
           (Key as PromptHeaderViewModel).IsFocused = false;
           (Key as PromptHeaderViewModel).IsFocused = true;
         } else if (Key is QueryCriteriaViewModel) {
-          (Key as QueryCriteriaViewModel).IsFocused = true;
+          (Key as QueryCriteriaViewModel).IsFocused = false;
           (Key as QueryCriteriaViewModel).IsFocused = true;
         }
         // False only when setting the flag throws.

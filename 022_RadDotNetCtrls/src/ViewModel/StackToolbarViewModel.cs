@@ -123,6 +123,7 @@ namespace Rad.DotNetCtrls.ViewModel {
 			FitHeightCommand = new MessageCommand(StackToolbarCommand.FitHeight, StackToolbarCommandEventHandler);
 			FitWidthCommand = new MessageCommand(StackToolbarCommand.FitWidth, StackToolbarCommandEventHandler);
 			CenterFillCommand = new MessageCommand(StackToolbarCommand.CenterFill, StackToolbarCommandEventHandler);
+			TopLeftCommand = new MessageCommand(StackToolbarCommand.TopLeft, StackToolbarCommandEventHandler);
 			FirstPageCommand = new MessageCommand(StackToolbarCommand.FirstPage, StackToolbarCommandEventHandler);
 			LastPageCommand = new MessageCommand(StackToolbarCommand.LastPage, StackToolbarCommandEventHandler);
 			PrevPageCommand = new MessageCommand(StackToolbarCommand.PrevPage, StackToolbarCommandEventHandler);
