@@ -16,7 +16,7 @@ namespace Lordalix
         static void Main(string[] args)
         {
             Prtg output;
-            Config config = Config.Instance;
+            Config.Config config = Config.Config.Instance;
             Stopwatch sw = new Stopwatch();
 
             double response = 0;
@@ -122,11 +122,12 @@ namespace Lordalix
                         }
                         else
                         {
-                            // Later entries are measured from the first entry's arrival, because
-                            // timex is set only once. For example, entries arriving at 50, 70 and
-                            // 90 ms after sending give 50, 20 and 40.
+                            // Later entries are measured from the previous entry's arrival. For
+                            // example, entries arriving at 50, 70 and 90 ms after sending give 50,
+                            // 20 and 20.
                             var x = DateTime.Now.Subtract(DateTime.FromBinary(timex));
                             spaces.Add(x.TotalMilliseconds);
+                            timex = DateTime.Now.ToBinary();
                             count++;
 
                         }

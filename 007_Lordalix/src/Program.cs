@@ -15,7 +15,7 @@ namespace Lordalix
 
             #region commandline parameter configuration
 
-            Config config = Config.Instance;
+            Config.Config config = Config.Config.Instance;
             config.Items.Add(new ConfigItem("Host", "host", "The host address of the server", true));
             config.Items.Add(new ConfigItem("CallingAE", "callingAE", "Calling AET of DICOM SCU", true));
             config.Items.Add(new ConfigItem("CalledAE", "calledAE", "Called AET of DICOM SCP", true));
