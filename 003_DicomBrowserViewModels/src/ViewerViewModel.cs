@@ -163,24 +163,27 @@ namespace DicomBrowser.ViewModels
 
                 if (value != null)
                 {
-                    try
+                    // A path missing from the list gives -1, so FileNumber becomes 0, NextFile
+                    // the first entry and PrevFile null.
+                    var index = _files.IndexOf(value);
+                    FileNumber = index + 1;
+                    FileName = Path.GetFileName(value);
+                    Set(ref _nextFile, index >= (_files.Count-1) ? null : _files[index + 1], nameof(NextFile));
+                    Set(ref _prevFile, index < 1 ? null : _files[index - 1], nameof(PrevFile));
+                    // Decoding runs off the UI thread, so the setters below raise change
+                    // notifications from a worker thread.
+                    Task.Run(() =>
                     {
-                        // A path missing from the list gives -1, so FileNumber becomes 0, NextFile
-                        // the first entry and PrevFile null.
-                        var index = _files.IndexOf(value);
-                        FileNumber = index + 1;
-                        FileName = Path.GetFileName(value);
-                        Set(ref _nextFile, index >= (_files.Count-1) ? null : _files[index + 1], nameof(NextFile));
-                        Set(ref _prevFile, index < 1 ? null : _files[index - 1], nameof(PrevFile));
-                        // Decoding runs off the UI thread, so the setters below raise change
-                        // notifications from a worker thread.
-                        Task.Run(() =>
+                        try
                         {
                             Message = "Loading ...";
 
                             DicomImageHost dicomImage = new DicomImageHost(value);
 
                             var image = dicomImage.ToBitmapSource();
+                            // A load overtaken by a later file (the Folder setter's first file at
+                            // start, or quick paging) leaves the later one on screen.
+                            if (value != _file) return;
                             // Image is set before DicomImage; its setter resets orientation and
                             // schedules processing with the current LUT.
                             Image = (BitmapSource)image;
@@ -193,19 +196,21 @@ namespace DicomBrowser.ViewModels
                             // Written to the field so the Invert setter does not rebuild the LUT
                             // and schedule processing an extra time.
                             _invert = lutParameters.Item3;
+                            RaisePropertyChanged(nameof(Invert));
                             // The tuple order here is (level, window), the reverse of what
                             // GetLutParameters and GenerateLut use.
                             LevelWindow = (level, window);
 
                             Message = null;
-                        });
-                    }
-                    catch (Exception e)
-                    {
-                        Message = $"Error loading image {value}: {e.Message}";
-                        Image = null;
-                        DicomImage = null;
-                    }
+                        }
+                        catch (Exception e)
+                        {
+                            if (value != _file) return;
+                            Message = $"Error loading image {value}: {e.Message}";
+                            Image = null;
+                            DicomImage = null;
+                        }
+                    });
                 }
                 else
                 {
