@@ -25,6 +25,8 @@ namespace DicomBrowser.ViewModels
 
         private DicomImageHost _dicomImage;
         private string _file;
+        // The file whose load is the latest; _file itself is only recorded after its load starts.
+        private string _loading;
         private string _fileName;
         private int _fileNumber;
         private int _filesCount;
@@ -160,6 +162,7 @@ namespace DicomBrowser.ViewModels
                     Message = "File doesn't exist: " + value;
                     value = null;
                 }
+                _loading = value;
 
                 if (value != null)
                 {
@@ -183,7 +186,7 @@ namespace DicomBrowser.ViewModels
                             var image = dicomImage.ToBitmapSource();
                             // A load overtaken by a later file (the Folder setter's first file at
                             // start, or quick paging) leaves the later one on screen.
-                            if (value != _file) return;
+                            if (value != _loading) return;
                             // Image is set before DicomImage; its setter resets orientation and
                             // schedules processing with the current LUT.
                             Image = (BitmapSource)image;
@@ -205,7 +208,7 @@ namespace DicomBrowser.ViewModels
                         }
                         catch (Exception e)
                         {
-                            if (value != _file) return;
+                            if (value != _loading) return;
                             Message = $"Error loading image {value}: {e.Message}";
                             Image = null;
                             DicomImage = null;

@@ -7,7 +7,7 @@ namespace SELSARIA.Server
 {
     public partial class Configuration
     {
-        private static FieldInfo[] Fields => typeof(Configuration).GetFields(BindingFlags.NonPublic | BindingFlags.Static)
+        private static readonly FieldInfo[] Fields = typeof(Configuration).GetFields(BindingFlags.NonPublic | BindingFlags.Static)
             .Where(f => f.FieldType == typeof(int) || f.FieldType == typeof(bool)).ToArray();
 
         /// <summary>

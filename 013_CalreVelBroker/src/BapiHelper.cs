@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Runtime.InteropServices;
 
 namespace CalreVel.Broker
@@ -36,6 +37,7 @@ namespace CalreVel.Broker
 
         private readonly Action<string, int> _serverDelegate;
         private readonly IntPtr _module;
+        private readonly Dictionary<string, Delegate> _entryPoints = new Dictionary<string, Delegate>();
         private IntPtr _broker;
 
         protected BapiHelper(string dllName, Action<string, int> serverDelegate)
@@ -47,12 +49,21 @@ namespace CalreVel.Broker
             _broker = Native<CreateFn>("RpcbCreate")();
         }
 
+        /// <summary>
+        /// The entry point of the loaded DLL, bound on its first use.
+        /// </summary>
         private T Native<T>(string name) where T : class
         {
-            IntPtr proc = GetProcAddress(_module, name);
-            if (proc == IntPtr.Zero)
-                throw new EntryPointNotFoundException(name);
-            return Marshal.GetDelegateForFunctionPointer(proc, typeof(T)) as T;
+            Delegate entryPoint;
+            if (!_entryPoints.TryGetValue(name, out entryPoint))
+            {
+                IntPtr proc = GetProcAddress(_module, name);
+                if (proc == IntPtr.Zero)
+                    throw new EntryPointNotFoundException(name);
+                entryPoint = Marshal.GetDelegateForFunctionPointer(proc, typeof(T));
+                _entryPoints[name] = entryPoint;
+            }
+            return entryPoint as T;
         }
 
         #region Properties
@@ -89,15 +100,17 @@ namespace CalreVel.Broker
         #region Calls
         public string GetProperty(string name)
         {
-            IntPtr output = MemoryManager.Instance.RpcbPropGetPtr();
-            Native<GetFn>("RpcbPropGet")(_broker, name, output);
-            return Marshal.PtrToStringAnsi(output);
+            return Get("RpcbPropGet", name, MemoryManager.Instance.RpcbPropGetPtr());
         }
 
         private string GetUserProperty(string name)
         {
-            IntPtr output = MemoryManager.Instance.RpcbUserPropGetPtr();
-            Native<GetFn>("RpcbUserPropGet")(_broker, name, output);
+            return Get("RpcbUserPropGet", name, MemoryManager.Instance.RpcbUserPropGetPtr());
+        }
+
+        private string Get(string entryPoint, string name, IntPtr output)
+        {
+            Native<GetFn>(entryPoint)(_broker, name, output);
             return Marshal.PtrToStringAnsi(output);
         }
 

@@ -60,11 +60,12 @@ namespace Rad.DotNetCtrls
         /// </summary>
         private string BuildMessage()
         {
-            string now = DateTime.Now.ToString("yyyyMMddHHmmss");
+            DateTime time = DateTime.Now;
+            string now = time.ToString("yyyyMMddHHmmss");
             string status = Escape(Report?.Status);
             StringBuilder message = new StringBuilder();
             message.Append(Segment("MSH", "^~\\&", Escape(SendingApplication), Escape(User?.VIXSiteId), "", "", now, "",
-                "ORU^R01^ORU_R01", DateTime.Now.ToString("yyyyMMddHHmmssfff"), Report != null && Report.IsDevlopment ? "D" : "P", "2.5"));
+                "ORU^R01^ORU_R01", time.ToString("yyyyMMddHHmmssfff"), Report != null && Report.IsDevlopment ? "D" : "P", "2.5"));
             message.Append(Segment("PID", "1", "", Escape(Patient?.DFN), "", PersonName(Patient?.Name, "^"),
                 "", "", "", "", "", "", "", "", "", "", "", "", "", Escape(Patient?.SSN)));
             string[] obr = new string[32];
@@ -77,17 +78,19 @@ namespace Rad.DotNetCtrls
             obr[31] = Escape(User?.DUZ) + "&" + PersonName(User?.Name, "&");
             message.Append(Segment("OBR", obr));
             int setId = 0;
+            void Obx(string type, string id, string value) =>
+                message.Append(Segment("OBX", (++setId).ToString(), type, id, "", Escape(value), "", "", "", "", "", status));
             foreach (string line in Lines(Report?.Report))
             {
-                message.Append(Segment("OBX", (++setId).ToString(), "TX", "&GDT^Report^L", "", Escape(line), "", "", "", "", "", status));
+                Obx("TX", "&GDT^Report^L", line);
             }
             foreach (string line in Lines(Report?.Impression))
             {
-                message.Append(Segment("OBX", (++setId).ToString(), "TX", "&IMP^Impression^L", "", Escape(line), "", "", "", "", "", status));
+                Obx("TX", "&IMP^Impression^L", line);
             }
             foreach (string code in Report?.DiagnosticCode ?? new string[0])
             {
-                message.Append(Segment("OBX", (++setId).ToString(), "CE", "D&IMP^Diagnostic Code^L", "", Escape(code), "", "", "", "", "", status));
+                Obx("CE", "D&IMP^Diagnostic Code^L", code);
             }
             return message.ToString();
         }

@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Security;
+using System.Text.RegularExpressions;
 
 namespace CustomSensors
 {
@@ -67,13 +68,14 @@ namespace CustomSensors
 
 		/// <summary>
 		/// With no arguments on the command line, the arguments are read from piped standard
-		/// input (separated by white space); when there are none either, args becomes null.
+		/// input (separated by white space outside double quotes); when there are none either, args
+		/// becomes null.
 		/// </summary>
 		public static void CheckPipe(ref ReadOnlyCollection<string> args, DebugWriter writer)
 		{
 			if ((args == null || args.Count == 0) && Console.IsInputRedirected)
 			{
-				args = new ReadOnlyCollection<string>(Console.In.ReadToEnd().Split(new[] { ' ', '\t', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries));
+				args = new ReadOnlyCollection<string>(Regex.Matches(Console.In.ReadToEnd(), "(?:\"[^\"]*\"|\\S)+").Cast<Match>().Select(m => m.Value).ToList());
 			}
 			if (args != null && args.Count == 0)
 			{

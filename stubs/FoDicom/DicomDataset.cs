@@ -46,12 +46,31 @@ namespace Dicom
             object[] values = item is DicomElement element ? element.Values : new object[0];
             if (n < 0 || n >= values.Length)
                 throw new DicomException("Tag " + tag + " has no value " + n);
-            object value = values[n];
+            return ConvertValue<T>(values[n]);
+        }
+
+        /// <summary>The element's values, the sequence alone, or null when the tag is absent.</summary>
+        internal object[] Values(DicomTag tag)
+        {
+            if (!_items.TryGetValue(tag, out DicomItem item))
+                return null;
+            return item is DicomElement element ? element.Values : new object[] { item };
+        }
+
+        /// <summary>
+        /// A value as the type asked for: text through the invariant culture, DA values (PS3.5 6.2,
+        /// "yyyyMMdd") as dates, numbers through the invariant culture.
+        /// </summary>
+        internal static T ConvertValue<T>(object value)
+        {
             if (value is T typed)
                 return typed;
             if (typeof(T) == typeof(string))
                 return (T)(object)Convert.ToString(value, CultureInfo.InvariantCulture);
-            return (T)Convert.ChangeType(value, typeof(T), CultureInfo.InvariantCulture);
+            Type type = Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T);
+            if (type == typeof(DateTime))
+                return (T)(object)DateTime.ParseExact((string)value, "yyyyMMdd", CultureInfo.InvariantCulture);
+            return (T)Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
         }
 
         /// <summary>The first value of the element, or the default when it is absent or empty.</summary>

@@ -9,13 +9,10 @@ namespace Dicom
 {
     public sealed class DicomFile
     {
-        private DicomFile(DicomDataset fileMetaInfo, DicomDataset dataset)
+        private DicomFile(DicomDataset dataset)
         {
-            FileMetaInfo = fileMetaInfo;
             Dataset = dataset;
         }
-
-        public DicomDataset FileMetaInfo { get; }
 
         public DicomDataset Dataset { get; }
 
@@ -26,24 +23,17 @@ namespace Dicom
                 throw new DicomException("Not a DICOM file (no DICM after the preamble): " + fileName);
 
             // The group length (0002,0000) UL comes first: 8 bytes of header, then its 4-byte value.
-            DicomDataset groupLength = DicomDatasetCodec.Decode(Slice(data, 132, 12), true);
+            DicomDataset groupLength = DicomDatasetCodec.Decode(data, 132, 12, true);
             int metaEnd = 144 + (int)groupLength.GetSingleValue<uint>(DicomTag.FileMetaInformationGroupLength);
             if (metaEnd > data.Length)
                 throw new DicomException("File meta information runs past the end of " + fileName);
-            DicomDataset meta = DicomDatasetCodec.Decode(Slice(data, 132, metaEnd - 132), true);
+            DicomDataset meta = DicomDatasetCodec.Decode(data, 132, metaEnd - 132, true);
 
             string uid = meta.GetSingleValue<string>(DicomTag.TransferSyntaxUID);
             DicomTransferSyntax syntax = DicomTransferSyntax.Parse(uid);
             if (syntax == null)
                 throw new DicomException("Unsupported transfer syntax " + uid + " in " + fileName);
-            return new DicomFile(meta, DicomDatasetCodec.Decode(Slice(data, metaEnd, data.Length - metaEnd), syntax.IsExplicitVR));
-        }
-
-        private static byte[] Slice(byte[] data, int offset, int count)
-        {
-            byte[] slice = new byte[count];
-            System.Array.Copy(data, offset, slice, 0, count);
-            return slice;
+            return new DicomFile(DicomDatasetCodec.Decode(data, metaEnd, data.Length - metaEnd, syntax.IsExplicitVR));
         }
     }
 }

@@ -77,7 +77,7 @@ namespace NetApp.Manage
             {
                 throw new NaAuthException("Authorization failed for user " + user + " on " + Host, e);
             }
-            catch (WebException e)
+            catch (Exception e) when (e is WebException || e is IOException)
             {
                 throw new NaProtocolException(string.Format("{0} on {1}: {2}", request.Name, Host, e.Message), e);
             }

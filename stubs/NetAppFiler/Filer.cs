@@ -90,10 +90,10 @@ namespace NetAppFiler
             XElement request;
             using (StreamReader reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
             {
-                request = XDocument.Parse(reader.ReadToEnd()).Root.Elements().First();
+                request = WithNs(XDocument.Parse(reader.ReadToEnd()).Root.Elements().First(), XNamespace.None);
             }
             XElement results = Answer(request.Name.LocalName, request);
-            XDocument reply = new XDocument(new XElement(Ns + "netapp", new XAttribute("version", "1.21"), Rename(results)));
+            XDocument reply = new XDocument(new XElement(Ns + "netapp", new XAttribute("version", "1.21"), WithNs(results, Ns)));
             byte[] bytes = Encoding.UTF8.GetBytes(reply.ToString());
             response.ContentType = "text/xml; charset=utf-8";
             response.OutputStream.Write(bytes, 0, bytes.Length);
@@ -109,13 +109,13 @@ namespace NetAppFiler
             XElement iter = data.Elements("iter").FirstOrDefault(a => (string)a.Attribute("name") == api);
             if (iter != null)
             {
-                XElement template = Strip(request).Element("query")?.Elements().FirstOrDefault();
+                XElement template = request.Element("query")?.Elements().FirstOrDefault();
                 List<XElement> records = iter.Elements().Where(r => template == null || Matches(template, r)).ToList();
                 return Passed(new XElement("attributes-list", records), new XElement("num-records", records.Count));
             }
             if (api == "perf-object-get-instances")
             {
-                return PerfInstances(Strip(request));
+                return PerfInstances(request);
             }
             return Failed(13005, "Unable to find API: " + api);
         }
@@ -164,9 +164,8 @@ namespace NetAppFiler
 
         private static XElement Failed(int errno, string reason) => new XElement("results", new XAttribute("status", "failed"), new XAttribute("errno", errno), new XAttribute("reason", reason));
 
-        private static XElement Strip(XElement e) => new XElement(e.Name.LocalName, e.Attributes(), e.HasElements ? e.Elements().Select(Strip) : (object)e.Value);
-
-        private static XElement Rename(XElement e) => new XElement(Ns + e.Name.LocalName, e.Attributes(), e.HasElements ? e.Elements().Select(Rename) : (object)e.Value);
+        /// <summary>The element and its children with their names in the given namespace.</summary>
+        private static XElement WithNs(XElement e, XNamespace ns) => new XElement(ns + e.Name.LocalName, e.Attributes(), e.HasElements ? e.Elements().Select(c => WithNs(c, ns)) : (object)e.Value);
     }
 
     public static class Program

@@ -71,9 +71,14 @@ namespace Dicom.IO
 
         internal static DicomDataset Decode(byte[] data, bool explicitVR)
         {
+            return Decode(data, 0, data.Length, explicitVR);
+        }
+
+        internal static DicomDataset Decode(byte[] data, int offset, int count, bool explicitVR)
+        {
             try
             {
-                return Read(new BinaryReader(new MemoryStream(data)), data.Length, explicitVR);
+                return Read(new BinaryReader(new MemoryStream(data, offset, count)), count, explicitVR);
             }
             catch (EndOfStreamException e)
             {

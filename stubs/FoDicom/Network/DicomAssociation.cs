@@ -210,7 +210,7 @@ namespace Dicom.Network
             for (int pos = 0; pos + 6 <= body.Length;)
             {
                 int length = (int)ReadBigEndian(body, pos, 4);
-                _pdvs.Enqueue(new Pdv { ContextID = body[pos + 4], IsCommand = (body[pos + 5] & 1) != 0, IsLast = (body[pos + 5] & 2) != 0, Data = body.Skip(pos + 6).Take(length - 2).ToArray() });
+                _pdvs.Enqueue(new Pdv { ContextID = body[pos + 4], IsCommand = (body[pos + 5] & 1) != 0, IsLast = (body[pos + 5] & 2) != 0, Data = Copy(body, pos + 6, length - 2) });
                 pos += 4 + length;
             }
         }
@@ -304,9 +304,17 @@ namespace Dicom.Network
             for (int pos = offset; pos + 4 <= data.Length;)
             {
                 int length = (int)ReadBigEndian(data, pos + 2, 2);
-                yield return new KeyValuePair<byte, byte[]>(data[pos], data.Skip(pos + 4).Take(length).ToArray());
+                yield return new KeyValuePair<byte, byte[]>(data[pos], Copy(data, pos + 4, length));
                 pos += 4 + length;
             }
+        }
+
+        /// <summary>Up to count bytes from the offset on, fewer where the data ends first.</summary>
+        private static byte[] Copy(byte[] data, int offset, int count)
+        {
+            byte[] copy = new byte[Math.Max(0, Math.Min(count, data.Length - offset))];
+            Array.Copy(data, offset, copy, 0, copy.Length);
+            return copy;
         }
 
         private static void WriteItem(MemoryStream stream, byte type, byte[] content)

@@ -93,6 +93,9 @@ namespace NHapi.Base.Parser
                 structure = string.IsNullOrEmpty(msh.Get(9, 0, 2, 1)) ? code : code + "_" + msh.Get(9, 0, 2, 1);
             string assembly = "NHapi.Model.V" + version.Replace(".", "");
             Type type = Type.GetType(assembly + ".Message." + structure + ", " + assembly);
+            // A code whose events share one structure (ACK^A01) names no structure of its own.
+            if (type == null && string.IsNullOrEmpty(msh.Get(9, 0, 3, 1)))
+                type = Type.GetType(assembly + ".Message." + code + ", " + assembly);
             if (type == null)
                 throw new HL7Exception("No message structure " + structure + " for HL7 version " + version);
             AbstractMessage message = (AbstractMessage)Activator.CreateInstance(type);
