@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Text.RegularExpressions;
 using Rad.RPCBroker;
+using Tests.Common;
 using Xunit;
 
 namespace Broker.Tests
@@ -49,21 +50,9 @@ namespace Broker.Tests
         {
             string file = Path.GetTempFileName();
             File.WriteAllLines(file, login);
-            var start = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Rad.RPCBroker.Example.exe") + "\" -list=CT_TP,TEST1_IP")
-            {
-                WorkingDirectory = Path.GetTempPath(),
-                UseShellExecute = false,
-                RedirectStandardOutput = true
-            };
-            start.EnvironmentVariables["RAD_LOGIN_FILE"] = file;
-            using (var example = Process.Start(start))
-            {
-                string output = example.StandardOutput.ReadToEnd();
-                Assert.True(example.WaitForExit(60000));
-                exitCode = example.ExitCode;
-                File.Delete(file);
-                return output.Replace("\r\n", "\n");
-            }
+            string output = Run.Mono("Rad.RPCBroker.Example.exe", "-list=CT_TP,TEST1_IP", out exitCode, null, Path.GetTempPath(), ("RAD_LOGIN_FILE", file));
+            File.Delete(file);
+            return output.Replace("\r\n", "\n");
         }
 
         [Fact]

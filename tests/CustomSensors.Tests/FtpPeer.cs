@@ -25,37 +25,19 @@ namespace CustomSensors.Tests
                 RedirectStandardOutput = true,
                 RedirectStandardError = true
             });
-            Port = int.Parse(process.StandardOutput.ReadLine() ?? throw new InvalidOperationException(process.StandardError.ReadToEnd()));
+            string line = process.StandardOutput.ReadLine();
+            if (line == null)
+                throw new InvalidOperationException(process.StandardError.ReadToEnd());
+            // Drained from here on, so that the server does not stop on a full pipe.
+            process.ErrorDataReceived += (s, e) => { };
+            process.BeginErrorReadLine();
+            Port = int.Parse(line);
         }
 
         public void Dispose()
         {
             process.Kill();
             process.WaitForExit();
-        }
-
-        /// <summary>
-        /// Runs a program under Mono with the given standard input and gives its output and exit
-        /// code.
-        /// </summary>
-        public static string Mono(string exe, string args, string input, out int exitCode)
-        {
-            ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + Path.Combine(Run.Dir, exe) + "\" " + args)
-            {
-                UseShellExecute = false,
-                RedirectStandardInput = true,
-                RedirectStandardOutput = true,
-                WorkingDirectory = Run.Dir
-            };
-            using (Process program = Process.Start(info))
-            {
-                program.StandardInput.Write(input);
-                program.StandardInput.Close();
-                string output = program.StandardOutput.ReadToEnd();
-                program.WaitForExit();
-                exitCode = program.ExitCode;
-                return output;
-            }
         }
     }
 }

@@ -1,4 +1,5 @@
 using System.IO;
+using Tests.Common;
 using Xunit;
 
 namespace CustomSensors.Tests
@@ -20,16 +21,16 @@ namespace CustomSensors.Tests
                 Directory.CreateDirectory(Path.Combine(peer.Root, "data"));
                 string server = " -ff=127.0.0.1:" + peer.Port;
 
-                string output = FtpPeer.Mono(Exe, "-su=count -fu=user -fp=pass -ft=/data/ /p" + server, "", out int code);
+                string output = Run.Mono(Exe, "-su=count -fu=user -fp=pass -ft=/data/ /p" + server, out int code, "");
                 Assert.Equal("<prtg><result><channel>Value</channel><value>0</value></result><text>There are 0 . Files on the server.</text></prtg>", output.Trim());
                 Assert.Equal(0, code);
 
-                output = FtpPeer.Mono(Exe, "-su=count -fu=user -fp=wrong -ft=/data/ /p" + server, "", out code);
+                output = Run.Mono(Exe, "-su=count -fu=user -fp=wrong -ft=/data/ /p" + server, out code, "");
                 Assert.StartsWith("<prtg><error>1</error><text>ErrorDetails:", output);
                 Assert.Contains("(530)", output);
                 Assert.Equal(2, code);
 
-                output = FtpPeer.Mono(Exe, "", "-su=count -fu=user -fp=pass -ft=/none/ /p" + server, out code);
+                output = Run.Mono(Exe, "", out code, "-su=count -fu=user -fp=pass -ft=/none/ /p" + server);
                 Assert.Contains("(550)", output);
                 Assert.Equal(2, code);
             }
@@ -38,7 +39,7 @@ namespace CustomSensors.Tests
         [Fact]
         public void HelpIsShownWhenAnOptionIsMissing()
         {
-            string output = FtpPeer.Mono(Exe, "-su=count -fu=user -ff=127.0.0.1 -ft=/data/", "", out int code);
+            string output = Run.Mono(Exe, "-su=count -fu=user -ff=127.0.0.1 -ft=/data/", out int code, "");
 
             Assert.StartsWith("Count files on remote FTP server\nUsage: FTPFileCount.exe -cs=", output.Replace("\r", ""));
             Assert.Equal(2, code);

@@ -4,7 +4,6 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text.RegularExpressions;
-using Microsoft.Win32;
 using Tests.Common;
 using Xunit;
 
@@ -57,7 +56,7 @@ namespace Dicom.Tests
         [Fact]
         public void EchoErrorsGiveErrorDocuments()
         {
-            int closed = Peer.FreePort();
+            int closed = Run.FreePort();
             Assert.Contains("<text>DicomNetwork error Connection to 127.0.0.1:" + closed + " failed: Connection refused</text>",
                 Run.Mono("DicomEchoSensor.exe", "-host=127.0.0.1 -port=" + closed + " -callingAE=PRTG -calledAE=STORESCP"));
             Assert.Contains("<text>error Missing argument -host (Host)</text>", Run.Mono("DicomEchoSensor.exe", "-callingAE=PRTG -calledAE=STORESCP"));
@@ -97,22 +96,15 @@ namespace Dicom.Tests
         public void J05_ExampleSendsEchoThroughClient()
         {
             // -debug=5 logs into the probe's sensor log folder named in the (Mono) registry.
-            string store = Run.TempDir(), temp = Run.TempDir();
-            Directory.CreateDirectory(Path.Combine(temp, "Logs\\sensors"));
-            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", store);
-            using (RegistryKey probe = Registry.LocalMachine.CreateSubKey("SOFTWARE\\Wow6432Node\\Lordalix\\PRTG Network Monitor\\Probe"))
-            {
-                probe.SetValue("Temppath", temp);
-                probe.Flush();
-            }
+            string logs = Probe.LogFolder();
             using (Peer scp = Peer.StoreScp())
             {
-                string output = Run.Mono("DicomUtils.Example.exe", "-host=127.0.0.1 -port=" + scp.Port + " -SourceAET=PRTG -TargetAET=STORESCP -debug=5", null, ("MONO_REGISTRY_PATH", store));
+                string output = Run.Mono("DicomUtils.Example.exe", "-host=127.0.0.1 -port=" + scp.Port + " -SourceAET=PRTG -TargetAET=STORESCP -debug=5");
 
                 Assert.Contains("<text>OK</text>", output);
                 Assert.True(Value(output, "Echo Response Time") > 0, output);
             }
-            string log = File.ReadAllText(Path.Combine(temp, "Logs\\sensors", "Result of Sensor 5.log"));
+            string log = File.ReadAllText(Path.Combine(logs, "Result of Sensor 5.log"));
             Assert.Contains("[INFO] - C000: Association accepted, 1 of 1 presentation contexts accepted", log);
             Assert.Contains("[INFO] - C000: Received response to 1: Success [0x0000]", log);
         }
@@ -120,7 +112,7 @@ namespace Dicom.Tests
         [Fact]
         public void ExampleErrorsAreHandled()
         {
-            int closed = Peer.FreePort();
+            int closed = Run.FreePort();
             Assert.Contains("<text>Error: Connection to 127.0.0.1:" + closed + " failed: Connection refused</text>",
                 Run.Mono("DicomUtils.Example.exe", "-host=127.0.0.1 -port=" + closed + " -SourceAET=PRTG -TargetAET=STORESCP"));
 

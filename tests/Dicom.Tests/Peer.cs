@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using Tests.Common;
@@ -43,24 +42,15 @@ namespace Dicom.Tests
 
         public static Peer StoreScp(string options = "")
         {
-            int port = FreePort();
+            int port = Run.FreePort();
             return new Peer(port, "storescp", options + " --ignore " + port);
         }
 
         /// <summary>kind "qr": dcmqrscp, AE QRSCP; kind "wl": wlmscpfs, AE WLMSCP.</summary>
         public static Peer FromDumps(string kind)
         {
-            int port = FreePort();
+            int port = Run.FreePort();
             return new Peer(port, "bash", Path.Combine(Run.Dir, "DicomPeers", "peer.sh") + " " + kind + " " + port + " " + Run.TempDir());
-        }
-
-        public static int FreePort()
-        {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
 
         public void Dispose()

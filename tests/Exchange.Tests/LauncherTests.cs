@@ -1,7 +1,7 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Text.RegularExpressions;
+using Tests.Common;
 using Xunit;
 
 namespace Exchange.Tests
@@ -16,20 +16,8 @@ namespace Exchange.Tests
 
         private static string Sensor(string args, string dataFile = null)
         {
-            var dir = AppContext.BaseDirectory;
-            var info = new ProcessStartInfo("dotnet", "\"" + Path.Combine(dir, "ExchangeStandIn.dll") + "\" " + args)
-            {
-                UseShellExecute = false,
-                RedirectStandardOutput = true,
-                WorkingDirectory = dir
-            };
-            if (dataFile != null) info.Environment["EXCHANGE_STANDIN_DATA"] = dataFile;
-            using (var process = Process.Start(info))
-            {
-                var output = process.StandardOutput.ReadToEnd();
-                Assert.True(process.WaitForExit(120000), args);
-                return Regex.Replace(output, ">\\s+<", "><").Trim();
-            }
+            var output = Run.Program("dotnet", "\"" + Path.Combine(Run.Dir, "ExchangeStandIn.dll") + "\" " + args, out _, null, null, ("EXCHANGE_STANDIN_DATA", dataFile));
+            return Regex.Replace(output, ">\\s+<", "><").Trim();
         }
 
         private static string Channel(int id, string value) => "<channel>" + id + "</channel><value>" + value + "</value>";

@@ -1,5 +1,3 @@
-using System.Diagnostics;
-using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -17,17 +15,10 @@ namespace Hl7.Tests
         [Fact]
         public void J09_RoundTripsToReceiverGiveResponseChannels()
         {
-            ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + Path.Combine(Run.Dir, "MllpResponder.exe") + "\" 0")
+            using (MllpPeer responder = new MllpPeer())
             {
-                UseShellExecute = false,
-                RedirectStandardOutput = true
-            };
-            using (Process responder = Process.Start(info))
-            {
-                string port = responder.StandardOutput.ReadLine().Split(':')[1];
-                string output = Run.Mono("HL7Sensor.exe", Names + " -port=" + port + " -count=3 -delay=10");
-                responder.Kill();
-                string received = responder.StandardOutput.ReadToEnd();
+                string output = Run.Mono("HL7Sensor.exe", Names + " -port=" + responder.Port + " -count=3 -delay=10");
+                string received = responder.Stop();
 
                 Assert.DoesNotContain("<error>", output);
                 Assert.Contains("<channel>MSH Response Min</channel>", output);
@@ -43,10 +34,7 @@ namespace Hl7.Tests
         [InlineData("-message=Z99", "Error Value cannot be null")] // no such v2.5 message structure
         public void ErrorsWithoutReceiverGiveErrorDocument(string args, string text)
         {
-            TcpListener closed = new TcpListener(IPAddress.Loopback, 0);
-            closed.Start();
-            int port = ((IPEndPoint)closed.LocalEndpoint).Port;
-            closed.Stop();
+            int port = Run.FreePort();
 
             string output = Run.Mono("HL7Sensor.exe", Names + " -port=" + port + " " + args);
 

@@ -1,7 +1,5 @@
-using System;
 using System.IO;
 using Lordalix.Logging;
-using Microsoft.Win32;
 using Tests.Common;
 using Xunit;
 
@@ -12,18 +10,14 @@ namespace Lordalix.Tests
         [Fact]
         public void SensorLogGoesToProbeTempPathOnlyWhenTheKeyIsSet()
         {
-            string store = Run.TempDir();
-            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", store);
-            string temp = Run.TempDir();
-            string sensors = Path.Combine(temp, "Logs\\sensors");
-            Directory.CreateDirectory(sensors);
+            string sensors = Probe.LogFolder(setTemppath: false);
             string logFile = Path.Combine(sensors, "Result of Sensor 42.log");
 
             Logger quiet = new Logger("42", true);
             quiet.Error("not written");
             Assert.False(File.Exists(logFile));
 
-            Registry.LocalMachine.CreateSubKey("SOFTWARE\\Wow6432Node\\Lordalix\\PRTG Network Monitor\\Probe").SetValue("Temppath", temp);
+            Probe.SetTemppath(sensors);
             Logger log = new Logger("42", true);
             log.Debug("debug line");
             log.Error("error line");

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Xml.Linq;
-using Microsoft.Win32;
 using NetAppFiler;
 using Tests.Common;
 using Xunit;
@@ -24,9 +23,9 @@ namespace NetApp.Tests
 
         public void Dispose() => filer.Dispose();
 
-        private XElement Sensor(string exe, string args, int port = 0, string password = "netapp1", params (string, string)[] env)
+        private XElement Sensor(string exe, string args, int port = 0, string password = "netapp1")
         {
-            string output = Run.Mono(exe, string.Format("-host=127.0.0.1 -port={0} -https=0 -user=admin -password={1} -sensorid=5 -cache=\"{2}\" {3}", port == 0 ? filer.Port : port, password, cache, args), null, env);
+            string output = Run.Mono(exe, string.Format("-host=127.0.0.1 -port={0} -https=0 -user=admin -password={1} -sensorid=5 -cache=\"{2}\" {3}", port == 0 ? filer.Port : port, password, cache, args));
             return XElement.Parse(output);
         }
 
@@ -92,11 +91,7 @@ namespace NetApp.Tests
             // "closed": nothing listens on the port; "silent": connections are taken but never answered.
             TcpListener silent = new TcpListener(IPAddress.Loopback, 0);
             silent.Start();
-            int port = ((IPEndPoint)silent.LocalEndpoint).Port;
-            if (peer == "closed")
-            {
-                silent.Stop();
-            }
+            int port = peer == "closed" ? Run.FreePort() : ((IPEndPoint)silent.LocalEndpoint).Port;
             try
             {
                 XElement prtg = Sensor(exe, args, peer == "filer" ? 0 : port, password);
@@ -112,18 +107,11 @@ namespace NetApp.Tests
         [Fact]
         public void DebugLogGoesToTheProbeTempPath()
         {
-            string store = Run.TempDir();
-            string temp = Run.TempDir();
-            Directory.CreateDirectory(Path.Combine(temp, "Logs\\sensors"));
-            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", store);
-            using (RegistryKey probe = Registry.LocalMachine.CreateSubKey("SOFTWARE\\Wow6432Node\\Lordalix\\PRTG Network Monitor\\Probe"))
-            {
-                probe.SetValue("Temppath", temp);
-            }
+            string logs = Probe.LogFolder();
 
-            Sensor("NetAppVolumeSensor.exe", "-uuid=nope -debug=77", env: ("MONO_REGISTRY_PATH", store));
+            Sensor("NetAppVolumeSensor.exe", "-uuid=nope -debug=77");
 
-            string log = File.ReadAllText(Path.Combine(temp, "Logs\\sensors", "Result of Sensor 77.log"));
+            string log = File.ReadAllText(Path.Combine(logs, "Result of Sensor 77.log"));
             Assert.Contains("[DEBUG] - ONTAPI call volume-get-iter", log);
             Assert.Contains("[ERROR] - API Failed Exception: No volume with uuid nope", log);
         }

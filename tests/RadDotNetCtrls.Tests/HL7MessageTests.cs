@@ -1,7 +1,3 @@
-using System.Diagnostics;
-using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using Tests.Common;
 using Xunit;
 
@@ -12,17 +8,10 @@ namespace RadDotNetCtrls.Tests
         [Fact]
         public void J28_ReportMessageIsAcknowledged()
         {
-            ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + Path.Combine(Run.Dir, "MllpResponder.exe") + "\" 0")
+            using (MllpPeer responder = new MllpPeer())
             {
-                UseShellExecute = false,
-                RedirectStandardOutput = true
-            };
-            using (Process responder = Process.Start(info))
-            {
-                string port = responder.StandardOutput.ReadLine().Split(':')[1];
-                string output = Run.Mono("Rad.DotNetCtrls.Example.exe", "hl7 127.0.0.1 " + port);
-                responder.Kill();
-                string received = responder.StandardOutput.ReadToEnd();
+                string output = Run.Mono("Rad.DotNetCtrls.Example.exe", "hl7 127.0.0.1 " + responder.Port);
+                string received = responder.Stop();
 
                 Assert.Contains("Success: True", output);
                 Assert.Contains("|ORU^R01^ORU_R01|", received);
@@ -36,10 +25,7 @@ namespace RadDotNetCtrls.Tests
         [Fact]
         public void ClosedPortGivesFailureInResult()
         {
-            TcpListener closed = new TcpListener(IPAddress.Loopback, 0);
-            closed.Start();
-            int port = ((IPEndPoint)closed.LocalEndpoint).Port;
-            closed.Stop();
+            int port = Run.FreePort();
 
             string output = Run.Mono("Rad.DotNetCtrls.Example.exe", "hl7 127.0.0.1 " + port);
 
