@@ -8,7 +8,8 @@ namespace Rad.RPCBroker.Example
     /// Does what the COM host program does on the web path: creates RPCBrokerCom2 with UseBroker
     /// false, Launch (the sign-on program gives the credentials and the server), Authenticate with
     /// the user RPC, then Execute of one RPC with a literal and a list, printing each context and reply.
-    /// Options: -rpc=NAME -literal=TEXT -list=ITEM,ITEM (default: WELDANIX USER DATA, 13^^63^, CT_TP,TEST1_IP).
+    /// Options: -rpc=NAME -literal=TEXT -list=ITEM,ITEM (default: WELDANIX USER DATA, 13^^63^, CT_TP,TEST1_IP);
+    /// -broker sets UseBroker true (the broker path through CalreVel.Broker.Login, Windows only).
     /// Exit code 0 when the user was authenticated, else 1.
     /// </summary>
     internal static class Program
@@ -26,7 +27,7 @@ namespace Rad.RPCBroker.Example
                     options[arg.Substring(1, pos - 1)] = arg.Substring(pos + 1);
             }
 
-            var broker = new RPCBrokerCom2 { UseBroker = false };
+            var broker = new RPCBrokerCom2 { UseBroker = Array.IndexOf(args, "-broker") >= 0 };
             broker.Log += message => Console.WriteLine("Log: " + message);
 
             bool isLogin;
