@@ -86,17 +86,18 @@ namespace DicomBrowser.ViewModels
             // Includes subfolders; this list order alone defines previous and next, and it must be
             // filled before Folder and File use IndexOf.
             _files = Directory.GetFiles(folder, DICOM_PATTERN, SearchOption.AllDirectories).ToList();
+
+            // Starts with the full range: window 1, level 0, before the loads below can set a file's own.
+            var lut = GenerateLut(1,0,Invert);
+            _window = lut.window;
+            _level = lut.level;
+            LUT = lut.lut;
+
             // The Folder setter already selects the first file found; the File assignment below
             // then replaces it with the requested one.
             Folder = folder;
             FilesCount = _files.Count;
             File = file;
-
-            // Starts with the full range: window 1, level 0.
-            var lut = GenerateLut(1,0,Invert);
-            _window = lut.window;
-            _level = lut.level;
-            LUT = lut.lut;
         }
 
         private void KeyPressed(Key key)
@@ -173,14 +174,14 @@ namespace DicomBrowser.ViewModels
                     FileName = Path.GetFileName(value);
                     Set(ref _nextFile, index >= (_files.Count-1) ? null : _files[index + 1], nameof(NextFile));
                     Set(ref _prevFile, index < 1 ? null : _files[index - 1], nameof(PrevFile));
+                    // Set here, so only the load that is shown clears it.
+                    Message = "Loading ...";
                     // Decoding runs off the UI thread, so the setters below raise change
                     // notifications from a worker thread.
                     Task.Run(() =>
                     {
                         try
                         {
-                            Message = "Loading ...";
-
                             DicomImageHost dicomImage = new DicomImageHost(value);
 
                             var image = dicomImage.ToBitmapSource();
@@ -196,10 +197,9 @@ namespace DicomBrowser.ViewModels
                             var lutParameters = Utils.GetLutParameters(dicomImage);
                             var window = lutParameters.Item1;
                             var level = lutParameters.Item2;
-                            // Written to the field so the Invert setter does not rebuild the LUT
-                            // and schedule processing an extra time.
-                            _invert = lutParameters.Item3;
-                            RaisePropertyChanged(nameof(Invert));
+                            // Through the setter, so the LUT takes the file's invert even when
+                            // level and window stay the same.
+                            Invert = lutParameters.Item3;
                             // The tuple order here is (level, window), the reverse of what
                             // GetLutParameters and GenerateLut use.
                             LevelWindow = (level, window);
