@@ -77,15 +77,14 @@ namespace Lordalix
                 // Status                
                 int state;               
                 // These codes are what the aggrstate value lookup attached to the Aggregate State
-                // channel maps. Any state that is not listed, including spelling differences, is
-                // reported as 3.
+                // channel maps. Any state that is not listed is reported as 3.
                 switch(data1["state"])
                 {
                     case "online":
                             state = 0; break;
                     case "offline":
                         state = 1; break;
-                    case "restrict":
+                    case "restricted":
                         state = 2; break;
                     default:
                         state = 3; break;

@@ -35,26 +35,12 @@ namespace Rad.DotNetCtrls.Example
             // Main toolbar: the host echoes each chosen tool back as pressed.
             mainToolbar.ModeChanged += id => { Log("ModeChanged " + id); mainToolbar.PressButton(id, true); };
             mainToolbar.ToolbarSizeChanged += id => Log("ToolbarSizeChanged " + id);
-            mainToolbar.SetViewMode("VIEWMODE_PATIENT");
-            mainToolbar.DefaultToolbarSize(1);
-            mainToolbar.EnableButton(136, true);
-            mainToolbar.ShowButton(139, true);
-            mainToolbar.PressEnableButton(136, true, true);
-            mainToolbar.PressButton(116, true);
 
             // Stack toolbar of one image pane.
             stackToolbar.StackModeChangeEvent += id => Log("StackModeChangeEvent " + id);
             stackToolbar.ToolMenuEvent += id => Log("ToolMenuEvent " + id);
             stackToolbar.SizeChangedEvent += (mainbar, stackbar, toolbar, size) => Log("SizeChangedEvent " + mainbar + " " + stackbar + " " + toolbar + " " + size);
             stackToolbar.DragandDropEvent += id => Log("DragandDropEvent " + id);
-            stackToolbar.ReplaceStackBar(2);
-            stackToolbar.SetCaption("PATIENT,TEST  CHEST 2 VIEWS");
-            stackToolbar.SetStackCount(10);
-            stackToolbar.DisplayStackControls(4);
-            stackToolbar.SetImagePos(1);
-            stackToolbar.SwapButton(2229);
-            stackToolbar.SetToolbarSize("ToolBarName.TBN_StackBar", "Medium");
-            stackToolbar.Focused(true);
 
             // Dynamic query: GET gives the prompts again, RUN and CLEAR are accepted.
             string prompts = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "QueryPrompts.xml"));
@@ -65,6 +51,28 @@ namespace Rad.DotNetCtrls.Example
             };
             dynamicQuery.Close += reqId => { Log("Close " + reqId); dynamicQuery.Visible = false; };
             dynamicQuery.QueryPrompts = prompts;
+        }
+
+        protected override void OnShown(EventArgs e)
+        {
+            base.OnShown(e);
+            // The toolbars' calls come once their views have loaded: the views' Loaded handlers
+            // would undo some of them.
+            mainToolbar.SetViewMode("VIEWMODE_PATIENT");
+            mainToolbar.DefaultToolbarSize(1);
+            mainToolbar.EnableButton(136, true);
+            mainToolbar.ShowButton(139, true);
+            mainToolbar.PressEnableButton(136, true, true);
+            mainToolbar.PressButton(116, true);
+
+            stackToolbar.ReplaceStackBar(2);
+            stackToolbar.SetCaption("PATIENT,TEST  CHEST 2 VIEWS");
+            stackToolbar.SetStackCount(10);
+            stackToolbar.DisplayStackControls(4);
+            stackToolbar.SetImagePos(1);
+            stackToolbar.SwapButton(2229);
+            stackToolbar.SetToolbarSize("ToolBarName.TBN_StackBar", "Medium");
+            stackToolbar.Focused(true);
         }
 
         private void Log(string text)

@@ -35,7 +35,9 @@ namespace CustomSensors.Tests
                 Assert.True(ftp.RenameFile("a.txt", "c.txt"));
                 Assert.True(File.Exists(Path.Combine(peer.Root, "c.txt")));
                 Assert.True(ftp.DeleteFile("c.txt"));
-                Assert.True(ftp.DeleteFile("/sub/b.txt"));
+                // A name without "/" is resolved under the base path.
+                ftp.SetBasePath("/sub");
+                Assert.True(ftp.DeleteFile("b.txt"));
                 Assert.True(ftp.DeleteDirectory("/sub"));
                 Assert.Empty(Directory.GetFileSystemEntries(peer.Root));
             }

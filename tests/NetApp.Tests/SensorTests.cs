@@ -78,6 +78,8 @@ namespace NetApp.Tests
             Sensor("NetAppAggrSensor.exe", "-aggruuid=" + IdleAggr);
             XElement second = Sensor("NetAppAggrSensor.exe", "-aggruuid=" + IdleAggr);
             Assert.Equal("0", Channel(second, "Latency"));
+            // aggr0_node1 is restricted.
+            Assert.Equal("2", Channel(second, "Aggregate State"));
         }
 
         [Theory]

@@ -332,7 +332,7 @@ namespace FtpTransfer
 		public bool DeleteFile(string path)
 		{
 			bool result;
-			string url = GetHostUrl() + EnsureLeadingSlash(path);
+			string url = GetHostUrl() + ResolvePath(path);
 			System.Net.FtpWebRequest request = CreateRequest(url);
 			request.Method = WebRequestMethods.Ftp.DeleteFile;
 			try
@@ -352,7 +352,7 @@ namespace FtpTransfer
 		public bool DeleteDirectory(string path)
 		{
 			bool result;
-			string url = GetHostUrl() + EnsureLeadingSlash(path);
+			string url = GetHostUrl() + ResolvePath(path);
 			System.Net.FtpWebRequest request = CreateRequest(url);
 			request.Method = WebRequestMethods.Ftp.RemoveDirectory;
 			try
