@@ -34,8 +34,9 @@ namespace Rad.RPCBroker.Example
             broker.Launch(out isLogin);
             var login = broker.LoginContext;
             Console.WriteLine("Launch: {0}", isLogin);
-            Console.WriteLine("LoginContext: access {0}, host {1}, port {2}, site {3}, division {4}",
-                login.AccessCode, login.HostName, login.PortNumber, login.SiteNumber, login.Division);
+            if (login != null)
+                Console.WriteLine("LoginContext: access {0}, host {1}, port {2}, site {3}, division {4}",
+                    login.AccessCode, login.HostName, login.PortNumber, login.SiteNumber, login.Division);
             if (!isLogin)
                 return 1;
 

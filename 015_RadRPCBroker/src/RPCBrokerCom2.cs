@@ -331,8 +331,9 @@ namespace Rad.RPCBroker
 			string identity = string.Empty;
 			try
 			{
-				ManagementObjectSearcher processList = new ManagementObjectSearcher("Select * from Win32_Process Where ProcessID  = \"" + processId.ToString() + "\"");
-				foreach (ManagementObject mo in processList.Get())
+				using ManagementObjectSearcher processList = new ManagementObjectSearcher("Select * from Win32_Process Where ProcessID  = \"" + processId.ToString() + "\"");
+				using ManagementObjectCollection processes = processList.Get();
+				foreach (ManagementObject mo in processes)
 				{
 					String[] owner = new String[] { string.Empty };
 					if (Convert.ToInt32(mo.InvokeMethod("GetOwnerSid", owner)) == 0)
@@ -459,7 +460,7 @@ namespace Rad.RPCBroker
 			{
 				if (this.UseBroker)
 				{
-					calreVelViewerService.Shutdown();
+					calreVelViewerService?.Shutdown();
 				}
 			}
 			catch (Exception ex)
@@ -557,7 +558,9 @@ namespace Rad.RPCBroker
 						MethodName = rpcContext.MethodName,
 						Params = GetCalreVelBrokerRequestParams(rpcContext)
 					};
-					VRadViewerService.GetResponse(brokerRpcContext, ref rpcResponse);
+					// Null parameters mean they could not be built, so the RPC is not sent.
+					if (brokerRpcContext.Params != null)
+						VRadViewerService.GetResponse(brokerRpcContext, ref rpcResponse);
 					if (_Logger.IsTraceEnabled)
 					{
 						_Logger.Trace(string.Format("Counter: {0}, Method: {1} => completed", responseCounter, rpcContext.MethodName));

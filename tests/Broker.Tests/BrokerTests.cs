@@ -2,6 +2,9 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+using CalreVel.Broker.Common.Client;
+using CalreVel.Broker.Common.Network;
 using Rad.RPCBroker;
 using Tests.Common;
 using Xunit;
@@ -120,6 +123,25 @@ namespace Broker.Tests
             string output;
             WebBroker("vc1").Execute(Rpc("WELDANIX USER DATA", null, "A", "B"), out output);
             Assert.Equal("1|2\nA\nB", output);
+        }
+
+        [Fact]
+        public async Task BrokerConnect_EndsWhenTheHelperExitsWithoutReady()
+        {
+            // The sign-on stand-in exits without printing "Ready", as the login helper does when it cannot start.
+            var external = new CalreVelViewerServiceExternal { ViewerPath = Path.Combine(Run.Dir, "Rad.CalreVel.Login", "Rad.CalreVel.Login.exe") };
+            Task connect = Task.Run(() => external.Connect());
+            Assert.Same(connect, await Task.WhenAny(connect, Task.Delay(60000)));
+            Assert.False(external.IsConnected);
+        }
+
+        [Fact]
+        public void BrokerHost_StartsAgainAfterAFailedStart()
+        {
+            // A base address that is no pipe makes opening fail; a second Start must try again, not return as if hosting.
+            var host = new CalreVelViewerServiceHost(new CalreVelViewerService(null), "http://localhost/CalreVelBrokerService/{id}");
+            Assert.ThrowsAny<Exception>(() => host.Start());
+            Assert.ThrowsAny<Exception>(() => host.Start());
         }
     }
 }

@@ -40,6 +40,10 @@ namespace CalreVel.Broker.Common.Client
         public CalreVelViewerServiceExternal()
         {
             CalreVelLoginConfigurationSection configurationSection = ReadConfigurationSection();
+            if (configurationSection == null)
+            {
+                throw new ConfigurationErrorsException("The loginConfig section of CalreVelLogin.config could not be read");
+            }
 
             _ViewerPath = configurationSection.ViewerPath;
             _ViewerUri = configurationSection.ViewerUri;
@@ -102,11 +106,13 @@ namespace CalreVel.Broker.Common.Client
                                         }
                                     };
                                     process.BeginOutputReadLine();
+                                    // Its error output is read and dropped, so the helper never
+                                    // blocks on a full pipe.
+                                    process.BeginErrorReadLine();
                                     // Closing stdin leaves the helper with no input.
                                     process.StandardInput.Close();
-                                    // Waits with no timeout for the helper to print "Ready"; if it
-                                    // never does, this call blocks forever.
-                                    mreOut.WaitOne();
+                                    // Waits for the helper to print "Ready", or to exit without it.
+                                    while (!mreOut.WaitOne(100) && !process.HasExited) { }
                                 }
                             }
                             finally
@@ -178,12 +184,13 @@ namespace CalreVel.Broker.Common.Client
 
         public void Shutdown()
         {
-            // Tells the helper to shut down and then closes the channel, only if Connect
-            // succeeded.
+            // Tells the helper to shut down and then closes and drops the channel, only if Connect
+            // succeeded; the next Connect opens a new one.
             if (CalreVelService != null && IsConnected)
             {
                 CalreVelService.Shutdown();
                 CalreVelService.Close();
+                this._ViewerServiceClient = null;
                 IsConnected = false;
             }               
         }
@@ -219,7 +226,8 @@ namespace CalreVel.Broker.Common.Client
             {
                 Console.WriteLine(ex.Message);
             }
-            // On any failure the message goes to the console and null is returned.
+            // On any failure the message goes to the console and null is returned; the constructor
+            // then throws.
             return null;
         }
 

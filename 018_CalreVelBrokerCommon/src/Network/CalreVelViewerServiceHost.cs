@@ -19,7 +19,7 @@ namespace CalreVel.Broker.Common.Network
 
         public void Start()
         {
-            // A second Start on the same host does nothing.
+            // A second Start on the same host does nothing once it has opened.
             if (_ServiceHost != null)
             {
                 return;
@@ -59,10 +59,12 @@ namespace CalreVel.Broker.Common.Network
             }
             catch (Exception)
             {
-                // If opening fails, the host is aborted and the error is rethrown to the caller.
+                // If opening fails, the host is aborted and dropped, so a later Start tries again, and
+                // the error is rethrown to the caller.
                 if (_ServiceHost != null)
                 {
                     _ServiceHost.Abort();
+                    _ServiceHost = null;
                 }
                 throw;
             }

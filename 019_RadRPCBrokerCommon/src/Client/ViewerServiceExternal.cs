@@ -21,8 +21,12 @@ namespace Rad.RPCBroker.Common.Client
         public ViewerServiceExternal()
         {
             // ReadConfigurationSection returns null on any failure, so a missing or bad
-            // Login.config fails here with NullReferenceException.
+            // Login.config fails here with a ConfigurationErrorsException.
             LoginConfigurationSection loginConfig = ReadConfigurationSection();
+            if (loginConfig == null)
+            {
+                throw new ConfigurationErrorsException("The loginConfig section of Login.config could not be read");
+            }
             _ViewerPath = loginConfig.ViewerPath;
             _ViewerUri = loginConfig.ViewerUri;
         }
@@ -40,8 +44,11 @@ namespace Rad.RPCBroker.Common.Client
                 {
                     try
                     {
-                        // A new client is created each try; a failed one is not closed, only
-                        // replaced.
+                        // A new client is created each try; the earlier one is aborted first.
+                        if (_ViewerServiceClient != null)
+                        {
+                            _ViewerServiceClient.Abort();
+                        }
                         _ViewerServiceClient = new ViewerServiceClient(_ViewerUri);
                         _ViewerServiceClient.Connect();
                         wasClientConnected = true;
@@ -107,8 +114,7 @@ namespace Rad.RPCBroker.Common.Client
         }
 
         /// <summary>
-        /// Reports true when no client exists, since nothing is called; only a throwing Connect
-        /// gives false.
+        /// Reports false when no client exists or its Connect throws.
         /// </summary>
         public bool IsConnectionAlive()
         {
@@ -118,7 +124,7 @@ namespace Rad.RPCBroker.Common.Client
                 {
                     _ViewerServiceClient.Connect();
                 }
-                return true;
+                return _ViewerServiceClient != null;
             }
             catch (Exception)
             {

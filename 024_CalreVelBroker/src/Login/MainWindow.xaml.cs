@@ -384,7 +384,7 @@ namespace CalreVel.Broker.Login
                                 _client.DisconnectAll(true);
                             }
                             // Shutdown viewer service
-                            if (_ViewerService != null)
+                            if (_ViewerServiceHost != null)
                             {
                                 // Closing the host raises Closed, which closes the window and ends
                                 // the process.
@@ -496,10 +496,9 @@ namespace CalreVel.Broker.Login
                                 if (enableBrokerKeepAliveTimer)
                                 {
                                     Util.BrokerConnectionSync.Instance.Start(brokerKeepAliveInterval);
-                                    // A new handler is added on every successful login, so
-                                    // repeated logins accumulate echo handlers on the shared sync
-                                    // instance.
-                                    Util.BrokerConnectionSync.Instance.BrokerKeepAliveEvent += () =>
+                                    // Each successful login replaces the echo handler on the shared
+                                    // sync instance, so repeated logins send one echo per tick.
+                                    Util.BrokerConnectionSync.Instance.BrokerKeepAliveEvent = () =>
                                     {
                                         Application.Current.Dispatcher.Invoke(() =>
                                         {
@@ -577,7 +576,7 @@ namespace CalreVel.Broker.Login
                 Stopwatch stopwatch = Stopwatch.StartNew();
                 if (_Logger.IsTraceEnabled)
                 {
-                    _Logger.Info("Calculating the execution time of RPC: {0}", rpcRequest.MethodName);
+                    _Logger.Info("Calculating the execution time of RPC: {0}", rpcRequest?.MethodName);
                 }
                 try
                 {

@@ -51,6 +51,8 @@ namespace CalreVel.Broker.Login.Util
             if (_brokerKeepAliveTimer != null)
             {
                 _brokerKeepAliveTimer.Stop();
+                _brokerKeepAliveTimer.Dispose();
+                _brokerKeepAliveTimer = null;
             }
         }
     }

@@ -44,6 +44,9 @@ namespace CalreVel.Broker.Login.Util
         [DllImport("user32.dll")]
         static extern IntPtr SetFocus(IntPtr hWnd);
 
+        [DllImport("kernel32.dll")]
+        static extern int GetCurrentThreadId();
+
         /// <summary>
         /// Each call creates a new token source and loop; Stop cancels only the most recent one.
         /// </summary>
@@ -52,18 +55,18 @@ namespace CalreVel.Broker.Login.Util
             try
             {
                 _tokenSource = new CancellationTokenSource();
+                CancellationToken token = _tokenSource.Token;
                 Task.Factory.StartNew(() =>
                 {
                     bool signOnWndFound = false;
                     bool accessVerificationFound = false;
                     IntPtr errorMessageWnd;
                     IntPtr accessVerificationWnd;
-                    // A null check is needed because Stop sets the source to null from another
-                    // thread.
-                    while (_tokenSource != null &&
-                     (!_tokenSource.Token.IsCancellationRequested))
+                    // The loop watches its own token, since Stop sets the shared source to null
+                    // from another thread and a later Start replaces it.
+                    while (!token.IsCancellationRequested)
                     {
-                        _tokenSource.Token.ThrowIfCancellationRequested();
+                        token.ThrowIfCancellationRequested();
                         errorMessageWnd = User32.FindWindowEx(IntPtr.Zero, IntPtr.Zero, null, ERROR_WND_TITLE);
                         accessVerificationWnd = User32.FindWindowEx(IntPtr.Zero, IntPtr.Zero, null, ACCESS_CODE_CONFIRMATION_WND_TITLE);
                         if (errorMessageWnd != IntPtr.Zero)
@@ -151,10 +154,11 @@ namespace CalreVel.Broker.Login.Util
                 var currentThreadId = User32.GetWindowThreadProcessId(errorWnd, out _);
                 var remoteThreadId = User32.GetWindowThreadProcessId(signOnWnd, out _);
 
-                // Joining the input queues of both windows' threads lets the focus and activation
-                // calls below take effect on windows owned by another thread; the attachment is
-                // undone afterwards.
+                // Joining the input queues of both windows' threads and of this (calling) thread
+                // lets the focus and activation calls below take effect on windows owned by
+                // another thread; the attachments are undone afterwards.
                 User32.AttachThreadInput(remoteThreadId, currentThreadId, true);
+                User32.AttachThreadInput(GetCurrentThreadId(), currentThreadId, true);
                 // bring the error window to the top-most
                 User32.SetWindowPos(errorWnd, new IntPtr(HWND_TOPMOST), 0, 0, 0, 0, User32.SetWindowPosFlags.SWP_NOSIZE | User32.SetWindowPosFlags.SWP_NOMOVE);
                 // bring the sign-on window back to lower window
@@ -162,6 +166,7 @@ namespace CalreVel.Broker.Login.Util
                 User32.SetForegroundWindow(errorWnd);
                 SetFocus(errorWnd);
                 SetActiveWindow(errorWnd);
+                User32.AttachThreadInput(GetCurrentThreadId(), currentThreadId, false);
                 User32.AttachThreadInput(remoteThreadId, currentThreadId, false);
 
                 /// focus to the OK button

@@ -135,7 +135,7 @@ namespace CalreVel.Broker.Login.ViewModel
             try
             {
                 // Set before the write so a caller checking it after close can tell Add from
-                // Cancel, though it stays true even if the write throws.
+                // Cancel; it is reset if the write throws.
                 IsAutoClose = true;
                 // Each server is stored as a value name "host,port" with an empty string value;
                 // saving the same pair twice overwrites the existing value, so no duplicates
@@ -151,6 +151,7 @@ namespace CalreVel.Broker.Login.ViewModel
             catch (Exception)
             {
                 // registry write permission issue
+                IsAutoClose = false;
             }
         }
 
