@@ -30,14 +30,14 @@ namespace DicomBrowser.ViewModels
                 // A missing birth date, or one equal to DateTime.MinValue, shows the name alone
                 // with no age.
                 if (!dob.HasValue || dob.Value <= DateTime.MinValue)
-                    return _dicomImage?.Dataset.GetSingleValue<string>(DicomTag.PatientName) ?? "";
+                    return _dicomImage?.Dataset.GetSingleValueOrDefault(DicomTag.PatientName, string.Empty) ?? "";
                 DateTime today = DateTime.Today;
                 int years = today.Year - dob.Value.Year;
                 // Take off a year while this year's birthday is still ahead; on the birthday
                 // itself the new age already counts.
                 if (dob > today.AddYears(-years)) years--;
                 var age = $", {years:0} y.o.";
-                return _dicomImage?.Dataset.GetSingleValue<string>(DicomTag.PatientName) + age;
+                return _dicomImage?.Dataset.GetSingleValueOrDefault(DicomTag.PatientName, string.Empty) + age;
             }
         }
 

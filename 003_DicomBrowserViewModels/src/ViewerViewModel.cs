@@ -47,6 +47,8 @@ namespace DicomBrowser.ViewModels
         private readonly TaskDebounce<(BitmapSource, ushort[])> _windowLevel;
         private Matrix _rotationAndReflection = Matrix.Identity;
         private double _level = 1.0;
+        // The worker's LUT result and the rotate/reflect commands both replace the processed image.
+        private readonly object _processedImageLock = new object();
 
         public IEnumerable<LutType> AllLutTypes { get; } = Enum.GetValues(typeof(LutType)).Cast<LutType>().ToArray();
 
@@ -61,8 +63,8 @@ namespace DicomBrowser.ViewModels
             }
 
             // Histogram and LUT work goes through a half-second debounce, so rapid window/level
-            // changes don't each start a full pass.
-            _windowLevel = new TaskDebounce<(BitmapSource, ushort[])>(TimeSpan.FromSeconds(0.5), UpdateHistograms, _ => {});
+            // changes don't each start a full pass. A failed pass is shown in the message.
+            _windowLevel = new TaskDebounce<(BitmapSource, ushort[])>(TimeSpan.FromSeconds(0.5), UpdateHistograms, e => Message = "Error processing image: " + e.Message);
 
             // Must run before any DicomImageHost is built, which first happens when File is
             // assigned below, so ToBitmapSource yields WPF bitmaps.
@@ -395,19 +397,22 @@ namespace DicomBrowser.ViewModels
 
         private void TransformImage(Matrix matrix)
         {
-            var bitmap = ProcessedImage;
-            if (bitmap != null)
+            lock (_processedImageLock)
             {
-                // Always wraps the untransformed source, so the full accumulated matrix is applied
-                // once rather than stacked on an earlier transform.
-                var transformed = bitmap as TransformedBitmap;
-                _processedImage =
-                    new TransformedBitmap(transformed?.Source ?? bitmap, new MatrixTransform(matrix));
-                // Frozen so the bitmap can be used across threads; this runs from UpdateHistograms
-                // on a worker thread too.
-                _processedImage.Freeze();
-                ImageViewModel.SetBitmapImage(_processedImage);
-                RaisePropertyChanged(nameof(ProcessedImage));
+                var bitmap = ProcessedImage;
+                if (bitmap != null)
+                {
+                    // Always wraps the untransformed source, so the full accumulated matrix is applied
+                    // once rather than stacked on an earlier transform.
+                    var transformed = bitmap as TransformedBitmap;
+                    _processedImage =
+                        new TransformedBitmap(transformed?.Source ?? bitmap, new MatrixTransform(matrix));
+                    // Frozen so the bitmap can be used across threads; this runs from UpdateHistograms
+                    // on a worker thread too.
+                    _processedImage.Freeze();
+                    ImageViewModel.SetBitmapImage(_processedImage);
+                    RaisePropertyChanged(nameof(ProcessedImage));
+                }
             }
         }
 
@@ -454,6 +459,8 @@ namespace DicomBrowser.ViewModels
             return Task.Run(() =>
             {
                 var bitmap = parameters.image;
+                // A cleared image (missing or unreadable file) has nothing to process.
+                if (bitmap == null) return;
                 // The LUT is applied to 16-bit gray pixels, so other formats are converted first.
                 if (bitmap.Format != PixelFormats.Gray16)
                 {
@@ -464,10 +471,13 @@ namespace DicomBrowser.ViewModels
                 var lut = parameters.lut;
                 var resampled = ImageProcessor.ApplyLUT(Application.Current.Dispatcher, bitmap, lut);
                 resampled.Freeze();
-                ProcessedImage = resampled;
+                lock (_processedImageLock)
+                {
+                    ProcessedImage = resampled;
 
-                // The LUT result is unrotated, so the current orientation is applied again.
-                TransformImage(RotationAndReflection);
+                    // The LUT result is unrotated, so the current orientation is applied again.
+                    TransformImage(RotationAndReflection);
+                }
 
                 // The original histogram comes from the pre-LUT pixels and the adjusted one from
                 // the LUT output, both reduced to 8-bit gray.

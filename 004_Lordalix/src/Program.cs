@@ -17,7 +17,7 @@ namespace Lordalix {
             config.Items.Add(new ConfigItem("Host", "host", "The host address of the server", true));
             config.Items.Add(new ConfigItem("CallingAE", "callingAE", "Calling AET of DICOM SCU", true));
             config.Items.Add(new ConfigItem("CalledAE", "calledAE", "Called AET of DICOM SCP", true));
-            config.Items.Add(new ConfigItemInteger("Count", "count", "Count of ECHO requests PRTG will send to the device during an interval.", 10));
+            config.Items.Add(new ConfigItemInteger("Count", "count", "Count of ECHO requests PRTG will send to the device during an interval.", 10) { Minimum = 1 });
             config.Items.Add(new ConfigItemInteger("Delay", "delay", "Time in milliseconds PRTG has to wait between two Echo requests", 100));
             config.Items.Add(new ConfigItemInteger("Port", "port", "The port of the server", 443) { Minimum = 1, Maximum = 65535 });
             config.Items.Add(new ConfigItemInteger("Timeout", "timeout", "Timeout limit", 60));
@@ -95,8 +95,8 @@ namespace Lordalix {
 
             Prtg result = new Prtg("OK");
             // The loop runs count+1 times, so the first echo is dropped as warm-up; with count 10,
-            // eleven echoes are sent and ten are reported. If no response arrived, RemoveAt throws
-            // here, outside the try.
+            // eleven echoes are sent and ten are reported. Count is at least 1, and each Send
+            // returns only after its response, so at least one echo remains.
             echos.RemoveAt(0);
             result.Results.Add(new Result("Echo Response Min", echos.Min()) { Unit = UnitType.TimeMilliseconds, ValueLookup = "", DecimalMode = DecimalModeType.All });
             result.Results.Add(new Result("Echo Response Avg", echos.Average()) { Unit = UnitType.TimeMilliseconds, ValueLookup = "", DecimalMode = DecimalModeType.All });

@@ -127,9 +127,9 @@ namespace Lordalix
                 else //Failure Response/Entry not in MWL
                 {
                     // A response without a dataset carries the final status. Any status other than
-                    // Success is turned into an exception.
+                    // Success is turned into an exception, reported as a Dicom error.
                     if (!rp.Status.Equals(DicomStatus.Success))
-                        throw new Exception("Failed to get C-Find Response");
+                        throw new DicomException("Failed to get C-Find Response");
                 }
             };
 

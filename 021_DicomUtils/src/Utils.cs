@@ -49,7 +49,8 @@ namespace DicomUtils {
                     break;
             }
             // Logger may be null; the message is still returned for the sensor result.
-            log?.Error($"{msg}: {e.Message}", e);
+            // The texts go in as arguments, since a brace in them would break the log's format.
+            log?.Error("{msg}: {error}", msg, e.Message);
             return msg;
         }
 

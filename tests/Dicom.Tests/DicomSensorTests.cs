@@ -118,6 +118,10 @@ namespace Dicom.Tests
 
             // The client's deadline is process start + timeout - 10 s: 2 s here, after which it aborts.
             Assert.Contains("<text>Request timed out</text>", AgainstSilentPeer("DicomUtils.Example.exe", "-SourceAET=PRTG -TargetAET=STORESCP -timeout=12"));
+
+            // A brace in the error's text (here the host name) is logged as text.
+            Assert.Contains("<text>Error: Connection to pacs{1:" + closed + " failed: ",
+                Run.Mono("DicomUtils.Example.exe", "-host=pacs{1 -port=" + closed + " -SourceAET=PRTG -TargetAET=STORESCP"));
         }
 
         [Fact]
@@ -180,6 +184,18 @@ namespace Dicom.Tests
                 output = Sensor("DicomMwlSensor.exe", wl, "WLMSCP", "-filter=AET -value=NOSUCH");
                 Assert.Contains("<text>No MWL entrys found</text>", output);
                 Assert.Equal(0, Value(output, "Total"));
+            }
+        }
+
+        [Fact]
+        public void WorklistFailureStatusGivesErrorDocument()
+        {
+            // Without its lock file wlmscpfs answers the query with a failure status (A700, out of resources).
+            string work = Run.TempDir();
+            using (Peer wl = Peer.FromDumps("wl", work))
+            {
+                File.Delete(Path.Combine(work, "WLMSCP", "lockfile"));
+                Assert.Contains("<text>Dicom error Failed to get C-Find Response</text>", Sensor("DicomMwlSensor.exe", wl, "WLMSCP", "-filter=AET"));
             }
         }
     }

@@ -46,11 +46,11 @@ namespace Dicom.Tests
             return new Peer(port, "storescp", options + " --ignore " + port);
         }
 
-        /// <summary>kind "qr": dcmqrscp, AE QRSCP; kind "wl": wlmscpfs, AE WLMSCP.</summary>
-        public static Peer FromDumps(string kind)
+        /// <summary>kind "qr": dcmqrscp, AE QRSCP; kind "wl": wlmscpfs, AE WLMSCP; its files in work (default: a new folder).</summary>
+        public static Peer FromDumps(string kind, string work = null)
         {
             int port = Run.FreePort();
-            return new Peer(port, "bash", Path.Combine(Run.Dir, "DicomPeers", "peer.sh") + " " + kind + " " + port + " " + Run.TempDir());
+            return new Peer(port, "bash", Path.Combine(Run.Dir, "DicomPeers", "peer.sh") + " " + kind + " " + port + " " + (work ?? Run.TempDir()));
         }
 
         public void Dispose()

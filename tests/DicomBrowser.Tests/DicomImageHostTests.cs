@@ -51,5 +51,18 @@ namespace DicomBrowser.Tests
                 Assert.Equal("Referrer^Rita", patient.ReferralDoctor);
             }
         }
+
+        [Fact]
+        public void InfoTagOfAnImageWithoutPatientNameHasTheAgeAlone()
+        {
+            string dir = Run.TempDir(), file = Path.Combine(dir, "anonymous.dcm");
+            File.WriteAllLines(Path.Combine(dir, "anonymous.dump"), File.ReadAllLines(Path.Combine(Run.Dir, "image.dump")).Where(line => !line.StartsWith("(0010,0010)")));
+            using (Process dump2dcm = Process.Start(new ProcessStartInfo("dump2dcm", "anonymous.dump anonymous.dcm") { UseShellExecute = false, WorkingDirectory = dir }))
+                dump2dcm.WaitForExit();
+
+            var patient = new PatientViewModel();
+            patient.SetDicomImage(new DicomImageHost(file));
+            Assert.Matches("^, [0-9]+ y.o.$", patient.InfoTag);
+        }
     }
 }
