@@ -648,8 +648,8 @@ namespace ExchangeSensorPS
 
                                 case "contentindexerrormessage":
                                     var contenttext = (string)StatsDictionary[lookup];
-                                    // An empty error message leaves the text unchanged.
-                                    if (contenttext.Length > 0)
+                                    // An empty or missing error message leaves the text unchanged.
+                                    if (!string.IsNullOrEmpty(contenttext))
                                     {
                                         ResultOutput.Text =  "Content Index Error Message: " + contenttext;
                                     }

@@ -157,6 +157,8 @@ namespace Iteration
                         if (now.Subtract(scriptStartTime).TotalSeconds > (double)(maxTimeout - 3))
                         {
                             Globals.HandleError(StringResolver.ResolveString(113761542), theDebug, exitIfManaged: false, ExitResult: false);
+                            autoEvent.Set();
+                            return;
                         }
                     }
                     Thread.Sleep(1000);

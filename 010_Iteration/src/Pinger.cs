@@ -135,6 +135,7 @@ namespace Iteration
 
         private void PingCompletedCallBack(object sender, PingCompletedEventArgs e)
         {
+            ((System.Net.NetworkInformation.Ping)sender).Dispose();
             if (e.Error != null)
             {
                 Notify_PingFailure?.Invoke(e.Error.InnerException.Message);
@@ -149,7 +150,9 @@ namespace Iteration
                     {
                         Console.WriteLine(string.Format(StringResolver.ResolveString(113761662), SitePath));
                     }
-                    Notify_PingSuccess?.Invoke(0.0, 0.0, false);
+                    // The previous trip is passed on, so the next reply is compared with the last
+                    // one received.
+                    Notify_PingSuccess?.Invoke(0.0, mPreviousReply, false);
                     return;
                 }
                 Notify_PingFailure?.Invoke(string.Format(StringResolver.ResolveString(113762275), SplitString(e.Reply.Status.ToString()), (int)e.Reply.Status));

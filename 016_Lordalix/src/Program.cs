@@ -181,7 +181,8 @@ namespace Lordalix
 
                    
                         // With no new transfers since the last run the divisor would be zero, so a
-                        // latency of 0 is reported instead of dividing.
+                        // latency of 0 is reported instead of dividing. Counters below the cached
+                        // ones (reset, e.g. by a reboot) give no latency channel on this run.
                         if (prev_total_transfers == total_transfers)
                         {
                             xml.Results.Add(new Result("Ops latency", 0L)
@@ -190,13 +191,13 @@ namespace Lordalix
                                 DecimalMode = DecimalModeType.Auto
                             });
                         }
-                        else
+                        else if (operation_latency >= prev_operation_latency && total_transfers > prev_total_transfers)
                         {
                             // convert to µs
                             ulong ops_latency = (operation_latency - prev_operation_latency) / (total_transfers - prev_total_transfers);
 
                             // convert to milisek 1000µs = 1 ms
-                            xml.Results.Add(new Result("Ops latency", (double)(ops_latency / 1000))
+                            xml.Results.Add(new Result("Ops latency", ops_latency / 1000.0)
                             {
                                 Unit = UnitType.Custom,
                                 DecimalMode = DecimalModeType.Auto
@@ -218,6 +219,7 @@ namespace Lordalix
                 {
                     logger.Error("Inner exception setChannels/Calc :" + (e.InnerException?.Message ?? e.Message));
                     logger.Error("Stacktrance :" + e);
+                    xml = new Prtg("Error", true);
                 }
 
                 Console.WriteLine(xml);

@@ -146,18 +146,18 @@ namespace Lordalix
                         ulong last_transfer = cache_values.GetCounter<ulong>("total_transfers");
                         // Very unlikely
                         // Equal Value - latency is 0
+                        // Counters below their cached values (reset by a controller restart) give no
+                        // Latency channel on this run.
                         if (total_transfers == last_transfer)
                         {
                             // is 0                        
                             result.Results.Add(new Result("Latency", (long)0) { Unit = UnitType.TimeSeconds, DecimalMode = DecimalModeType.Auto});
                         }
-                        else
+                        else if (latency >= last_latency && total_transfers > last_transfer)
                         {
                             // Average latency per transfer is the change in the cumulative latency
                             // counter divided by the change in transfers since the cached run,
-                            // e.g. (5,000,000 - 4,000,000) / (1,200 - 1,000) = 5,000. Both
-                            // counters are ulong, so a counter that is smaller than its cached
-                            // value wraps around instead of going negative.
+                            // e.g. (5,000,000 - 4,000,000) / (1,200 - 1,000) = 5,000.
                             ulong current_lat = (latency - last_latency) / (total_transfers - last_transfer);
                             // The per-transfer value is divided by 1000 in integer arithmetic
                             // before it is reported in seconds, so any remainder is dropped.

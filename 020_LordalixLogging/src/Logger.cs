@@ -52,7 +52,11 @@ namespace Lordalix.Logging
         {
             // Returns null when the probe key or its Temppath value is missing, which leads to the
             // null appender.
-            string tempPath = (string)Registry.LocalMachine.OpenSubKey("SOFTWARE\\Wow6432Node\\Lordalix\\PRTG Network Monitor\\Probe")?.GetValue("Temppath");
+            string tempPath;
+            using (RegistryKey probeKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Wow6432Node\\Lordalix\\PRTG Network Monitor\\Probe"))
+            {
+                tempPath = (string)probeKey?.GetValue("Temppath");
+            }
             if (tempPath == null)
             {
                 return null;

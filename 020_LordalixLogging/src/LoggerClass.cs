@@ -16,7 +16,8 @@ namespace Lordalix.Logging
         {
            
             // The threshold set on the appender is what filters messages, because the root level
-            // below is opened to All.
+            // below is opened to All. Earlier appenders are removed (and closed) first.
+            ((Hierarchy)LogManager.GetRepository()).Root.RemoveAllAppenders();
             log4net.Config.BasicConfigurator.Configure(GetFileAppender(logFile, level));
             // get log repository and then root and then set level
             ((Hierarchy)LogManager.GetRepository()).Root.Level = log4net.Core.Level.All;
@@ -29,6 +30,7 @@ namespace Lordalix.Logging
         /// </summary>
         public static void ConfigureNullAppender()
         {
+            ((Hierarchy)LogManager.GetRepository()).Root.RemoveAllAppenders();
             log4net.Config.BasicConfigurator.Configure(GetNullAppender());
             // get log repository and then root and then set level
             ((Hierarchy)LogManager.GetRepository()).Root.Level = log4net.Core.Level.All;

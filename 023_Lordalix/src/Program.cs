@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Diagnostics;
+using System.Text;
 using System.Threading;
 using Lordalix.Xml;
 using NHapi.Base.Util;
@@ -33,7 +34,7 @@ namespace Lordalix
             co.Items.Add(new ConfigItem("SendingFac", "sendFac", "Sending Facility", true));
             co.Items.Add(new ConfigItem("RecivingApp", "recvApp", "Reciving Application", true));
             co.Items.Add(new ConfigItem("RecivingFac", "recvFac", "Reciving Facility", true));
-            co.Items.Add(new ConfigItemInteger("Count", "count", "Count of HL7 requests PRTG will send to the device during an interval.", 10));
+            co.Items.Add(new ConfigItemInteger("Count", "count", "Count of HL7 requests PRTG will send to the device during an interval.", 10) { Minimum = 1 });
             co.Items.Add(new ConfigItemInteger("Delay", "delay", "Time in milliseconds PRTG has to wait between two HL7 requests", 100));
             co.Items.Add(new ConfigItem("Type", "type", "HL7 message Type", "ADT"));
             co.Items.Add(new ConfigItem("Message", "message", "message verion ", "A01"));
@@ -96,8 +97,9 @@ namespace Lordalix
                 //get pointer of MSH segment
                 ISegment msh = (ISegment)terser.getSegment("MSH");
                                            
-                // MSH-2 carries the encoding characters: component, repetition, escape and
-                // subcomponent separators.
+                // MSH-1 carries the field separator and MSH-2 the encoding characters: component,
+                // repetition, escape and subcomponent separators.
+                terser.Set("/MSH-1", "|");
                 terser.Set("/MSH-2", "^~\\&");
                 terser.Set("/MSH-3", sendingApp);
                 terser.Set("/MSH-4", sendingFac);
@@ -111,8 +113,8 @@ namespace Lordalix
 
 
 
-                // create MLLP client
-                var client = new SimpleMLLPClient(host, port);
+                // create MLLP client; the timeout (seconds) limits each send and each wait for a reply
+                var client = new SimpleMLLPClient(host, port, Encoding.UTF8, timeout * 1000);
 
                 for (int i = 0; i < count; i++)
                 {
@@ -187,8 +189,8 @@ namespace Lordalix
             if (t_values.Count > 1)
                 t_values.RemoveAt(0);
 
-            // Min, Max and Average need at least one value; with count set to 0 the list is empty
-            // here.
+            // Min, Max and Average need at least one value; count is at least 1, so the list holds
+            // one here.
             prtg.Results.Add(new Result("MSH Response Min", t_values.Min()) { Unit = UnitType.TimeResponse, ValueLookup = "", DecimalMode = DecimalModeType.all });
             prtg.Results.Add(new Result("MSH Response Max", t_values.Max()) { Unit = UnitType.TimeResponse, ValueLookup = "", DecimalMode = DecimalModeType.all });
             prtg.Results.Add(new Result("MSH Response Avg", t_values.Average()) { Unit = UnitType.TimeResponse, ValueLookup = "", DecimalMode = DecimalModeType.all });

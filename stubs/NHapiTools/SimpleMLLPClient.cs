@@ -1,6 +1,6 @@
 // Replacement of NHapiTools' SimpleMLLPClient (NHapiTools is not served): sends a message
 // pipe-encoded in an MLLP frame (0x0B message 0x1C 0x0D) over one TCP connection and parses the
-// framed reply into a message.
+// framed reply into a message; a timeout (milliseconds) limits each send and receive.
 using System.IO;
 using System.Net.Sockets;
 using System.Text;
@@ -16,17 +16,21 @@ namespace NHapiTools.Base.Net
 
         private readonly PipeParser parser = new PipeParser();
         private readonly NetworkStream stream;
+        private readonly Encoding encoding;
 
-        public SimpleMLLPClient(string host, int port)
+        public SimpleMLLPClient(string host, int port, Encoding encodingForStream, int? timeout)
         {
-            stream = new TcpClient(host, port).GetStream();
+            TcpClient client = new TcpClient(host, port);
+            client.ReceiveTimeout = client.SendTimeout = timeout ?? 0;
+            stream = client.GetStream();
+            encoding = encodingForStream;
         }
 
         public IMessage SendHL7Message(IMessage message)
         {
             MemoryStream frame = new MemoryStream();
             frame.WriteByte(StartBlock);
-            byte[] body = Encoding.UTF8.GetBytes(parser.Encode(message));
+            byte[] body = encoding.GetBytes(parser.Encode(message));
             frame.Write(body, 0, body.Length);
             frame.WriteByte(EndBlock);
             frame.WriteByte(CarriageReturn);
@@ -48,7 +52,7 @@ namespace NHapiTools.Base.Net
                     reply.WriteByte((byte)previous);
                 previous = b;
             }
-            return parser.Parse(Encoding.UTF8.GetString(reply.ToArray()));
+            return parser.Parse(encoding.GetString(reply.ToArray()));
         }
     }
 }

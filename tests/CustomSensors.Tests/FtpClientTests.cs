@@ -42,5 +42,20 @@ namespace CustomSensors.Tests
                 Assert.Empty(Directory.GetFileSystemEntries(peer.Root));
             }
         }
+
+        [Fact]
+        public void FailedUploadIsNotReportedAsSuccess()
+        {
+            using (FtpPeer peer = new FtpPeer())
+            {
+                string local = Path.Combine(Run.TempDir(), "a.txt");
+                File.WriteAllText(local, "hello ftp");
+
+                // A folder that the server lacks, and a refused login.
+                Assert.False(new FtpClient("127.0.0.1:" + peer.Port, "user", "pass", false, true).UploadFile(local, "none/a.txt"));
+                Assert.False(new FtpClient("127.0.0.1:" + peer.Port, "user", "wrong", false, true).UploadFile(local, "a.txt"));
+                Assert.Empty(Directory.GetFileSystemEntries(peer.Root));
+            }
+        }
     }
 }

@@ -47,6 +47,15 @@ namespace Exchange.Tests
         }
 
         [Fact]
+        public void MissingContentIndexErrorMessageLeavesTheText()
+        {
+            ExchangeSensorProgram.ResultOutput = new Prtg("Ok");
+            ExchangeSensorProgram.ParseStatis(Objects(new { ContentIndexState = "Healthy", ContentIndexErrorMessage = (string)null }), Types.DatabaseDAG);
+            Assert.Equal("Ok", ExchangeSensorProgram.ResultOutput.Text);
+            Assert.Equal(new[] { "3", "9" }, ExchangeSensorProgram.ResultOutput.Results.Select(r => r.Channel));
+        }
+
+        [Fact]
         public void VersionBelow15IsExchange2010()
         {
             ExchangeSensorProgram.isExchange2010 = false;

@@ -62,6 +62,19 @@ namespace NetApp.Tests
         }
 
         [Fact]
+        public void DiskLatencyBelowOneMillisecondKeepsItsFraction()
+        {
+            // 57500 us over 115 transfers per call: 500 us per transfer.
+            string data = Path.Combine(cache, "filer.xml");
+            File.WriteAllText(data, File.ReadAllText(Path.Combine(Run.Dir, "filer.xml")).Replace("step=\"345000\"", "step=\"57500\""));
+            using (Filer subMs = new Filer(data))
+            {
+                Sensor("NetAppDiskSensor.exe", "-diskuuid=" + Disk, subMs.Port);
+                Assert.Equal("0.5", Channel(Sensor("NetAppDiskSensor.exe", "-diskuuid=" + Disk, subMs.Port), "Ops latency"));
+            }
+        }
+
+        [Fact]
         public void AggrSensorReportsSpaceStateAndLatency()
         {
             XElement first = Sensor("NetAppAggrSensor.exe", "-aggruuid=" + BusyAggr);

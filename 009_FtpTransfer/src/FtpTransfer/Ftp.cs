@@ -136,8 +136,10 @@ namespace FtpTransfer
 				}
 				catch (Exception ex)
 				{
+					// A failed request or transfer reports false.
 					ProjectData.SetProjectError(ex);
 					ProjectData.ClearProjectError();
+					return false;
 				}
 				finally
 				{

@@ -118,8 +118,8 @@ namespace FtpTransfer
 			string result;
 			int index = this.GetPath().LastIndexOf(StringDecryptor.LookupString(1549985028));
 			// Separator at index 3 of a 6-character path gives the last 2 characters; a trailing
-			// separator gives empty.
-			if (index >= 0 & index < checked(this.GetPath().Length - 1))
+			// separator gives empty; a path without a separator is the name itself.
+			if (index < checked(this.GetPath().Length - 1))
 			{
 				result = this.GetPath().Substring(checked(index + 1));
 			}

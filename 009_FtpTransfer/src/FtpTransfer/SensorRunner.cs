@@ -221,7 +221,7 @@ namespace FtpTransfer
 			if (Operators.CompareString(host, string.Empty, false) == 0 && Operators.CompareString(remotePath, string.Empty, false) == 0)
 			{
 				host = target.Split(new[] { '/' })[0];
-				remotePath = target.Replace(host, string.Empty);
+				remotePath = target.Substring(host.Length);
 			}
 
 

@@ -76,12 +76,14 @@ namespace PrinterSensor
                 bool flag3 = NetworkConnection.WNetAddConnection2(ref structure, ref this.password, ref this.userName, 0) > 0;
                 if (flag3)
                 {
+                    // Read once, before the console write can overwrite it.
+                    int lastError = Marshal.GetLastWin32Error();
                     bool flag4 = !this.silent;
                     if (flag4)
                     {
-                        Console.WriteLine(new Win32Exception(Marshal.GetLastWin32Error()).Message);
+                        Console.WriteLine(new Win32Exception(lastError).Message);
                     }
-                    throw new Exception(string.Format(StringTable.ci(364652171), error.Message, new Win32Exception(Marshal.GetLastWin32Error()).Message));
+                    throw new Exception(string.Format(StringTable.ci(364652171), error.Message, new Win32Exception(lastError).Message));
                 }
                 // Set only after a successful direct connection, so Disconnect cancels only
                 // connections this object made.

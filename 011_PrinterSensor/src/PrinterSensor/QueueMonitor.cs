@@ -58,7 +58,16 @@ namespace PrinterSensor
                     session = new ShareSession(userName, password);
                     session.bp();
                 }
-                LogWmiInfo();
+                try
+                {
+                    // The WMI query only feeds the debug log, so its failure is ignored.
+                    LogWmiInfo();
+                }
+                catch (Exception ex)
+                {
+                    ProjectData.SetProjectError(ex);
+                    ProjectData.ClearProjectError();
+                }
                 if (listQueues)
                 {
                     ListQueues();

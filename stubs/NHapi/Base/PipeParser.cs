@@ -21,7 +21,9 @@ namespace NHapi.Base.Parser
                 throw new HL7Exception("The message has no MSH segment");
             string fs = msh.Get(1, 0, 1, 1);
             string enc = msh.Get(2, 0, 1, 1);
-            Separators sep = new Separators(string.IsNullOrEmpty(fs) ? '|' : fs[0], string.IsNullOrEmpty(enc) ? DefaultEncodingChars : enc);
+            if (string.IsNullOrEmpty(fs))
+                throw new HL7Exception("The field separator MSH-1 is missing");
+            Separators sep = new Separators(fs[0], string.IsNullOrEmpty(enc) ? DefaultEncodingChars : enc);
 
             StringBuilder text = new StringBuilder();
             foreach (Segment segment in message.Segments.Where(s => s.Name == "MSH" || !s.IsEmpty))
