@@ -90,8 +90,9 @@ namespace Rad.DotNetCtrls
                 _logger.Info("Initialized the dynamic query");
                 return true;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                _logger.Error("Initialize exception => " + ex.Message);
             }
 
             return false;

@@ -251,15 +251,16 @@ namespace Rad.DotNetCtrls
         {
             try
             {
-                // Handler exceptions are swallowed without logging, and the same happens in
-                // DragandDrop.
+                // Handler exceptions are logged and swallowed; DragandDrop swallows them without
+                // logging.
                 if (ToolMenuEvent != null)
                 {
                     ToolMenuEvent(id);
                 }
             }
-            catch (System.Exception)
+            catch (System.Exception ex)
             {
+                _logger.Error("DisplayToolMenu exception => " + ex.Message);
             }
         }
         [ComVisible(false)]

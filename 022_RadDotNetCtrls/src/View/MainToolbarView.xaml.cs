@@ -1450,10 +1450,10 @@ namespace Rad.DotNetCtrls.View
         {
             try
             {
-                if (ToEnum<MainToolbarCommand>(buttonId.ToString()) == MainToolbarCommand.GridLayoutWindow && isEnable == false)
+                if (ToEnum<MainToolbarCommand>(buttonId.ToString()) == MainToolbarCommand.GridLayoutWindow)
                 {
-                    SeriesLayoutButton.Visibility = Visibility.Collapsed;
-                    ChooseLayoutArrow.Visibility = Visibility.Collapsed;
+                    SeriesLayoutButton.Visibility = isEnable ? Visibility.Visible : Visibility.Collapsed;
+                    ChooseLayoutArrow.Visibility = isEnable ? Visibility.Visible : Visibility.Collapsed;
                 }
                 return true;
             }
@@ -1478,9 +1478,14 @@ namespace Rad.DotNetCtrls.View
                 if (isPress)
                 {
                     External_PressButtonEventHandler(buttonId, isEnable);
-                    // Any pressed id marks the annotation button as the one to keep highlighted,
-                    // until RemoveFocus clears it.
-                    LastSessionAnnotationButton = AnnotationButton;
+                    // A pressed annotation id marks the annotation button as the one to keep
+                    // highlighted, until RemoveFocus clears it.
+                    MainToolbarCommand pressedId = ToEnum<MainToolbarCommand>(buttonId.ToString());
+                    if (pressedId == MainToolbarCommand.Annotation || pressedId == MainToolbarCommand.SessionAnnotation
+                        || pressedId == MainToolbarCommand.StoredAnnotation || pressedId == MainToolbarCommand.AllAnnotation)
+                    {
+                        LastSessionAnnotationButton = AnnotationButton;
+                    }
                 }
                 else
                 {

@@ -900,8 +900,9 @@ namespace Rad.DotNetCtrls.View
 
         /// <summary>
         /// The bar's own height is set after the control's total height is computed, and each case
-        /// reads the other bar's current height. Resizing the stack bar does not change the ECG
-        /// bar, even though the two take turns in the same row.
+        /// reads the other bar's current height; the ECG bar sets the total only while the stack
+        /// bar is not visible. Resizing the stack bar does not change the ECG bar, even though the
+        /// two take turns in the same row.
         /// </summary>
         public void UpdateToolBarSize(long toolbarHeight, ToolBarName toolbarName, string sizeName)
         {
@@ -939,7 +940,11 @@ namespace Rad.DotNetCtrls.View
                     StackToolBar.UpdateLayout();
                     break;
                 case ToolBarName.TBN_ECGToolBar:
-                    this.Height = toolbarHeight + MainToolBar.Height;
+                    // A hidden ECG bar, as restored on Loaded, leaves the height to the visible stack bar.
+                    if (StackToolBar.Visibility != Visibility.Visible)
+                    {
+                        this.Height = toolbarHeight + MainToolBar.Height;
+                    }
                     ECGToolBar.Height = toolbarHeight;
                     CustomECGToolbar.Height = toolbarHeight;
                     btnGrid.Height = toolbarHeight;

@@ -28,7 +28,6 @@ namespace Rad.DotNetCtrls.ViewModel
         /// </summary>
         public void NotifyPropertyChanged(string propertyName, bool isCommandRelated)
         {
-            MessageBox.Show(propertyName);
             if (PropertyChanged != null)
             {
                 if (dispatcher != Dispatcher.CurrentDispatcher)

@@ -163,7 +163,7 @@ namespace Rad.DotNetCtrls.ViewModel
             }
             finally
             {
-                Mouse.OverrideCursor = Cursors.Arrow;
+                Mouse.OverrideCursor = null;
             }
         }
 
@@ -210,8 +210,8 @@ namespace Rad.DotNetCtrls.ViewModel
         /// Returns empty text on success, otherwise the text to show. The reply is expected as a
         /// prefix, '^', then status '~' errors, with errors separated by ';'. Example: "x^1~Bad
         /// date; Missing name" gives "Bad date\nMissing name", and "x^0~" gives empty text. An
-        /// empty reply, or one lacking '^' or a '~' after it, gives the generic message, with the
-        /// raw reply appended when it is not empty.
+        /// empty reply, one lacking '^' or a '~' after it, or a failure status with no error text
+        /// ("x^1~") gives the generic message, with the raw reply appended when it is not empty.
         /// </summary>
         private string GetRPCQueryResponse(string rpcResponse)
         {
@@ -242,14 +242,16 @@ namespace Rad.DotNetCtrls.ViewModel
                     return string.Empty;
                 }
 
-                errorMessage = string.Empty;
+                string errors = string.Empty;
                 new List<string>(rpcValues[1].Split(';')).ForEach(item =>
                 {
-                    errorMessage += item.Trim();
-                    errorMessage += "\n";
+                    errors += item.Trim();
+                    errors += "\n";
                 });
-                // Removes the newline added after the last error.
-                errorMessage = errorMessage.TrimEnd('\n');
+                // Removes the newline added after the last error. A failure without error text
+                // gives the generic message with the raw reply.
+                errors = errors.TrimEnd('\n');
+                errorMessage = errors != string.Empty ? errors : string.Format("{0}\n{1}", errorMessage, rpcResponse);
             }
             catch (Exception exc)
             {
@@ -379,6 +381,8 @@ namespace Rad.DotNetCtrls.ViewModel
                     _logger.Debug( "*********************** Prompts ***********************" );
                 }
                 Mouse.OverrideCursor = Cursors.Wait;
+                // Parsed before any collection is replaced, so malformed XML keeps the rows shown.
+                XDocument xdoc = XDocument.Parse( prompts );
                 // These setters raise no change notification; views see the new instances only
                 // through the RaisePropertyChanged calls in UpdatePromptHeaders and
                 // UpdateDefaultPrompts.
@@ -389,8 +393,6 @@ namespace Rad.DotNetCtrls.ViewModel
                 PromptLists = new ObservableCollection<PromptViewModel>();
                 // Drops the cached header array so it is rebuilt for the new headers.
                 PromptHeaders2D = null;
-
-                XDocument xdoc = XDocument.Parse( prompts );
 
                 xelements = xdoc.Descendants( "PROMPTS_HEADER" );
                 // No PROMPTS_HEADER element, or more than one, leaves the dialog with no header
@@ -451,7 +453,7 @@ namespace Rad.DotNetCtrls.ViewModel
             }
             finally
             {
-                Mouse.OverrideCursor = Cursors.Arrow;
+                Mouse.OverrideCursor = null;
             }
             return false;
         }

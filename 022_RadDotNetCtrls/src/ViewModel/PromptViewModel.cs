@@ -429,6 +429,8 @@ namespace Rad.DotNetCtrls.ViewModel
                     HasToolTip = !string.IsNullOrEmpty(ToolTip);
                     if (_prompt.HasListValues())
                         _selectedPromptValue = _prompt.GetDefaultList();
+                    else
+                        _selectedPromptValue = null; // a previous prompt's selection is not kept
                     if (_prompt.IsDate())
                     {
                         DateLowerLimit = _prompt.GetDateLowerLimit();

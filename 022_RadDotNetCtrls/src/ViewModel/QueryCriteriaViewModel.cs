@@ -611,6 +611,7 @@ namespace Rad.DotNetCtrls.ViewModel
                     RaisePropertyChanged("UpperLimit");
                     RaisePropertyChanged("NumericValue");
                     RaisePropertyChanged("ToolTip");
+                    RaisePropertyChanged("HasToolTip");
                     RaisePropertyChanged("FreeTextValue");
 
                     // Selecting a default criterion never notifies the parent.
