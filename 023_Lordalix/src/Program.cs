@@ -64,7 +64,7 @@ namespace Lordalix
             string PID = co["pid"] as string;
             int port = (int)co["port"];
             int timeout = (int)co["Timeout"];
- 
+            SimpleMLLPClient client = null;
      
             try
             {
@@ -114,7 +114,7 @@ namespace Lordalix
 
 
                 // create MLLP client; the timeout (seconds) limits each send and each wait for a reply
-                var client = new SimpleMLLPClient(host, port, Encoding.UTF8, timeout * 1000);
+                client = new SimpleMLLPClient(host, port, Encoding.UTF8, timeout * 1000);
 
                 for (int i = 0; i < count; i++)
                 {
@@ -180,6 +180,12 @@ namespace Lordalix
                 prtg = new Prtg("Error " + e.Message, true);
                 Console.WriteLine(prtg.ToString());
                 return;
+            }
+            finally
+            {
+                // The connection is closed on every way out, errors included.
+                if (client != null)
+                    client.Dispose();
             }
             //HL7 Success
 

@@ -1,6 +1,8 @@
 // Replacement of NHapiTools' SimpleMLLPClient (NHapiTools is not served): sends a message
 // pipe-encoded in an MLLP frame (0x0B message 0x1C 0x0D) over one TCP connection and parses the
-// framed reply into a message; a timeout (milliseconds) limits each send and receive.
+// framed reply into a message; a timeout (milliseconds) limits each send and receive. Dispose
+// closes the connection.
+using System;
 using System.IO;
 using System.Net.Sockets;
 using System.Text;
@@ -10,17 +12,18 @@ using NHapi.Base.Parser;
 
 namespace NHapiTools.Base.Net
 {
-    public class SimpleMLLPClient
+    public class SimpleMLLPClient : IDisposable
     {
         private const byte StartBlock = 0x0B, EndBlock = 0x1C, CarriageReturn = 0x0D;
 
         private readonly PipeParser parser = new PipeParser();
+        private readonly TcpClient client;
         private readonly NetworkStream stream;
         private readonly Encoding encoding;
 
         public SimpleMLLPClient(string host, int port, Encoding encodingForStream, int? timeout)
         {
-            TcpClient client = new TcpClient(host, port);
+            client = new TcpClient(host, port);
             client.ReceiveTimeout = client.SendTimeout = timeout ?? 0;
             stream = client.GetStream();
             encoding = encodingForStream;
@@ -53,6 +56,11 @@ namespace NHapiTools.Base.Net
                 previous = b;
             }
             return parser.Parse(encoding.GetString(reply.ToArray()));
+        }
+
+        public void Dispose()
+        {
+            client.Close();
         }
     }
 }

@@ -169,8 +169,8 @@ namespace Rad.DotNetCtrls.ViewModel
 
         /// <summary>
         /// Collects header values first, then criteria rows, skipping rows marked IsDefault and any
-        /// prompt that returns null. On any exception the whole list is discarded and an empty list
-        /// is returned.
+        /// prompt that returns null. An exception is logged and thrown on, so the caller sends no
+        /// query.
         /// </summary>
         private List<QueryResultViewModel> GetQueryParams()
         {
@@ -202,8 +202,8 @@ namespace Rad.DotNetCtrls.ViewModel
             catch (Exception exc)
             {
                 _logger.Error("GetQueryParams exception => " + exc.Message);
+                throw;
             }
-            return new List<QueryResultViewModel>();
         }
 
         /// <summary>
