@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using DicomBrowser.ViewModels;
@@ -19,11 +18,8 @@ namespace DicomBrowser.Tests
             foreach (string syntax in new[] { "+te", "+ti" })
             {
                 string file = Path.Combine(Run.TempDir(), "image.dcm");
-                using (Process dump2dcm = Process.Start(new ProcessStartInfo("dump2dcm", syntax + " image.dump \"" + file + "\"") { UseShellExecute = false, WorkingDirectory = Run.Dir }))
-                {
-                    dump2dcm.WaitForExit();
-                    Assert.Equal(0, dump2dcm.ExitCode);
-                }
+                Run.Program("dump2dcm", syntax + " image.dump \"" + file + "\"", out int exitCode);
+                Assert.Equal(0, exitCode);
 
                 var image = new DicomImageHost(file);
 
@@ -57,8 +53,7 @@ namespace DicomBrowser.Tests
         {
             string dir = Run.TempDir(), file = Path.Combine(dir, "anonymous.dcm");
             File.WriteAllLines(Path.Combine(dir, "anonymous.dump"), File.ReadAllLines(Path.Combine(Run.Dir, "image.dump")).Where(line => !line.StartsWith("(0010,0010)")));
-            using (Process dump2dcm = Process.Start(new ProcessStartInfo("dump2dcm", "anonymous.dump anonymous.dcm") { UseShellExecute = false, WorkingDirectory = dir }))
-                dump2dcm.WaitForExit();
+            Run.Program("dump2dcm", "anonymous.dump anonymous.dcm", out _, null, dir);
 
             var patient = new PatientViewModel();
             patient.SetDicomImage(new DicomImageHost(file));
