@@ -23,7 +23,7 @@ namespace Rad.DotNetCtrls
         [DllImport("user32.dll")]
         static extern bool SetProcessDPIAware();
 
-        RadElementHost _elemnentHost = new RadElementHost();
+        RadElementHost _elementHost = new RadElementHost();
         readonly Dispatcher _dispatcher;
         private DynamicQueryView _userCtrl;
         string queryPrompts = string.Empty;
@@ -82,10 +82,10 @@ namespace Rad.DotNetCtrls
                 _userCtrl = new DynamicQueryView();
                 (_userCtrl.DataContext as DynamicQueryViewModel).CloseEvent += new DynamicQueryViewModel.CloseEventHandler(AxRadDynamicQuery_CloseEvent);
                 (_userCtrl.DataContext as DynamicQueryViewModel).QueryEvent += new DynamicQueryViewModel.QueryEventHandler(AxRadDynamicQuery_QueryEvent);
-                _elemnentHost.Dock = DockStyle.Fill;
-                _elemnentHost.Child = _userCtrl;
-                _elemnentHost.AutoSize = false;
-                Controls.Add(_elemnentHost);
+                _elementHost.Dock = DockStyle.Fill;
+                _elementHost.Child = _userCtrl;
+                _elementHost.AutoSize = false;
+                Controls.Add(_elementHost);
                 _userCtrl.InitializeComponent();
                 _logger.Info("Initialized the dynamic query");
                 return true;
