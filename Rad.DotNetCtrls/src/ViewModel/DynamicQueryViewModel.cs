@@ -514,12 +514,12 @@ namespace Rad.DotNetCtrls.ViewModel
                     {
                         nodes.ToList().ForEach(item =>
                         {
-                            OpValueViewModel listValue = new OpValueViewModel()
+                            OpValueViewModel opValue = new OpValueViewModel()
                             {
                                 Id = XPathGetText(item, "ID", ""),
                                 Value = (item as XElement).Value
                             };
-                            values.Add(listValue);
+                            values.Add(opValue);
                         });
                     }
                     return values;

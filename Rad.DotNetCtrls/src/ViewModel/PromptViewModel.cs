@@ -689,14 +689,14 @@ namespace Rad.DotNetCtrls.ViewModel
 
         public string GetDefaultFreeText()
         {
-            var date = string.Empty;
+            var text = string.Empty;
             if (IsFreeText())
             {
                 // Returns AUTOFILL unchanged for free-text prompts, and empty for every other
                 // type.
-                date = string.IsNullOrEmpty(AUTOFILL) ? string.Empty : AUTOFILL;
+                text = string.IsNullOrEmpty(AUTOFILL) ? string.Empty : AUTOFILL;
             }
-            return date;
+            return text;
         }
 
         public bool IsAutoFill()

@@ -21,17 +21,17 @@ namespace Rad.DotNetCtrls.ViewModel {
       var retVal = true;
       Description = string.Empty;
       try {
-        PromptViewModel header = null;
+        PromptViewModel prompt = null;
         if (Key is PromptHeaderViewModel) {
-          header = (Key as PromptHeaderViewModel).Prompt;
+          prompt = (Key as PromptHeaderViewModel).Prompt;
         } else if (Key is QueryCriteriaViewModel) {
-          header = (Key as QueryCriteriaViewModel).SelectedCriteria;
+          prompt = (Key as QueryCriteriaViewModel).SelectedCriteria;
         }
-        if (header != null) {
-          if (header.IsRequired()) {
+        if (prompt != null) {
+          if (prompt.IsRequired()) {
             retVal = !string.IsNullOrEmpty(PromptValue);
             if (!retVal) {
-              Description = string.Format("{0} is required and can't be empty.", header.LABEL);
+              Description = string.Format("{0} is required and can't be empty.", prompt.LABEL);
             }
           }
         }
