@@ -345,14 +345,12 @@ namespace Rad.DotNetCtrls.ViewModel
 
                     // The format is ID^value^operator, and the last field stays empty without an
                     // operator. For example, ID 7, value "42" and no operator give "7^42^".
-                    QueryResultViewModel resultVm = new QueryResultViewModel
+                    return new QueryResultViewModel
                     {
                         Key = this,
                         Query = string.Format("{0}^{1}^{2}", _selectedCriteria.ID, promptVal, op),
                         PromptValue = promptVal
                     };
-
-                    return resultVm;
                 }
             }
             catch (Exception)
