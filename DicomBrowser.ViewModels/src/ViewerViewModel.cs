@@ -192,7 +192,7 @@ namespace DicomBrowser.ViewModels
                             if (value != _loading) return;
                             // Image is set before DicomImage; its setter resets orientation and
                             // schedules processing with the current LUT.
-                            Image = (BitmapSource)image;
+                            Image = image;
 
                             DicomImage = dicomImage;
 
@@ -468,8 +468,7 @@ namespace DicomBrowser.ViewModels
                         new FormatConvertedBitmap(bitmap, PixelFormats.Gray16, null, 1.0);
                 }
 
-                var lut = parameters.lut;
-                var resampled = ImageProcessor.ApplyLUT(Application.Current.Dispatcher, bitmap, lut);
+                var resampled = ImageProcessor.ApplyLUT(Application.Current.Dispatcher, bitmap, parameters.lut);
                 resampled.Freeze();
                 lock (_processedImageLock)
                 {
