@@ -197,11 +197,11 @@ namespace DicomBrowser.ViewModels
                             DicomImage = dicomImage;
 
                             var lutParameters = Utils.GetLutParameters(dicomImage);
-                            var window = lutParameters.Item1;
-                            var level = lutParameters.Item2;
+                            var window = lutParameters.window;
+                            var level = lutParameters.level;
                             // Through the setter, so the LUT takes the file's invert even when
                             // level and window stay the same.
-                            Invert = lutParameters.Item3;
+                            Invert = lutParameters.invert;
                             // The tuple order here is (level, window), the reverse of what
                             // GetLutParameters and GenerateLut use.
                             LevelWindow = (level, window);
