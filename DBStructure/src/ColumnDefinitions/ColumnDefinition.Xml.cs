@@ -7,7 +7,7 @@ public partial class ColumnDefinition
    {
    public override string GetTypeName ()
       {
-      return ColumnKey5;
+      return ColumnKey;
       }
 
    /// <summary>

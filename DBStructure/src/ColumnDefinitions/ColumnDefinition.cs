@@ -11,16 +11,16 @@ public partial class ColumnDefinition : ModelObject
    public Dictionary<string, string> ExtendedProperties;
    public int MaxSize;
    /// <summary>
-   /// Suffixed so it does not hide ModelObject.IndexKey, which holds the same text.
+   /// Hides ModelObject.IndexKey, which holds the same text, as TypeKey and ColumnKey do below.
    /// </summary>
-   public const string IndexKey3 = "Index";
+   public new const string IndexKey = "Index";
    public const string IsNullableKey = "IsNullable";
    public const string LengthKey = "Length";
    public const string PrecisionKey = "Precision";
    public const string ScaleKey = "Scale";
-   public const string TypeKey2 = "Type";
+   public new const string TypeKey = "Type";
    public const string IdentityKey = "Identity";
-   public const string ColumnKey5 = "Column";
+   public new const string ColumnKey = "Column";
    public const string CommentKey = "Comment";
    public DefaultConstraint DefaultValue;
    private bool isIdentity;

@@ -5,9 +5,9 @@ namespace DefaultConstraintModel;
 public partial class DefaultConstraint : ModelObject
    {
    /// <summary>
-   /// Suffixed so it does not hide ModelObject.ColumnKey, same text.
+   /// Hides ModelObject.ColumnKey, same text.
    /// </summary>
-   public const string ColumnKey4 = "Column";
+   public new const string ColumnKey = "Column";
    public const string ValueKey = "Value";
    public const string DefaultConstraintKey = "DefaultConstraint";
    public string DefaultExpression;

@@ -15,7 +15,7 @@ public partial class ForeignKeyInfo
    public override XmlNode ToXmlNode (XmlDocument document)
       {
       XmlElement node = NewNode(document,ForeignKeyName);
-      SetOptional(node,ColumnKey2,ColumnName);
+      SetOptional(node,ColumnKey,ColumnName);
       SetOptional(node,TableKey,TableName);
       SetOptional(node,TableColumnKey,ReferencedColumn);
       return node;

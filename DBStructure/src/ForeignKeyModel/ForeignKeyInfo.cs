@@ -16,9 +16,9 @@ public partial class ForeignKeyInfo : ModelObject
    public const string CascadeDeleteRule = "CascadeDelete";
    public const string CascadeUpdateRule = "CascadeUpdate";
    /// <summary>
-   /// Suffixed so it does not hide ModelObject.ColumnKey, same text.
+   /// Hides ModelObject.ColumnKey, same text.
    /// </summary>
-   public const string ColumnKey2 = "Column";
+   public new const string ColumnKey = "Column";
    public const string TableKey = "Table";
    public const string TableColumnKey = "TableColumn";
    public const string ForeignKeyKind = "ForeignKey";

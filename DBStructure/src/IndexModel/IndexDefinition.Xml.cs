@@ -7,7 +7,7 @@ public partial class IndexDefinition
    {
    public override string GetTypeName ()
       {
-      return IndexKey2;
+      return IndexKey;
       }
 
    /// <summary>

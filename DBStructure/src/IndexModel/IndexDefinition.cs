@@ -17,9 +17,9 @@ public partial class IndexDefinition : ModelObject
    public const string UniqueKey = "Unique";
    public const string ConcurrentlyKey = "Concurrently";
    /// <summary>
-   /// Suffixed so it does not hide ModelObject.IndexKey, same text.
+   /// Hides ModelObject.IndexKey, same text.
    /// </summary>
-   public const string IndexKey2 = "Index";
+   public new const string IndexKey = "Index";
    public int PageCount;
    public int RowCount;
    public int Priority;

@@ -17,7 +17,7 @@ public partial class SortingInfo
    public override XmlNode ToXmlNode (XmlDocument document)
       {
       XmlElement node = NewNode(document,Name);
-      SetOptional(node,ColumnKey3,SortColumnName);
+      SetOptional(node,ColumnKey,SortColumnName);
       node.SetAttribute(OrderKey,Descending ? DescendingKey : AscendingKey);
       return node;
       }

@@ -12,6 +12,6 @@ public partial class SortingInfo : ModelObject
    public const string DescendingKey = "DESC";
    public const string SortingKey = "Sorting";
    public const string OrderKey = "Order";
-   public const string ColumnKey3 = "Column";
+   public new const string ColumnKey = "Column";
    public const string IncludingColumnKey = "IncludingColumn";
    }
