@@ -20,7 +20,7 @@ using ViewModel;
 namespace DBStructure.Example;
 
 /// <summary>
-/// Example for J24: builds a server definition with one database and writes it to stdout as XML.
+/// Builds a server definition with one database and writes it to stdout as XML.
 /// </summary>
 internal static class Program
    {
