@@ -75,9 +75,7 @@ namespace CalreVel.WELDANIX.Merge
 
                             // Only the map key is lowercased; ItemKey keeps its original case so
                             // it is written back unchanged.
-                            t = key;
-                            t = t.ToLower();
-                            key = t;
+                            key = key.ToLower();
 
                             if (iniSection.SectionMap == null)
                             {
