@@ -115,7 +115,7 @@ namespace Rad.DotNetCtrls
         [ComVisible(true)]
         public void SetEcgFileTypeChanged(long fileType)
         {
-            wpfUserCtrl.SetEEcgFileTypeChanged(fileType);
+            wpfUserCtrl.SetEcgFileTypeChanged(fileType);
         }
 
         [ComVisible(true)]

@@ -339,7 +339,7 @@ namespace Rad.DotNetCtrls.View
             }
         }
 
-        public void SetEEcgFileTypeChanged(long fileType)
+        public void SetEcgFileTypeChanged(long fileType)
         {
             try
             {
@@ -347,7 +347,7 @@ namespace Rad.DotNetCtrls.View
                 {
                     this._Dispatcher.BeginInvoke(new Action(() =>
                     {
-                        this.SetEEcgFileTypeChanged(fileType);
+                        this.SetEcgFileTypeChanged(fileType);
                     }));
                 }
                 else
@@ -703,8 +703,8 @@ namespace Rad.DotNetCtrls.View
         /// <summary>
         /// Handles the StackCommandEvent event of the RadiologyStackHeader control.
         /// </summary>
-        /// <param name="obj">The obj.</param>
-        private void RadiologyStackHeader_StackCommandEvent(StackToolbarCommand obj)
+        /// <param name="command">The command.</param>
+        private void RadiologyStackHeader_StackCommandEvent(StackToolbarCommand command)
         {
             // A command that actually fired clears the press flag. Without this, a later
             // PreviewMouseMove during the same press could still open the drag tool menu.
@@ -715,13 +715,13 @@ namespace Rad.DotNetCtrls.View
             // Grid commands take the SetToolTip route, which calls SetMode itself. All other
             // commands go straight to SetMode. Do not call SetMode here for grid commands too, or
             // the host would receive them twice.
-            if (obj.Equals(StackToolbarCommand.ECGGridOn) || obj.Equals(StackToolbarCommand.ECGGridOff))
+            if (command.Equals(StackToolbarCommand.ECGGridOn) || command.Equals(StackToolbarCommand.ECGGridOff))
             {
-                this.SetToolTip(obj.ToString());
+                this.SetToolTip(command.ToString());
             }
             else
             {
-                this.SetMode(obj);
+                this.SetMode(command);
             }
         }
 
@@ -971,18 +971,18 @@ namespace Rad.DotNetCtrls.View
             {
                 IsMenuSelect = false;
 
-                long dwHeight = 0;
+                long lowerBarHeight = 0;
 
                 // The second height sent to the host is the visible lower bar's height, whichever
                 // bar was resized. For example, after resizing the main bar to Large while the
                 // stack bar is Small, the host receives 45 and 25.
                 if (StackToolBar.Visibility == Visibility.Visible)
                 {
-                    dwHeight = (long)StackToolBar.Height;
+                    lowerBarHeight = (long)StackToolBar.Height;
                 }
                 else
                 {
-                    dwHeight = (long)ECGToolBar.Height;
+                    lowerBarHeight = (long)ECGToolBar.Height;
                 }
 
                 string toolbarType = null;
@@ -1004,7 +1004,7 @@ namespace Rad.DotNetCtrls.View
 
                 if (axRadStackToolbar != null)
                 {
-                    axRadStackToolbar.UpdateToolbarSize((long)MainToolBar.Height, dwHeight, toolbarType, sizeName);
+                    axRadStackToolbar.UpdateToolbarSize((long)MainToolBar.Height, lowerBarHeight, toolbarType, sizeName);
                 }
 
             }
@@ -1085,12 +1085,12 @@ namespace Rad.DotNetCtrls.View
         {
             if (IsBiggerThanTextBox())
             {
-                Pops.IsOpen = true;
+                CaptionPopup.IsOpen = true;
             }
         }
         private void txtCaption_MouseLeave(object sender, System.Windows.Input.MouseEventArgs e)
         {
-            Pops.IsOpen = false;
+            CaptionPopup.IsOpen = false;
         }
 
         public bool IsBiggerThanTextBox()
@@ -1109,8 +1109,8 @@ namespace Rad.DotNetCtrls.View
             {
                 return true;
             }
-            var ss = txtCaption.ActualWidth - ft.Width;
-            if (ss == 0 || ss < 10)
+            var slack = txtCaption.ActualWidth - ft.Width;
+            if (slack == 0 || slack < 10)
             {
                 return true;
             }
@@ -1130,9 +1130,9 @@ namespace Rad.DotNetCtrls.View
                 // GetImagePath returns null for an unknown key, and the Uri constructor then
                 // throws. The catch swallows the exception and StackBarImage keeps its previous
                 // image. The tooltip has already been set on the line above by this point.
-                BitmapImage bitmapIamge = new BitmapImage(new Uri(this.GetImagePath(value), UriKind.Absolute));
+                BitmapImage bitmapImage = new BitmapImage(new Uri(this.GetImagePath(value), UriKind.Absolute));
                 this.StackBarImage = new Image();
-                this.StackBarImage.Source = bitmapIamge;
+                this.StackBarImage.Source = bitmapImage;
             }
             catch (Exception exception)
             {
@@ -1313,7 +1313,7 @@ namespace Rad.DotNetCtrls.View
 
                 Point pt = GetMousePosition();
 
-                bool isPointX = true;
+                bool isInside = true;
 
                 // The pointer counts as leaving the button once it is within 2 pixels of any edge,
                 // or beyond it. Example: a button at screen position (100, 50) that is 24 pixels
@@ -1323,10 +1323,10 @@ namespace Rad.DotNetCtrls.View
                 if ((CntrlPoint.X - 2) <= pt.X || (CntrlPoint.Y - 2) <= pt.Y ||
                     (CntrlLocation.X - 2) >= pt.X || (CntrlLocation.Y - 2) >= pt.Y)
                 {
-                    isPointX = false;
+                    isInside = false;
                 }
 
-                if (!isPointX)
+                if (!isInside)
                 {
                     // Clearing the press flag means the tool menu opens once per press, not on
                     // every later move.
@@ -1349,15 +1349,15 @@ namespace Rad.DotNetCtrls.View
 
                 Point pt = GetMousePosition();
 
-                bool isPointX = true;
+                bool isInside = true;
 
                 if ((CntrlPoint.X - 2) <= pt.X || (CntrlPoint.Y - 2) <= pt.Y ||
                     (CntrlLocation.X - 2) >= pt.X || (CntrlLocation.Y - 2) >= pt.Y)
                 {
-                    isPointX = false;
+                    isInside = false;
                 }
 
-                if (!isPointX)
+                if (!isInside)
                 {
                     return true;
                 }
@@ -1384,7 +1384,7 @@ namespace Rad.DotNetCtrls.View
             this.axRadStackToolbar.DisplayToolMenu(buttonID);
         }
 
-        private bool UpdateToolbarSize(object sender)
+        private bool OpenSizeMenu(object sender)
         {
             try
             {
@@ -1400,9 +1400,9 @@ namespace Rad.DotNetCtrls.View
                     // closed so that it does not cover the menu.
                     if (p.Name == "MainToolBar")
                     {
-                        if (Pops.IsOpen == true)
+                        if (CaptionPopup.IsOpen == true)
                         {
-                            Pops.IsOpen = false;
+                            CaptionPopup.IsOpen = false;
                         }
                         cm = this.FindResource("RightClickContextMenuToolBar") as ContextMenu;
                     }
@@ -1464,7 +1464,7 @@ namespace Rad.DotNetCtrls.View
 
         private void StackToolBar_MouseRightButtonUp(object sender, MouseButtonEventArgs e)
         {
-            UpdateToolbarSize(sender);
+            OpenSizeMenu(sender);
             // The flag set here tells MainToolBar_MouseMove to skip the next right-button drag. A
             // move that arrives while the menu opens would otherwise start a host drag.
             isRightButtonReleased = true;
@@ -1472,7 +1472,7 @@ namespace Rad.DotNetCtrls.View
 
         private void ECGToolBar_MouseRightButtonUp(object sender, MouseButtonEventArgs e)
         {
-            UpdateToolbarSize(sender);
+            OpenSizeMenu(sender);
             isRightButtonReleased = true;
         }
 
@@ -1585,9 +1585,9 @@ namespace Rad.DotNetCtrls.View
                     return;
                 }
 
-                if (Pops.IsOpen == true)
+                if (CaptionPopup.IsOpen == true)
                 {
-                    Pops.IsOpen = false;
+                    CaptionPopup.IsOpen = false;
                 }
 
                 axRadStackToolbar.DragandDrop(1);

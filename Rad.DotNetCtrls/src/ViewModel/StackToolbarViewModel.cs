@@ -200,9 +200,9 @@ namespace Rad.DotNetCtrls.ViewModel {
       // Menu items send their displayed header, not a command, so subscribers match on the label
       // text.
       if (sender is MenuItem) {
-        string menuType = (sender as MenuItem).Header.ToString();
+        string menuHeader = (sender as MenuItem).Header.ToString();
         if (MenuCommandEvent != null) {
-          MenuCommandEvent(menuType);
+          MenuCommandEvent(menuHeader);
         }
         return;
       }
