@@ -321,10 +321,8 @@ namespace Rad.DotNetCtrls
                 return aSize;
             }
 
-            double currVal = dpi / 96.0;
-            aSize = (int)(aSize * currVal);
-
-            return aSize;
+            double scale = dpi / 96.0;
+            return (int)(aSize * scale);
         }
 
 

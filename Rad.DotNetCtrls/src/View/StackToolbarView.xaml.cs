@@ -1294,14 +1294,13 @@ namespace Rad.DotNetCtrls.View
             // WPF device-independent conversion is applied.
             System.Drawing.Point p = System.Windows.Forms.Control.MousePosition;
 
-            return new Point((double)p.X, (double)p.Y);
+            return new Point(p.X, p.Y);
         }
 
         private Point GetControlLocation(System.Windows.Controls.ContentControl element)
         {
             System.Windows.Point CntrlPoint = element.PointToScreen(new Point(0, 0));
-            Point ret_point = new Point(CntrlPoint.X, CntrlPoint.Y);
-            return ret_point;
+            return new Point(CntrlPoint.X, CntrlPoint.Y);
         }
 
         private bool IsButtonCrossedEndRegion(System.Windows.Controls.Button button)
