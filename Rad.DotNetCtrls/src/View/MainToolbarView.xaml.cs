@@ -152,7 +152,7 @@ namespace Rad.DotNetCtrls.View
                     /// <summary>
                     /// Manager,Preview,Scout and Scrapbook should be kept highlighted on Toggle.
                     /// </summary>
-                    PressButon(buttonCommand, enable);
+                    PressButton(buttonCommand, enable);
                 }
             }
             catch(Exception ex)
@@ -381,7 +381,7 @@ namespace Rad.DotNetCtrls.View
                 MessageBox.Show(ex.Message);
             }
         }
-        private void PressButon(MainToolbarCommand buttonCommand,bool enable)
+        private void PressButton(MainToolbarCommand buttonCommand,bool enable)
         {
             try
             {
@@ -526,19 +526,19 @@ namespace Rad.DotNetCtrls.View
                     MonitorLayoutButton.Visibility = Visibility.Collapsed;
                     HangingProtocolButton.Visibility = Visibility.Collapsed;
                     HangingProtocolArrow.Visibility = Visibility.Collapsed;
-                    Sepeartor.Visibility = Visibility.Collapsed;
+                    Separator.Visibility = Visibility.Collapsed;
                     LengthMeasurementButton.Visibility = Visibility.Collapsed;
                     MeasurementAnnotationButton.Visibility = Visibility.Collapsed;
                     MeasurementAnnotationArrow.Visibility = Visibility.Collapsed;
                     AreaMeasurementAnnotationButton.Visibility = Visibility.Collapsed;
                     AreaMeasurementAnnotationArrow.Visibility = Visibility.Collapsed;
                     EditAnnotationButton.Visibility = Visibility.Collapsed;
-                    AnnotateSepeartor1.Visibility = Visibility.Collapsed;
+                    AnnotateSeparator1.Visibility = Visibility.Collapsed;
                     DrawAnnotationButton.Visibility = Visibility.Collapsed;
                     DrawingAnnotationArrow.Visibility = Visibility.Collapsed;
                     AnnotationButton.Visibility = Visibility.Collapsed;
                     AnnotationArrow.Visibility = Visibility.Collapsed;
-                    AnnotateSepeartor2.Visibility = Visibility.Collapsed;
+                    AnnotateSeparator2.Visibility = Visibility.Collapsed;
                     AutoWindowLevelButton.Visibility = Visibility.Collapsed;
                     WindowLevelButton.Visibility = Visibility.Collapsed;
                     ScaleButton.Visibility = Visibility.Collapsed;
@@ -546,7 +546,7 @@ namespace Rad.DotNetCtrls.View
                     InvertButton.Visibility = Visibility.Collapsed;
                     RotateButton.Visibility = Visibility.Collapsed;
                     FlipButton.Visibility = Visibility.Collapsed;
-                    AnnotateSepeartor3.Visibility = Visibility.Collapsed;
+                    AnnotateSeparator3.Visibility = Visibility.Collapsed;
                     PreviewButton.Visibility = Visibility.Collapsed;
                     ScrapbookButton.Visibility = Visibility.Collapsed;
                     ScrapbookArrow.Visibility = Visibility.Collapsed;
@@ -557,9 +557,9 @@ namespace Rad.DotNetCtrls.View
                     CloseOpenExamButton.Visibility = Visibility.Collapsed;
                     TCEButton.Visibility = Visibility.Collapsed;
                     MIRCBrowserButton.Visibility = Visibility.Collapsed;
-                    AnnotateSepeartor4.Visibility = Visibility.Collapsed;
-                    AnnotateSepeartor5.Visibility = Visibility.Collapsed;
-                    AnnotateSepeartor6.Visibility = Visibility.Collapsed;
+                    AnnotateSeparator4.Visibility = Visibility.Collapsed;
+                    AnnotateSeparator5.Visibility = Visibility.Collapsed;
+                    AnnotateSeparator6.Visibility = Visibility.Collapsed;
                 }
                 else if (ViewMode.CompareTo("VIEWMODE_EXTERNAL") == 0)
                 {
@@ -570,8 +570,8 @@ namespace Rad.DotNetCtrls.View
                     HangingProtocolArrow.Visibility = Visibility.Collapsed;
                     AnnotationButton.Visibility = Visibility.Collapsed;
                     AnnotationArrow.Visibility = Visibility.Collapsed;
-                    AnnotateSepeartor2.Visibility = Visibility.Collapsed;
-                    AnnotateSepeartor3.Visibility = Visibility.Collapsed;
+                    AnnotateSeparator2.Visibility = Visibility.Collapsed;
+                    AnnotateSeparator3.Visibility = Visibility.Collapsed;
                     PreviewButton.Visibility = Visibility.Collapsed;
                     ScrapbookButton.Visibility = Visibility.Collapsed;
                     ScrapbookArrow.Visibility = Visibility.Collapsed;
@@ -582,8 +582,8 @@ namespace Rad.DotNetCtrls.View
                     CloseOpenExamButton.Visibility = Visibility.Collapsed;
                     TCEButton.Visibility = Visibility.Collapsed;
                     MIRCBrowserButton.Visibility = Visibility.Collapsed;
-                    AnnotateSepeartor5.Visibility = Visibility.Collapsed;
-                    AnnotateSepeartor6.Visibility = Visibility.Collapsed;
+                    AnnotateSeparator5.Visibility = Visibility.Collapsed;
+                    AnnotateSeparator6.Visibility = Visibility.Collapsed;
                 }
             }
             catch(Exception ex)
@@ -597,15 +597,15 @@ namespace Rad.DotNetCtrls.View
             
         }
 
-        private void Radiology_MenuCommandEvent(string arg1, string arg2, MainToolbarCommand agr3)
+        private void Radiology_MenuCommandEvent(string headerName, string menuName, MainToolbarCommand documentCommand)
         {
-            UpdateAnnotationImage(arg1, arg2, agr3);
+            UpdateAnnotationImage(headerName, menuName, documentCommand);
         }
-        private void Radiology_DocumentCommandEvent(MainToolbarCommand obj)
+        private void Radiology_DocumentCommandEvent(MainToolbarCommand documentCommand)
         {
             try
             {
-                string buttonCommand = obj.ToString();
+                string buttonCommand = documentCommand.ToString();
                 /// <summary>
                 /// To avoid Context menu trigger while Drag and Drop is going on,
                 /// the DocumentCommandEvent handled for Drag and Drop will return.
@@ -628,9 +628,9 @@ namespace Rad.DotNetCtrls.View
                     || buttonCommand.CompareTo(MainToolbarCommand.Annotation.ToString()) == 0
                     || buttonCommand.CompareTo(MainToolbarCommand.Scrapbook.ToString()) == 0)
                 {
-                    obj = GetAnnotationCommand(obj);
+                    documentCommand = GetAnnotationCommand(documentCommand);
                 }
-                SetMode(obj);
+                SetMode(documentCommand);
                 // Marks that this toolbar just issued a command, so the host's following None does
                 // not clear the highlight.
                 isRadiologyCommandEventTriggered = true;
@@ -1619,22 +1619,22 @@ namespace Rad.DotNetCtrls.View
                 {
                     return false;
                 }
-                System.Windows.Controls.MenuItem menyeItem = SelectHP;
+                System.Windows.Controls.MenuItem menuItem = SelectHP;
                 if (radButtonId == MainToolbarCommand.SelectHP)
                 {
-                    menyeItem = SelectHP;
+                    menuItem = SelectHP;
                 }else if (radButtonId == MainToolbarCommand.SelectTemplate)
                 {
-                    menyeItem = SelectTemplate;
+                    menuItem = SelectTemplate;
                 }     
                 ContextMenuName = "HangingProtocolTool";
-                menyeItem.IsEnabled = isEnable;
+                menuItem.IsEnabled = isEnable;
                 // SelectTemplate always follows the state of the item just changed.
-                SelectTemplate.IsEnabled = menyeItem.IsEnabled;
+                SelectTemplate.IsEnabled = menuItem.IsEnabled;
                 // The arrow stays enabled, so the menu can still open while the button is
                 // disabled.
                 HangingProtocolArrow.IsEnabled = true;
-                SetBitmap((string)menyeItem.Header);
+                SetBitmap((string)menuItem.Header);
                 HangingProtocolImage.Source = AnnotationImage.Source;
                 HangingProtocolButton.IsEnabled = isEnable;
                 ContextMenuName = string.Empty;
@@ -1659,14 +1659,14 @@ namespace Rad.DotNetCtrls.View
                     SessionAnnotations.IsChecked = false;
                     return false;
                 }
-                System.Windows.Controls.MenuItem menyeItem = SessionAnnotations;
+                System.Windows.Controls.MenuItem menuItem = SessionAnnotations;
                 // Exactly one display item ends up checked: the one matching the id.
                 switch (radButtonId)
                 {
                     case MainToolbarCommand.Annotation:
                     case MainToolbarCommand.SessionAnnotation:
                         {
-                            menyeItem = SessionAnnotations;
+                            menuItem = SessionAnnotations;
                             StoredAnnotations.IsChecked = false;
                             AllAnnotations.IsChecked = false;
                             SessionAnnotations.IsChecked = true;
@@ -1674,7 +1674,7 @@ namespace Rad.DotNetCtrls.View
                         }
                     case MainToolbarCommand.StoredAnnotation:
                         {
-                            menyeItem = StoredAnnotations;
+                            menuItem = StoredAnnotations;
                             SessionAnnotations.IsChecked = false;
                             AllAnnotations.IsChecked = false;
                             StoredAnnotations.IsChecked = true;
@@ -1682,7 +1682,7 @@ namespace Rad.DotNetCtrls.View
                         }
                     case MainToolbarCommand.AllAnnotation:
                         {
-                            menyeItem = AllAnnotations;
+                            menuItem = AllAnnotations;
                             StoredAnnotations.IsChecked = false;
                             SessionAnnotations.IsChecked = false;
                             AllAnnotations.IsChecked = true;
@@ -1690,8 +1690,8 @@ namespace Rad.DotNetCtrls.View
                         }
                 }
                 ContextMenuName = "AnnotationTool";
-                menyeItem.IsEnabled = isEnable;
-                SetBitmap((string)menyeItem.Header);
+                menuItem.IsEnabled = isEnable;
+                SetBitmap((string)menuItem.Header);
                 SessionAnnotationImage.Source = AnnotationImage.Source;
                 AnnotationButton.IsEnabled = isEnable;
                 AnnotationArrow.IsEnabled = isEnable;
@@ -1720,10 +1720,10 @@ namespace Rad.DotNetCtrls.View
             try
             {
                 // Only the teaching files item changes state, whichever id was passed.
-                System.Windows.Controls.MenuItem menyeItem = TeachingFiles;
+                System.Windows.Controls.MenuItem menuItem = TeachingFiles;
                 ContextMenuName = "ScrapbookTool";
-                menyeItem.IsEnabled = isEnable;
-                TeachingFiles.IsEnabled = menyeItem.IsEnabled;
+                menuItem.IsEnabled = isEnable;
+                TeachingFiles.IsEnabled = menuItem.IsEnabled;
                 ContextMenuName = string.Empty;
                 return true;
             }
@@ -1764,10 +1764,10 @@ namespace Rad.DotNetCtrls.View
         /// Inverse of ToEnum: turns a value into its EnumMember text. Like ToEnum, it throws if the
         /// member has no EnumMember attribute.
         /// </summary>
-        private static string ToEnumString<T>(T type)
+        private static string ToEnumString<T>(T value)
         {
             Type enumType = typeof(T);
-            string name = Enum.GetName(enumType, type);
+            string name = Enum.GetName(enumType, value);
             return ((EnumMemberAttribute[])enumType.GetField(name)
                                                    .GetCustomAttributes(typeof(EnumMemberAttribute), true))
                                                    .Single().Value;
