@@ -1053,11 +1053,10 @@ namespace Rad.DotNetCtrls.View
             try
             {
                 var iconPath = "pack://application:,,,/Rad.DotNetCtrls;component/Resources/ActivePatientIcon.png";
-                System.Windows.Controls.Image image = new System.Windows.Controls.Image
+                return new System.Windows.Controls.Image
                 {
                     Source = new BitmapImage(new Uri(iconPath, UriKind.RelativeOrAbsolute))
                 };
-                return image;
             }
             catch(Exception ex)
             {
@@ -1174,8 +1173,7 @@ namespace Rad.DotNetCtrls.View
             {
                 // The tooltip is set first, so it still changes when no image path exists.
                 SetToolTip(value);
-                var uriSource = new Uri(GetImagePath(value), UriKind.Absolute);
-                BitmapImage theBitmap = new BitmapImage(uriSource);
+                BitmapImage theBitmap = new BitmapImage(new Uri(GetImagePath(value), UriKind.Absolute));
                 AnnotationImage = new System.Windows.Controls.Image();
                 AnnotationImage.Source = theBitmap;
             }
@@ -1780,7 +1778,6 @@ namespace Rad.DotNetCtrls.View
         private void RemoveFocus(long buttonId)
         {
             MainToolbarCommand radButtonId = ToEnum<MainToolbarCommand>(buttonId.ToString());
-            Button theNewlyActiveButton = null;
             switch(radButtonId)
             {
                 case MainToolbarCommand.Annotation:
@@ -1788,8 +1785,7 @@ namespace Rad.DotNetCtrls.View
                 case MainToolbarCommand.StoredAnnotation:
                 case MainToolbarCommand.AllAnnotation:
                     {
-                        theNewlyActiveButton = AnnotationButton;
-                        ((MainToolbarViewModel)this.DataContext).ResetButtonHighlight(theNewlyActiveButton);
+                        ((MainToolbarViewModel)this.DataContext).ResetButtonHighlight(AnnotationButton);
                         LastSessionAnnotationButton = null;
                         break;
                     }
