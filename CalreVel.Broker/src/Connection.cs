@@ -171,13 +171,11 @@ namespace CalreVel.Broker
             // The reply is kept as a raw string, and no error is read here; callers check
             // GetErrorMessage.
             string rawData = this.Broker.CallRpc();
-            var response = new Response()
+            return new Response()
                                {
                                    RPCName = request.MethodName,
                                    RawData = rawData
                                };
-
-            return response;
         }
 
         public int Connect(string server, int port, string securityToken)
