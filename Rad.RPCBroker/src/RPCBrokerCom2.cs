@@ -260,8 +260,8 @@ namespace Rad.RPCBroker
 					Division = string.Empty
 				};
 
-				CusVRadViewerService.CredentialsEvent -= new Action<string>(onCredentialsEvent);
-				CusVRadViewerService.CredentialsEvent += new Action<string>(onCredentialsEvent);
+				CusVRadViewerService.CredentialsEvent -= onCredentialsEvent;
+				CusVRadViewerService.CredentialsEvent += onCredentialsEvent;
 				CusVRadViewerService.Connect();
 
 				if (!(string.IsNullOrEmpty(this.LoginContext.AccessCode) ||
