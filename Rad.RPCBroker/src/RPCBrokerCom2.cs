@@ -318,9 +318,9 @@ namespace Rad.RPCBroker
 		}
 		private void KillRunningProcess(Process process)
 		{
-			var currentProcessinfo = GetProcessInfoByPID(Process.GetCurrentProcess().Id);
-			var vistarunningProcessinfo = GetProcessInfoByPID(process.Id);
-			if (string.Compare(currentProcessinfo, vistarunningProcessinfo) == 0)
+			var currentProcessInfo = GetProcessInfoByPID(Process.GetCurrentProcess().Id);
+			var runningProcessInfo = GetProcessInfoByPID(process.Id);
+			if (string.Compare(currentProcessInfo, runningProcessInfo) == 0)
 			{
 				process.Kill();
 			}
@@ -363,10 +363,10 @@ namespace Rad.RPCBroker
 					if (!File.Exists(VRadViewerService.ViewerPath))
 						VRadViewerService.ViewerPath = string.Format("{0}CalreVel.Broker.Login\\CalreVel.Broker.Login.exe", AppDomain.CurrentDomain.BaseDirectory);
 
-					Process[] vistarunningprocess = Process.GetProcessesByName("CalreVel.Broker.Login");
-					if (vistarunningprocess != null)
+					Process[] runningProcesses = Process.GetProcessesByName("CalreVel.Broker.Login");
+					if (runningProcesses != null)
 					{
-						vistarunningprocess.ToList().ForEach((item) =>
+						runningProcesses.ToList().ForEach((item) =>
 						{
 							KillRunningProcess(item);
 						});
@@ -603,11 +603,11 @@ namespace Rad.RPCBroker
                 if (rpcContext.Params == null)
                     rpcContext.Params = new List<RPCBrokerParamContext>().ToArray();
 
-                var prbcContextParams = new List<CalreVel.Broker.Common.Context.CalreVelBrokerReqParamContext>();
+                var brokerParams = new List<CalreVel.Broker.Common.Context.CalreVelBrokerReqParamContext>();
 
                 if (rpcContext.Params.ToList().Exists(item => item.Type == 0))
                 {
-                    prbcContextParams.Add(new CalreVel.Broker.Common.Context.CalreVelBrokerReqParamContext
+                    brokerParams.Add(new CalreVel.Broker.Common.Context.CalreVelBrokerReqParamContext
                     {
                         Type = 0,
                         Values = rpcContext.Params.
@@ -619,7 +619,7 @@ namespace Rad.RPCBroker
 
                 if (rpcContext.Params.ToList().Exists(item => item.Type == 1))
                 {
-                    prbcContextParams.Add(new CalreVel.Broker.Common.Context.CalreVelBrokerReqParamContext
+                    brokerParams.Add(new CalreVel.Broker.Common.Context.CalreVelBrokerReqParamContext
                     {
                         Type = 1,
                         Values = rpcContext.Params.
@@ -629,7 +629,7 @@ namespace Rad.RPCBroker
                     });
                 }
 
-                return prbcContextParams.ToArray();
+                return brokerParams.ToArray();
             }
             catch (Exception ex)
             {
