@@ -36,8 +36,8 @@ namespace Rad.RPCBroker.Common.Client
             lock (_SyncLock)
             {
                 //set maximum trials to start a process and connect 
-                int maxProcessMaxTrials = 3;
-                int numberOfProcessRuns = 0;
+                int maxConnectAttempts = 3;
+                int connectAttempts = 0;
                 bool wasClientConnected = false;
                 bool wasProcessRun = false;
                 do
@@ -100,8 +100,8 @@ namespace Rad.RPCBroker.Common.Client
                         }
                     }
                     // Counts connect attempts, not process runs.
-                    numberOfProcessRuns++;
-                } while (!wasClientConnected && numberOfProcessRuns < maxProcessMaxTrials);
+                    connectAttempts++;
+                } while (!wasClientConnected && connectAttempts < maxConnectAttempts);
             }
         }
 
