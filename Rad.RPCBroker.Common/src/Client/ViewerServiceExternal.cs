@@ -156,9 +156,8 @@ namespace Rad.RPCBroker.Common.Client
                 }
                 ExeConfigurationFileMap fileMap = new ExeConfigurationFileMap();
                 fileMap.ExeConfigFilename = filePath;
-                var configurationSection = ConfigurationManager.OpenMappedExeConfiguration(
+                return ConfigurationManager.OpenMappedExeConfiguration(
                     fileMap, ConfigurationUserLevel.None).GetSection("loginConfig") as LoginConfigurationSection;
-                return configurationSection;
             }
             catch (Exception ex)
             {
