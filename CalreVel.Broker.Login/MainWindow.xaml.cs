@@ -409,7 +409,7 @@ namespace CalreVel.Broker.Login
         public void Login(CalreVelBrokerConnectionParam connectionParam, ref CalreVelLoginContext loginContext)
         {
             loginContext = null;
-            CalreVelLoginContext _loginContext = null;
+            CalreVelLoginContext result = null;
             Application.Current.Dispatcher.Invoke(() =>
             {
                 // Broker client
@@ -477,7 +477,7 @@ namespace CalreVel.Broker.Login
                         _Logger.Info(string.Format("Bapi version is: {0}", _bapiVersion));
                         if (_client.Connect(server, port, securityToken, onSuccess) != null)
                         {
-                            _loginContext = new CalreVelLoginContext
+                            result = new CalreVelLoginContext
                             {
                                 Connected = _client.Default.Connected,
                                 Division = _client.Default.Division,
@@ -490,9 +490,9 @@ namespace CalreVel.Broker.Login
                                 UserSSN = _client.Default.UserSSN,
                             };
 
-                            if (_loginContext.Connected)
+                            if (result.Connected)
                             {
-                                _Logger.Info(string.Format("Login successfully to CalreVel\nServer: {0}\nPort: {1}", _loginContext.Server, _loginContext.Port));
+                                _Logger.Info(string.Format("Login successfully to CalreVel\nServer: {0}\nPort: {1}", result.Server, result.Port));
                                 if (enableBrokerKeepAliveTimer)
                                 {
                                     Util.BrokerConnectionSync.Instance.Start(brokerKeepAliveInterval);
@@ -522,7 +522,7 @@ namespace CalreVel.Broker.Login
                                 {
                                     _Logger.Error(string.Format("Login failed: {0}", errorText));
                                     MessageBox.Show(string.Format("Failed to connect the server {0}, {1}.\n\n{2}",
-                                    _loginContext.Server, _loginContext.Port, errorText),
+                                    result.Server, result.Port, errorText),
                                      "CalreVel Sign-on",
                                      MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.OK, MessageBoxOptions.DefaultDesktopOnly);
                                 }
@@ -560,7 +560,7 @@ namespace CalreVel.Broker.Login
                     Util.BrokerLoginMonitor.Instance.Stop();
                 }
             });
-            loginContext = _loginContext;
+            loginContext = result;
         }
 
         /// <summary>
@@ -570,7 +570,7 @@ namespace CalreVel.Broker.Login
         public void GetResponse(CalreVelBrokerReqContext rpcRequest,ref string rpcResponse)
         {
             rpcResponse = string.Empty;
-            string _rpcResponse = string.Empty;
+            string responseText = string.Empty;
             Application.Current.Dispatcher.Invoke(() =>
             {
                 Stopwatch stopwatch = Stopwatch.StartNew();
@@ -613,18 +613,18 @@ namespace CalreVel.Broker.Login
                     Response response = _client.Default.Execute(request);
                     if (response != null)
                     {
-                        _rpcResponse = string.IsNullOrEmpty(response.RawData) ? string.Empty : response.RawData;
+                        responseText = string.IsNullOrEmpty(response.RawData) ? string.Empty : response.RawData;
                     }
                     // The broker can report this failure inside a normal response, so it is
                     // detected by text rather than by exception.
-                    if(_rpcResponse.IndexOf("0^0~Invalid transaction") > -1)
+                    if(responseText.IndexOf("0^0~Invalid transaction") > -1)
                     {
                         _Logger.Error("Invalid rpc response: {0}", rpcRequest.MethodName);
                         if (_Logger.IsTraceEnabled)
                         {
                                 _Logger.Trace("MethodName: {0}", rpcRequest.MethodName);
                                 _Logger.Trace("Response:");
-                                _Logger.Trace(_rpcResponse);
+                                _Logger.Trace(responseText);
                           }
                     }
                 }
@@ -647,7 +647,7 @@ namespace CalreVel.Broker.Login
                     }
                 }
             });
-            rpcResponse = _rpcResponse;
+            rpcResponse = responseText;
         }
 
         /// <summary>
@@ -655,12 +655,12 @@ namespace CalreVel.Broker.Login
         /// </summary>
         public void GetCryptoText(string text, bool isEncrypt, ref string output)
         {
-            string _output = string.Empty;
+            string cryptoText = string.Empty;
             Application.Current.Dispatcher.Invoke(() =>
             {
                 try
                 {
-                    _output = isEncrypt ? _delphiUtilsHelper.Encrypt(text) : _delphiUtilsHelper.Decrypt(text);
+                    cryptoText = isEncrypt ? _delphiUtilsHelper.Encrypt(text) : _delphiUtilsHelper.Decrypt(text);
                 }
                 catch (System.Exception ex)
                 {
@@ -668,7 +668,7 @@ namespace CalreVel.Broker.Login
                     _Logger.Error("GetCryptoText => Trace" + ex.StackTrace);
                 }
             });
-            output = _output;
+            output = cryptoText;
         }
         #endregion
     }
