@@ -151,14 +151,14 @@ namespace CalreVel.Broker.Login.Util
                     return false;
                 }
 
-                var currentThreadId = User32.GetWindowThreadProcessId(errorWnd, out _);
-                var remoteThreadId = User32.GetWindowThreadProcessId(signOnWnd, out _);
+                var errorWndThreadId = User32.GetWindowThreadProcessId(errorWnd, out _);
+                var signOnWndThreadId = User32.GetWindowThreadProcessId(signOnWnd, out _);
 
                 // Joining the input queues of both windows' threads and of this (calling) thread
                 // lets the focus and activation calls below take effect on windows owned by
                 // another thread; the attachments are undone afterwards.
-                User32.AttachThreadInput(remoteThreadId, currentThreadId, true);
-                User32.AttachThreadInput(GetCurrentThreadId(), currentThreadId, true);
+                User32.AttachThreadInput(signOnWndThreadId, errorWndThreadId, true);
+                User32.AttachThreadInput(GetCurrentThreadId(), errorWndThreadId, true);
                 // bring the error window to the top-most
                 User32.SetWindowPos(errorWnd, new IntPtr(HWND_TOPMOST), 0, 0, 0, 0, User32.SetWindowPosFlags.SWP_NOSIZE | User32.SetWindowPosFlags.SWP_NOMOVE);
                 // bring the sign-on window back to lower window
@@ -166,8 +166,8 @@ namespace CalreVel.Broker.Login.Util
                 User32.SetForegroundWindow(errorWnd);
                 SetFocus(errorWnd);
                 SetActiveWindow(errorWnd);
-                User32.AttachThreadInput(GetCurrentThreadId(), currentThreadId, false);
-                User32.AttachThreadInput(remoteThreadId, currentThreadId, false);
+                User32.AttachThreadInput(GetCurrentThreadId(), errorWndThreadId, false);
+                User32.AttachThreadInput(signOnWndThreadId, errorWndThreadId, false);
 
                 /// focus to the OK button
                 IntPtr errorWndOK = User32.FindWindowEx(errorWnd, IntPtr.Zero, BUTTON_WND_CLASS, ERROR_WND_OK);
