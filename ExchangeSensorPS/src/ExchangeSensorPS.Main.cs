@@ -444,8 +444,7 @@ namespace ExchangeSensorPS
             // The characters are copied one by one into the SecureString that the credential
             // requires.
             SecureString sStrPassword = new SecureString();
-            string strTemp = strPassword;
-            foreach (char c in strTemp)
+            foreach (char c in strPassword)
             {
                 sStrPassword.AppendChar(c);
             }
@@ -909,8 +908,7 @@ namespace ExchangeSensorPS
 
                 foreach (KeyValuePair<int, int> pair in data)
                 {
-                    var res = new Result(pair.Key, pair.Value);
-                    ResultOutput.Results.Add(res);
+                    ResultOutput.Results.Add(new Result(pair.Key, pair.Value));
                 }
             }
         }
