@@ -27,13 +27,13 @@ namespace Lordalix
             config.Items.Add(new ConfigItem("Cache", "cache", "Path to cache directory", true, true));
             config.Items.Add(new ConfigItem("Debug", "debug", "Enable Debug Log and set Sensor ID to be used for Logfile Name", false, true));
 
-            string ex = null;
+            string error = null;
             // When argument parsing fails, the parser's message is printed as an error result and
             // the program exits before any connection is attempted.
-            if (!config.parseArguments(args, out ex))
+            if (!config.parseArguments(args, out error))
             {
                 // Cannot parse arguments
-                result = new Prtg("error " + ex, true);
+                result = new Prtg("error " + error, true);
                 Console.WriteLine(result);
                 return;                
             }
@@ -57,20 +57,20 @@ namespace Lordalix
                 // Start
                 logger.Debug($"Server: {server.Info()}");
                 // Get Version
-                Dictionary<string, string> data = server.getVersion();
+                Dictionary<string, string> version = server.getVersion();
 
                 // These version numbers are converted but not used afterwards. A missing key still
                 // throws, and that ends up in the generic error handler.
-                int cver_gen = Utils.Convert<int>(data["generation"], "gen");
-                int cver_major = Utils.Convert<int>(data["major"], "major");
-                int cver_minor = Utils.Convert<int>(data["minor"], "minor");
+                int cver_gen = Utils.Convert<int>(version["generation"], "gen");
+                int cver_major = Utils.Convert<int>(version["major"], "major");
+                int cver_minor = Utils.Convert<int>(version["minor"], "minor");
                 Dictionary<string, string> api = server.getAPIVersion();
                 int api_major = Utils.Convert<int>(api["major-version"], "api_major");
                 int api_minor = Utils.Convert<int>(api["minor-version"], "api_minor");
                 logger.Debug($"Ontapi: {api_major}.{api_minor}");
 
                 // Get Data
-                Dictionary<string, string> data1 = server.getAggrCounter(aggruuid);
+                Dictionary<string, string> aggr = server.getAggrCounter(aggruuid);
                 result = new Prtg("OK");
                 
                 
@@ -78,7 +78,7 @@ namespace Lordalix
                 int state;               
                 // These codes are what the aggrstate value lookup attached to the Aggregate State
                 // channel maps. Any state that is not listed is reported as 3.
-                switch(data1["state"])
+                switch(aggr["state"])
                 {
                     case "online":
                             state = 0; break;
@@ -92,34 +92,34 @@ namespace Lordalix
                 // Free space as a percentage of total, e.g. 250 / 1000 * 100 = 25. The division is
                 // done in double, so a size-total of zero gives infinity or NaN rather than an
                 // exception.
-                double value = Utils.Convert<double>(data1["size-available"], "size av") / Utils.Convert<double>(data1["size-total"], "size total") * 100;
+                double value = Utils.Convert<double>(aggr["size-available"], "size av") / Utils.Convert<double>(aggr["size-total"], "size total") * 100;
                 // With limit mode on, the channel warns below 10 % free and errors below 5 %.
                 result.Results.Add(new Result("Bytes Free %", value) { Unit = UnitType.Percent, LimitMode = true, LimitMinWarning = 10, LimitMinError = 5, DecimalMode = DecimalModeType.Auto });
 
-                result.Results.Add(new Result("Bytes Free", Utils.Convert<ulong>(data1["size-available"], "byte free")) { Unit = UnitType.BytesDisk, VolumeSize = SizeType.GigaBytes, Mode = ModeType.Absolute, DecimalMode = DecimalModeType.Auto });
+                result.Results.Add(new Result("Bytes Free", Utils.Convert<ulong>(aggr["size-available"], "byte free")) { Unit = UnitType.BytesDisk, VolumeSize = SizeType.GigaBytes, Mode = ModeType.Absolute, DecimalMode = DecimalModeType.Auto });
 
 
-                result.Results.Add(new Result("Files ", Utils.Convert<ulong>(data1["files-used"], "files used")) { Unit = UnitType.Count });
+                result.Results.Add(new Result("Files ", Utils.Convert<ulong>(aggr["files-used"], "files used")) { Unit = UnitType.Count });
 
-                result.Results.Add(new Result("Disks #", Utils.Convert<ulong>(data1["disk-count"], "disk-count")) { Unit = UnitType.Count, Mode = ModeType.Absolute});
-                long user_read_blocks = Utils.Convert<long>(data1["user_read_blocks"], "blocks read");
+                result.Results.Add(new Result("Disks #", Utils.Convert<ulong>(aggr["disk-count"], "disk-count")) { Unit = UnitType.Count, Mode = ModeType.Absolute});
+                long user_read_blocks = Utils.Convert<long>(aggr["user_read_blocks"], "blocks read");
                 // In Difference mode the monitor shows the change between runs of this cumulative
                 // counter rather than its raw total.
                 result.Results.Add(new Result("Blocks read", user_read_blocks) { Unit = UnitType.Count, Mode=ModeType.Difference, DecimalMode=DecimalModeType.Auto, ValueLookup="" });
-                long user_write_blocks = Utils.Convert<long>(data1["user_write_blocks"], "blocks written");
+                long user_write_blocks = Utils.Convert<long>(aggr["user_write_blocks"], "blocks written");
                 result.Results.Add(new Result("Blocks written", user_write_blocks) { Unit = UnitType.Count, Mode = ModeType.Difference, ValueLookup = "", DecimalMode = DecimalModeType.Auto});
-                long user_reads = Utils.Convert<long>(data1["user_reads"], "user reads");
+                long user_reads = Utils.Convert<long>(aggr["user_reads"], "user reads");
                 result.Results.Add(new Result("User reads ", user_reads) { Unit = UnitType.Count, Mode = ModeType.Difference, ValueLookup = "", DecimalMode = DecimalModeType.Auto });
-                long user_writes = Utils.Convert<long>(data1["user_writes"], "user writes");
+                long user_writes = Utils.Convert<long>(aggr["user_writes"], "user writes");
                 result.Results.Add(new Result("User writes", user_writes) { Unit = UnitType.Count, Mode = ModeType.Difference, ValueLookup = "", DecimalMode = DecimalModeType.Auto});
 
                 // Everything in this block is optional output. On any exception it is logged and
                 // the run still prints OK along with the other channels and the aggregate state.
                 try
                 {
-                    long write_data = Utils.Convert<long>(data1["write_data"], "write_data");
+                    long write_data = Utils.Convert<long>(aggr["write_data"], "write_data");
                     result.Results.Add(new Result("Data written", write_data) { Unit = UnitType.BytesDisk, Mode = ModeType.Difference, ValueLookup = "", DecimalMode = DecimalModeType.Auto});
-                    long read_data = Utils.Convert<long>(data1["read_data"], "read_data");
+                    long read_data = Utils.Convert<long>(aggr["read_data"], "read_data");
                     result.Results.Add(new Result("Data read", read_data) { Unit = UnitType.BytesDisk, Mode = ModeType.Difference, ValueLookup = "", DecimalMode = DecimalModeType.Auto });
 
                     // Calculate Latency
@@ -134,8 +134,8 @@ namespace Lordalix
                         cache_values.AddCounter("total_transfers", "0");
                     }
 
-                    ulong latency = Utils.Convert<ulong>(data1["latency"], "latency");
-                    ulong total_transfers = Utils.Convert<ulong>(data1["total_transfers"], "total_transfers");
+                    ulong latency = Utils.Convert<ulong>(aggr["latency"], "latency");
+                    ulong total_transfers = Utils.Convert<ulong>(aggr["total_transfers"], "total_transfers");
 
                     // A zero in either cached counter, as seeded on the first run, means there is
                     // no earlier sample to compare against, so no Latency channel is written for
