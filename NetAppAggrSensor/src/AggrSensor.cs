@@ -151,7 +151,7 @@ namespace Lordalix
                         if (total_transfers == last_transfer)
                         {
                             // is 0                        
-                            result.Results.Add(new Result("Latency", (long)0) { Unit = UnitType.TimeSeconds, DecimalMode = DecimalModeType.Auto});
+                            result.Results.Add(new Result("Latency", 0L) { Unit = UnitType.TimeSeconds, DecimalMode = DecimalModeType.Auto});
                         }
                         else if (latency >= last_latency && total_transfers > last_transfer)
                         {
@@ -181,7 +181,7 @@ namespace Lordalix
                 }
                 // The state channel is added after the optional block so it appears even when the
                 // latency and data counters fail.
-                result.Results.Add(new Result("Aggregate State", (long)state) { Unit = UnitType.Custom, ValueLookup = "prtg.standardlookups.netapp.aggrstate" });
+                result.Results.Add(new Result("Aggregate State", state) { Unit = UnitType.Custom, ValueLookup = "prtg.standardlookups.netapp.aggrstate" });
                 // Finalize, print Output
                 Console.WriteLine(result.ToString());
 
