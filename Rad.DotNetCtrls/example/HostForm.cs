@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Windows.Forms;
+using Rad.DotNetCtrls.View;
 
 namespace Rad.DotNetCtrls.Example
 {
@@ -68,9 +69,9 @@ namespace Rad.DotNetCtrls.Example
             stackToolbar.ReplaceStackBar(2);
             stackToolbar.SetCaption("PATIENT,TEST  CHEST 2 VIEWS");
             stackToolbar.SetStackCount(10);
-            stackToolbar.DisplayStackControls(4);
+            stackToolbar.DisplayStackControls((long)ImageType.ULTRA_SOUND);
             stackToolbar.SetImagePos(1);
-            stackToolbar.SwapButton(2229);
+            stackToolbar.SwapButton((long)StackToolbarButtonID.SB_CINE_ON);
             stackToolbar.SetToolbarSize("ToolBarName.TBN_StackBar", "Medium");
             stackToolbar.Focused(true);
         }
