@@ -80,7 +80,7 @@ namespace FtpTransfer
 		private static void ParseArguments()
 		{
 
-			ReadOnlyCollection<string> argList = global::AppContext.Application.CommandLineArgs;
+			ReadOnlyCollection<string> argList = FTPFileCount.My.MyProject.Application.CommandLineArgs;
 			Globals.CheckPipe(ref argList, _Writer);
 
 			if (argList == null)
