@@ -61,9 +61,9 @@ namespace FtpTransfer
 			string listing = ReadResponse(request);
 			// CRLF pairs are collapsed to CR and trailing CRs are trimmed, so the split yields no
 			// empty last element. An empty listing still yields one empty string.
-			listing = listing.Replace(NewLine, Conversions.ToString(CarriageReturn)).TrimEnd(Convert.ToChar(13));
+			listing = listing.Replace(NewLine, Conversions.ToString(CarriageReturn)).TrimEnd(CarriageReturn);
 			var names = new List<string>();
-			names.AddRange(listing.Split(Convert.ToChar(13)));
+			names.AddRange(listing.Split(CarriageReturn));
 			return names;
 		}
 
@@ -81,7 +81,7 @@ namespace FtpTransfer
 			}
 			// currentDirectory was set by BuildDirectoryUrl above, so the entries are tagged with
 			// the directory that was actually listed.
-			listing = listing.Replace(NewLine, Conversions.ToString(CarriageReturn)).TrimEnd(Convert.ToChar(13));
+			listing = listing.Replace(NewLine, Conversions.ToString(CarriageReturn)).TrimEnd(CarriageReturn);
 			return new FtpListing(listing, currentDirectory);
 		}
 
@@ -373,8 +373,7 @@ namespace FtpTransfer
 
 		private System.Net.FtpWebRequest CreateRequest(string url)
 		{
-			System.Net.WebRequest webRequest = System.Net.WebRequest.Create(url);
-			var request = (System.Net.FtpWebRequest)webRequest;
+			var request = (System.Net.FtpWebRequest)System.Net.WebRequest.Create(url);
 			request.Credentials = GetCredentials();
 			// With KeepAlive off, every request opens and closes its own control connection.
 			request.KeepAlive = false;
@@ -640,11 +639,9 @@ namespace FtpTransfer
 
 		private FtpListing GetFtpFiles(FtpEntry.EntryKind entryType, string filterextension)
 		{
-			FtpEntry anEntry;
 			var result = new FtpListing();
-			foreach (var anEntry_loopVariable in this)
+			foreach (var anEntry in this)
 			{
-				anEntry = anEntry_loopVariable;
 				if (anEntry.Filetype == entryType)
 				{
 					// An empty filter keeps every entry of the requested kind. Otherwise the
