@@ -142,8 +142,8 @@ namespace FtpTransfer
 					// branch and is taken as the target.
 					if (rawArg.Length > 3)
 					{
-						string prefix3 = rawArg.Substring(0, 4);
-						switch (prefix3)
+						string prefix4 = rawArg.Substring(0, 4);
+						switch (prefix4)
 						{
 							case "-pw=":
 							case "/pw=":
