@@ -1,4 +1,6 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Threading;
 
@@ -10,7 +12,7 @@ namespace Iteration
 		/// Yields a fixed sequence of seven ints. Two of them are XORed with the Seed value
 		/// captured when the enumerator was obtained.
 		/// </summary>
-		internal sealed class ValueIterator : ITypedSequence<int>, ISequence, ITypedCursor<int>, IReleasable, ICursor
+		internal sealed class ValueIterator : IEnumerable<int>, IEnumerable, IEnumerator<int>, IDisposable, IEnumerator
 		{
 			private int state;
 
@@ -30,11 +32,11 @@ namespace Iteration
 			}
 
 			[DebuggerHidden]
-			void IReleasable.Release()
+			void IDisposable.Dispose()
 			{
 			}
 
-			bool ICursor.MoveNext()
+			bool IEnumerator.MoveNext()
 			{
 				switch (state)
 				{
@@ -75,26 +77,32 @@ namespace Iteration
 				}
 			}
 
-			[DebuggerHidden]
-			int ITypedCursor<int>.GetCurrent()
+			int IEnumerator<int>.Current
 			{
-				return current;
+				[DebuggerHidden]
+				get
+				{
+					return current;
+				}
 			}
 
 			[DebuggerHidden]
-			void ICursor.Reset()
+			void IEnumerator.Reset()
 			{
 				throw new NotSupportedException();
 			}
 
-			[DebuggerHidden]
-			object ICursor.GetCurrent()
+			object IEnumerator.Current
 			{
-				return current;
+				[DebuggerHidden]
+				get
+				{
+					return current;
+				}
 			}
 
 			[DebuggerHidden]
-			ITypedCursor<int> ITypedSequence<int>.GetEnumerator()
+			IEnumerator<int> IEnumerable<int>.GetEnumerator()
 			{
 				ValueIterator iterator;
 				// Self-reuse is limited to the creating thread and to the first enumeration; later
@@ -115,9 +123,9 @@ namespace Iteration
 			}
 
 			[DebuggerHidden]
-			ICursor ISequence.GetCursor()
+			IEnumerator IEnumerable.GetEnumerator()
 			{
-				return ((ITypedSequence<int>)this).GetEnumerator();
+				return ((IEnumerable<int>)this).GetEnumerator();
 			}
 		}
 	}

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
@@ -332,12 +333,12 @@ namespace Iteration
 						int accumulator = 0;
 						Enumerators.ValueIterator iterator = new Enumerators.ValueIterator((2069287738 ^ num) + num2);
 						iterator.Seed = hash;
-						ITypedCursor<int> cursor = ((ITypedSequence<int>)iterator).GetEnumerator();
+						IEnumerator<int> cursor = ((IEnumerable<int>)iterator).GetEnumerator();
 						try
 						{
 							while (cursor.MoveNext())
 							{
-								int current = cursor.GetCurrent();
+								int current = cursor.Current;
 								accumulator += hash >> 1;
 								hash ^= accumulator + current;
 							}
@@ -346,7 +347,7 @@ namespace Iteration
 						{
 							if (cursor != null)
 							{
-								cursor.Release();
+								cursor.Dispose();
 							}
 						}
 						key ^= (2086748840 + num ^ num2) + -~-~~-~-~-~(-885935648 - num - num2);
