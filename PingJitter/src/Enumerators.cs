@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Threading;
 
-namespace Iteration
+namespace PingJitter
 {
 	internal static class Enumerators
 	{

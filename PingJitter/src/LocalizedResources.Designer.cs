@@ -5,7 +5,7 @@ using System.Resources;
 using Microsoft.VisualBasic;
 using Microsoft.VisualBasic.CompilerServices;
 
-namespace Iteration
+namespace PingJitter
 {
 	[StandardModule]
 	[GeneratedCode("System.Resources.Tools.StronglyTypedResourceBuilder", "15.0.0.0")]

@@ -10,7 +10,7 @@ using Microsoft.VisualBasic.ApplicationServices;
 using Microsoft.VisualBasic.CompilerServices;
 using CustomSensors;
 
-namespace Iteration
+namespace PingJitter
 {
     [GeneratedCode("MyTemplate", "11.0.0.0")]
     [EditorBrowsable(EditorBrowsableState.Never)]
@@ -22,7 +22,7 @@ namespace Iteration
     }
 }
 
-namespace Iteration
+namespace PingJitter
 {
     [StandardModule]
     internal sealed class ProgramMain
@@ -59,7 +59,7 @@ namespace Iteration
 
         private static void GetArguments()
         {
-            ReadOnlyCollection<string> commandLineArgs = MyProject.Application.CommandLineArgs;
+            ReadOnlyCollection<string> commandLineArgs = My.MyProject.Application.CommandLineArgs;
             Globals.CheckPipe(ref commandLineArgs, theDebug);
             if (commandLineArgs == null || commandLineArgs.Count == 0)
             {

@@ -7,7 +7,7 @@ using System.Text;
 using Microsoft.VisualBasic.CompilerServices;
 using Microsoft.VisualBasic.Devices;
 
-namespace Iteration
+namespace PingJitter
 {
     [GeneratedCode("MyTemplate", "11.0.0.0")]
     [EditorBrowsable(EditorBrowsableState.Never)]
@@ -21,7 +21,7 @@ namespace Iteration
     }
 }
 
-namespace Iteration
+namespace PingJitter
 {
     public sealed class PingMonitor
     {

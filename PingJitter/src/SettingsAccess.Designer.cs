@@ -5,7 +5,7 @@ using Microsoft.VisualBasic;
 using Microsoft.VisualBasic.CompilerServices;
 using PingJitter.My;
 
-namespace Iteration
+namespace PingJitter
 {
 	[StandardModule]
 	[DebuggerNonUserCode]

@@ -1,6 +1,6 @@
 using System;
 
-namespace Iteration
+namespace PingJitter
 {
 	internal static partial class StringResolver
 	{

@@ -8,7 +8,7 @@ using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
 
-namespace Iteration
+namespace PingJitter
 {
 	internal static partial class StringResolver
 	{

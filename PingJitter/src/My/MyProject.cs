@@ -1,6 +1,6 @@
 using System;
 
-namespace Iteration
+namespace PingJitter.My
 {
     /// <summary>
     /// The program's My.Application (the console application with its command-line arguments)
