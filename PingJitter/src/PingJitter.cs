@@ -74,8 +74,8 @@ namespace PingJitter
                 }
                 if (item.Length > 3)
                 {
-                    string text = item.Substring(0, 3);
-                    if (Operators.CompareString(text, StringResolver.ResolveString(113761604), TextCompare: false) == 0 || Operators.CompareString(text, StringResolver.ResolveString(113761630), TextCompare: false) == 0)
+                    string prefix = item.Substring(0, 3);
+                    if (Operators.CompareString(prefix, StringResolver.ResolveString(113761604), TextCompare: false) == 0 || Operators.CompareString(prefix, StringResolver.ResolveString(113761630), TextCompare: false) == 0)
                     {
                         if (Versioned.IsNumeric(item.Substring(3)))
                         {
@@ -85,8 +85,8 @@ namespace PingJitter
                 }
                 if (item.Length > 4)
                 {
-                    string text2 = item.Substring(0, 4);
-                    if (Operators.CompareString(text2, StringResolver.ResolveString(113761640), TextCompare: false) == 0 || Operators.CompareString(text2, StringResolver.ResolveString(113761637), TextCompare: false) == 0)
+                    string longPrefix = item.Substring(0, 4);
+                    if (Operators.CompareString(longPrefix, StringResolver.ResolveString(113761640), TextCompare: false) == 0 || Operators.CompareString(longPrefix, StringResolver.ResolveString(113761637), TextCompare: false) == 0)
                     {
                         if (Versioned.IsNumeric(item.Substring(4)))
                         {
@@ -154,7 +154,7 @@ namespace PingJitter
                     checked
                     {
                         DateTime now = DateTime.Now;
-                        if (now.Subtract(scriptStartTime).TotalSeconds > (double)(maxTimeout - 3))
+                        if (now.Subtract(scriptStartTime).TotalSeconds > maxTimeout - 3)
                         {
                             Globals.HandleError(StringResolver.ResolveString(113761542), theDebug, exitIfManaged: false, ExitResult: false);
                             autoEvent.Set();
@@ -165,17 +165,16 @@ namespace PingJitter
                     m_Pinger.StartPing(previousTrip);
                     return;
                 }
-                double num = Total / (double)LastTime;
-                double num2 = 0.0;
+                double average = Total / LastTime;
+                double sumOfSquares = 0.0;
                 foreach (double item in jitterValues)
                 {
-                    double num3 = item;
-                    num2 += (num3 - num) * (num3 - num);
+                    sumOfSquares += (item - average) * (item - average);
                 }
-                double num4 = checked(Math.Sqrt(num2 / (double)(jitterValues.Count - 1)));
+                double deviation = checked(Math.Sqrt(sumOfSquares / (jitterValues.Count - 1)));
                 theDebug.AppendLine(string.Empty, true);
-                theDebug.AppendLine(string.Format(StringResolver.ResolveString(113761349), num4), true);
-                Globals.ExitToPRTG(num4.ToString(StringResolver.ResolveString(113761400)).Replace(StringResolver.ResolveString(113761397), StringResolver.ResolveString(113761293)), StringResolver.ResolveString(113761285), Result: Globals.eReturn.OK, ExitResult: false, theDebug);
+                theDebug.AppendLine(string.Format(StringResolver.ResolveString(113761349), deviation), true);
+                Globals.ExitToPRTG(deviation.ToString(StringResolver.ResolveString(113761400)).Replace(StringResolver.ResolveString(113761397), StringResolver.ResolveString(113761293)), StringResolver.ResolveString(113761285), Result: Globals.eReturn.OK, ExitResult: false, theDebug);
                 autoEvent.Set();
             }
         }
