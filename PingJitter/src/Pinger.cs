@@ -25,8 +25,8 @@ namespace PingJitter
 {
     public sealed class PingMonitor
     {
-        public delegate void ErrorHandler(string p0);
-        public delegate void ResultHandler(double p0, double p1, bool p2);
+        public delegate void ErrorHandler(string errorMessage);
+        public delegate void ResultHandler(double jitter, double latency, bool success);
         private string SitePath = string.Empty;
         private double mPreviousReply = 0.0;
         private bool m_RunningAsService = false;
@@ -42,54 +42,54 @@ namespace PingJitter
 
         public void AddResultHandler(ResultHandler NewHandler)
         {
-            ResultHandler m2 = Notify_PingSuccess;
-            ResultHandler m3;
+            ResultHandler current = Notify_PingSuccess;
+            ResultHandler expected;
             do
             {
-                m3 = m2;
-                ResultHandler m4 = (ResultHandler)System.Delegate.Combine(m3, NewHandler);
-                m2 = System.Threading.Interlocked.CompareExchange(ref Notify_PingSuccess, m4, m3);
+                expected = current;
+                ResultHandler updated = (ResultHandler)System.Delegate.Combine(expected, NewHandler);
+                current = System.Threading.Interlocked.CompareExchange(ref Notify_PingSuccess, updated, expected);
             }
-            while (m2 != m3);
+            while (current != expected);
         }
 
         public void RemoveResultHandler(ResultHandler HandlerToDelete)
         {
-            ResultHandler m2 = Notify_PingSuccess;
-            ResultHandler m3;
+            ResultHandler current = Notify_PingSuccess;
+            ResultHandler expected;
             do
             {
-                m3 = m2;
-                ResultHandler m4 = (ResultHandler)System.Delegate.Remove(m3, HandlerToDelete);
-                m2 = System.Threading.Interlocked.CompareExchange(ref Notify_PingSuccess, m4, m3);
+                expected = current;
+                ResultHandler updated = (ResultHandler)System.Delegate.Remove(expected, HandlerToDelete);
+                current = System.Threading.Interlocked.CompareExchange(ref Notify_PingSuccess, updated, expected);
             }
-            while (m2 != m3);
+            while (current != expected);
         }
 
         public void AddErrorHandler(ErrorHandler NewHandler)
         {
-            ErrorHandler m2 = Notify_PingFailure;
-            ErrorHandler m3;
+            ErrorHandler current = Notify_PingFailure;
+            ErrorHandler expected;
             do
             {
-                m3 = m2;
-                ErrorHandler m4 = (ErrorHandler)System.Delegate.Combine(m3, NewHandler);
-                m2 = System.Threading.Interlocked.CompareExchange(ref Notify_PingFailure, m4, m3);
+                expected = current;
+                ErrorHandler updated = (ErrorHandler)System.Delegate.Combine(expected, NewHandler);
+                current = System.Threading.Interlocked.CompareExchange(ref Notify_PingFailure, updated, expected);
             }
-            while (m2 != m3);
+            while (current != expected);
         }
 
         public void RemoveErrorHandler(ErrorHandler HandlerToDelete)
         {
-            ErrorHandler m2 = Notify_PingFailure;
-            ErrorHandler m3;
+            ErrorHandler current = Notify_PingFailure;
+            ErrorHandler expected;
             do
             {
-                m3 = m2;
-                ErrorHandler m4 = (ErrorHandler)System.Delegate.Remove(m3, HandlerToDelete);
-                m2 = System.Threading.Interlocked.CompareExchange(ref Notify_PingFailure, m4, m3);
+                expected = current;
+                ErrorHandler updated = (ErrorHandler)System.Delegate.Remove(expected, HandlerToDelete);
+                current = System.Threading.Interlocked.CompareExchange(ref Notify_PingFailure, updated, expected);
             }
-            while (m2 != m3);
+            while (current != expected);
         }
 
         public void StartPing(double previousReply)
@@ -158,22 +158,22 @@ namespace PingJitter
                 Notify_PingFailure?.Invoke(string.Format(StringResolver.ResolveString(113762275), SplitString(e.Reply.Status.ToString()), (int)e.Reply.Status));
                 return;
             }
-            double num = 0.0;
+            double jitter = 0.0;
             if (mPreviousReply > -1.0)
             {
                 checked
                 {
-                    num = Math.Abs((double)e.Reply.RoundtripTime - mPreviousReply);
+                    jitter = Math.Abs(e.Reply.RoundtripTime - mPreviousReply);
                 }
             }
             if (!m_RunningAsService)
             {
                 checked
                 {
-                    Console.WriteLine(string.Format(StringResolver.ResolveString(113762094), e.Reply.Address, e.Reply.Buffer.Length, e.Reply.RoundtripTime, pingTimeout, num));
+                    Console.WriteLine(string.Format(StringResolver.ResolveString(113762094), e.Reply.Address, e.Reply.Buffer.Length, e.Reply.RoundtripTime, pingTimeout, jitter));
                 }
             }
-            Notify_PingSuccess?.Invoke(num, e.Reply.RoundtripTime, mPreviousReply > -1.0);
+            Notify_PingSuccess?.Invoke(jitter, e.Reply.RoundtripTime, mPreviousReply > -1.0);
         }
     }
 }
