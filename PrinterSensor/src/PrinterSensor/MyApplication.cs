@@ -9,18 +9,7 @@ namespace PrinterSensor
     /// </summary>
     [GeneratedCode("MyTemplate", "11.0.0.0")]
     [EditorBrowsable(EditorBrowsableState.Never)]
-    internal sealed class j : ConsoleApplicationBase
+    internal sealed class MyApplication : ConsoleApplicationBase
     {
-    }
-
-    internal static class ApplicationContext
-    {
-        internal static j jz
-        {
-            get
-            {
-                return MyServices2.Application;
-            }
-        }
     }
 }

@@ -97,9 +97,9 @@ namespace PrinterSensor
 
         private static void ParseArguments()
         {
-            // Arguments are read through ApplicationContext.jz and may be replaced by
+            // Arguments are read through MyProject.Application and may be replaced by
             // Globals.CheckPipe before parsing.
-            ReadOnlyCollection<string> args = ApplicationContext.jz.CommandLineArgs;
+            ReadOnlyCollection<string> args = MyProject.Application.CommandLineArgs;
             Globals.CheckPipe(ref args, debugWriter);
             if (args == null)
                 ShowHelp();

@@ -14,10 +14,10 @@ namespace PrinterSensor
     [StandardModule]
     [HideModuleName]
     [GeneratedCode("MyTemplate", "11.0.0.0")]
-    internal sealed class MyServices2
+    internal sealed class MyProject
     {
         private static readonly InstanceHolder<ComputerComponent> computerHolder = new InstanceHolder<ComputerComponent>();
-        private static readonly InstanceHolder<j> applicationHolder = new InstanceHolder<j>();
+        private static readonly InstanceHolder<MyApplication> applicationHolder = new InstanceHolder<MyApplication>();
         private static readonly InstanceHolder<Microsoft.VisualBasic.ApplicationServices.User> userHolder = new InstanceHolder<Microsoft.VisualBasic.ApplicationServices.User>();
         private static readonly InstanceHolder<WebServiceGroup> webServicesHolder = new InstanceHolder<WebServiceGroup>();
         
@@ -38,7 +38,7 @@ namespace PrinterSensor
         /// Provides access to functionality that is related to the running application.
         /// </summary>
         [HelpKeyword("My.Application")]
-        internal static j Application
+        internal static MyApplication Application
         {
             [DebuggerHidden]
             get
