@@ -10,7 +10,7 @@ namespace PrinterSensor
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "15.0.0.0")]
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
     [global::Microsoft.VisualBasic.HideModuleName()]
-    internal sealed class Resources2
+    internal sealed class Resources
     {
         private static System.Resources.ResourceManager resourceMan;
         private static global::System.Globalization.CultureInfo resourceCulture;
@@ -19,7 +19,7 @@ namespace PrinterSensor
         {
             // The manager is created on first use and reused afterwards.
             if (object.ReferenceEquals(resourceMan, null))
-                resourceMan = new global::System.Resources.ResourceManager(StringTable.ci(364654479), typeof(Resources2).Assembly);
+                resourceMan = new global::System.Resources.ResourceManager(StringTable.ci(364654479), typeof(Resources).Assembly);
             return resourceMan;
         }
 
