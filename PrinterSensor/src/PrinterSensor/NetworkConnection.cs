@@ -119,7 +119,7 @@ namespace PrinterSensor
                     Console.WriteLine(StringTable.ci(364652354));
                 }
                 this.session = new ShareSession(this.userName, this.password);
-                this.session.bp();
+                this.session.Begin();
             }
         }
 
@@ -133,7 +133,7 @@ namespace PrinterSensor
                 {
                     Console.WriteLine(StringTable.ci(364652396));
                 }
-                this.session.bq();
+                this.session.End();
             }
         }
 

@@ -56,7 +56,7 @@ namespace PrinterSensor
                 if (userName.Trim().Length > 0)
                 {
                     session = new ShareSession(userName, password);
-                    session.bp();
+                    session.Begin();
                 }
                 try
                 {
@@ -91,7 +91,7 @@ namespace PrinterSensor
             finally
             {
                 if (session != null)
-                    session.bq();
+                    session.End();
             }
         }
 

@@ -6,9 +6,9 @@ using System.Security.Principal;
 namespace PrinterSensor
 {
     /// <summary>
-    /// Runs the work between bp (begin) and bq (end) with the given credentials for network
-    /// access: the user ("DOMAIN\user" or "user") is logged on for outgoing connections only and
-    /// the thread impersonates that logon. bp throws when the logon fails.
+    /// Runs the work between Begin and End with the given credentials for network access: the
+    /// user ("DOMAIN\user" or "user") is logged on for outgoing connections only and the thread
+    /// impersonates that logon. Begin throws when the logon fails.
     /// </summary>
     internal sealed class ShareSession
     {
@@ -32,7 +32,7 @@ namespace PrinterSensor
         [DllImport("kernel32.dll", SetLastError = true)]
         private static extern bool CloseHandle(IntPtr handle);
 
-        public void bp()
+        public void Begin()
         {
             int separator = userName.IndexOf('\\');
             string domain = separator < 0 ? null : userName.Substring(0, separator);
@@ -43,7 +43,7 @@ namespace PrinterSensor
             context = WindowsIdentity.Impersonate(token);
         }
 
-        public void bq()
+        public void End()
         {
             if (context != null)
             {
