@@ -83,8 +83,7 @@ namespace PrinterSensor
             {
                 // Any failure is routed to Globals.HandleError instead of escaping Main.
                 ProjectData.SetProjectError(ex);
-                Exception error = ex;
-                Globals.HandleError(error, debugWriter, false);
+                Globals.HandleError(ex, debugWriter, false);
                 ProjectData.ClearProjectError();
                 return;
             }
@@ -150,12 +149,12 @@ namespace PrinterSensor
                             // "5,1" sets entries 0 and 1 to 3 and 1, and extra values past
                             // thirteen are dropped.
                             int last = checked(Math.Min(levels.Length - 1, statusLevels.Length - 1));
-                            for (int e = 0; e <= last; e = checked(e + 1))
+                            for (int i = 0; i <= last; i = checked(i + 1))
                             {
                                 // Unparsable entries leave the default level in place, so an empty
                                 // item between commas skips that condition.
-                                if (int.TryParse(levels[e], out int h))
-                                    statusLevels[e] = Math.Min(h, 3);
+                                if (int.TryParse(levels[i], out int level))
+                                    statusLevels[i] = Math.Min(level, 3);
                             }
                         }
                     }
@@ -185,10 +184,9 @@ namespace PrinterSensor
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                Exception error = ex;
                 // This HRESULT is turned into a message naming the server; any other error is
                 // rethrown unchanged.
-                if (Marshal.GetHRForException(error) == -2147023095)
+                if (Marshal.GetHRForException(ex) == -2147023095)
                     throw new Exception(StringTable.ci(364651665) + serverName);
                 else
                     throw;
@@ -209,8 +207,8 @@ namespace PrinterSensor
 
         private static void CountJobs()
         {
-            int print_jobs = 0;
-            string q_print_jobs = string.Empty;
+            int jobCount = 0;
+            string statusText = string.Empty;
             PrintQueue pq;
             debugWriter.AppendLine(StringTable.ci(364651847), true);
             try
@@ -248,32 +246,32 @@ namespace PrinterSensor
                 // already submitted counts, e.g. a job submitted 90 seconds ago counts for an age
                 // of 60 but not 120.
                 if (DateTime.Compare(time.AddSeconds(minJobAge), DateTime.Now) < 0)
-                    print_jobs = checked(print_jobs + 1);
+                    jobCount = checked(jobCount + 1);
             }
 
             // statusLevel is only raised here, so without the status flag the exit code stays at
             // its default.
             if (checkStatus)
-                q_print_jobs = GetStatusText(pq);
+                statusText = GetStatusText(pq);
             string message;
             if (minJobAge > 0)
-                message = string.Format(StringTable.ci(364651995), print_jobs, RuntimeHelpers.GetObjectValue(minJobAge), q_print_jobs);
+                message = string.Format(StringTable.ci(364651995), jobCount, minJobAge, statusText);
             else
-                message = string.Format(StringTable.ci(364651809), print_jobs, q_print_jobs);
-            Globals.eReturn setreturncode = default(Globals.eReturn);
+                message = string.Format(StringTable.ci(364651809), jobCount, statusText);
+            Globals.eReturn returnCode = default(Globals.eReturn);
             // Levels 0 and 1 leave the default return code; 3 is only reachable because parsed
             // levels are capped at 3.
             switch (statusLevel)
             {
                 case 2:
-                    setreturncode = Globals.eReturn.PrtgWarning;
+                    returnCode = Globals.eReturn.PrtgWarning;
                     break;
 
                 case 3:
-                    setreturncode = Globals.eReturn.PrtgError;
+                    returnCode = Globals.eReturn.PrtgError;
                     break;
             }
-            Globals.ExitToPRTG(print_jobs, message, setreturncode, false, debugWriter);
+            Globals.ExitToPRTG(jobCount, message, returnCode, false, debugWriter);
         }
 
         /// <summary>
@@ -282,11 +280,11 @@ namespace PrinterSensor
         /// </summary>
         private static bool LogWmiInfo()
         {
-            var ManagementScope1 = new System.Management.ManagementScope(StringTable.ci(364651929));
-            ManagementScope1.Connect();
-            System.Management.ObjectQuery objectQuery1 = new System.Management.ObjectQuery(string.Format(StringTable.ci(364651948), StringTable.ci(364651114)));
-            System.Management.ManagementObjectSearcher managementObjectSearcher1 = new System.Management.ManagementObjectSearcher(ManagementScope1, objectQuery1);
-            using (var enumerator = managementObjectSearcher1.Get().GetEnumerator())
+            var scope = new System.Management.ManagementScope(StringTable.ci(364651929));
+            scope.Connect();
+            System.Management.ObjectQuery query = new System.Management.ObjectQuery(string.Format(StringTable.ci(364651948), StringTable.ci(364651114)));
+            System.Management.ManagementObjectSearcher searcher = new System.Management.ManagementObjectSearcher(scope, query);
+            using (var enumerator = searcher.Get().GetEnumerator())
             {
                 while (enumerator.MoveNext())
                 {
@@ -323,82 +321,82 @@ namespace PrinterSensor
         {
             debugWriter.AppendLine(StringTable.ci(364651038), true);
             List<string> list = new List<string>();
-            bool flag = false;
-            int num = checked(statusLevels.Length - 1);
-            for (int i = 0; i <= num; i = checked(i + 1))
+            bool isSet = false;
+            int last = checked(statusLevels.Length - 1);
+            for (int i = 0; i <= last; i = checked(i + 1))
             {
                 switch (i)
                 {
                     case 0:
-                        flag = queue.IsDoorOpened;
+                        isSet = queue.IsDoorOpened;
                         debugWriter.AppendLine(string.Format(StringTable.ci(364651069), queue.IsDoorOpened), true);
                         break;
 
                     case 1:
-                        flag = queue.IsManualFeedRequired;
+                        isSet = queue.IsManualFeedRequired;
                         debugWriter.AppendLine(string.Format(StringTable.ci(364651201), queue.IsManualFeedRequired), true);
                         break;
 
                     case 2:
-                        flag = queue.NeedUserIntervention;
+                        isSet = queue.NeedUserIntervention;
                         debugWriter.AppendLine(string.Format(StringTable.ci(364651234), queue.NeedUserIntervention), true);
                         break;
 
                     case 3:
-                        flag = queue.IsOffline;
+                        isSet = queue.IsOffline;
                         debugWriter.AppendLine(string.Format(StringTable.ci(364651143), queue.IsOffline), true);
                         break;
 
                     case 4:
-                        flag = queue.IsOutOfMemory;
+                        isSet = queue.IsOutOfMemory;
                         debugWriter.AppendLine(string.Format(StringTable.ci(364651157), queue.IsOutOfMemory), true);
                         break;
 
                     case 5:
-                        flag = queue.IsOutOfPaper;
+                        isSet = queue.IsOutOfPaper;
                         debugWriter.AppendLine(string.Format(StringTable.ci(364651197), queue.IsOutOfPaper), true);
                         break;
 
                     case 6:
-                        flag = queue.IsPaperJammed;
+                        isSet = queue.IsPaperJammed;
                         debugWriter.AppendLine(string.Format(StringTable.ci(364651334), queue.IsPaperJammed), true);
                         break;
 
                     case 7:
-                        flag = queue.HasPaperProblem;
+                        isSet = queue.HasPaperProblem;
                         debugWriter.AppendLine(string.Format(StringTable.ci(364651375), queue.HasPaperProblem), true);
                         break;
 
                     case 8:
-                        flag = queue.IsPaused;
+                        isSet = queue.IsPaused;
                         debugWriter.AppendLine(string.Format(StringTable.ci(364651383), queue.IsPaused), true);
                         break;
 
                     case 9:
-                        flag = queue.IsInError;
+                        isSet = queue.IsInError;
                         debugWriter.AppendLine(string.Format(StringTable.ci(364651270), queue.IsInError), true);
                         break;
 
                     case 10:
-                        flag = queue.IsNotAvailable;
+                        isSet = queue.IsNotAvailable;
                         debugWriter.AppendLine(string.Format(StringTable.ci(364651286), queue.IsNotAvailable), true);
                         break;
 
                     case 11:
-                        flag = queue.IsTonerLow;
+                        isSet = queue.IsTonerLow;
                         debugWriter.AppendLine(string.Format(StringTable.ci(364651320), queue.IsTonerLow), true);
                         break;
 
                     case 12:
                         // This condition is inverted: it triggers when the queue has no toner.
-                        flag = !queue.HasToner;
+                        isSet = !queue.HasToner;
                         debugWriter.AppendLine(string.Format(StringTable.ci(364651468), queue.HasToner), true);
                         break;
                 }
 
-                debugWriter.AppendLine(string.Format(StringTable.ci(364651472), flag, statusLevels[i]), true);
+                debugWriter.AppendLine(string.Format(StringTable.ci(364651472), isSet, statusLevels[i]), true);
                 // Conditions with a level of 0 or less are logged but never reported.
-                if (flag && statusLevels[i] > 0)
+                if (isSet && statusLevels[i] > 0)
                 {
                     debugWriter.AppendLine(StringTable.ci(364651514), true);
                     statusLevel = Math.Max(statusLevel, statusLevels[i]);
