@@ -50,16 +50,13 @@ namespace PrinterSensor
             catch (Exception ex)
             {
                 ProjectData.SetProjectError(ex);
-                Exception error = ex;
                 // Cleared so EndSession will not end a session that failed to start.
                 this.session = null;
-                bool flag = !this.silent;
-                if (flag)
+                if (!this.silent)
                 {
-                    Console.WriteLine(error.Message.Trim());
+                    Console.WriteLine(ex.Message.Trim());
                 }
-                bool flag2 = !this.silent;
-                if (flag2)
+                if (!this.silent)
                 {
                     Console.WriteLine(StringTable.ci(364652270));
                 }
@@ -73,17 +70,15 @@ namespace PrinterSensor
                 structure.Provider = null;
                 // WNetAddConnection2 returns 0 on success; any positive value is treated as
                 // failure and reported with both the session error and the Win32 error.
-                bool flag3 = NetworkConnection.WNetAddConnection2(ref structure, ref this.password, ref this.userName, 0) > 0;
-                if (flag3)
+                if (NetworkConnection.WNetAddConnection2(ref structure, ref this.password, ref this.userName, 0) > 0)
                 {
                     // Read once, before the console write can overwrite it.
                     int lastError = Marshal.GetLastWin32Error();
-                    bool flag4 = !this.silent;
-                    if (flag4)
+                    if (!this.silent)
                     {
                         Console.WriteLine(new Win32Exception(lastError).Message);
                     }
-                    throw new Exception(string.Format(StringTable.ci(364652171), error.Message, new Win32Exception(lastError).Message));
+                    throw new Exception(string.Format(StringTable.ci(364652171), ex.Message, new Win32Exception(lastError).Message));
                 }
                 // Set only after a successful direct connection, so Disconnect cancels only
                 // connections this object made.
@@ -94,11 +89,9 @@ namespace PrinterSensor
 
         private void Disconnect()
         {
-            bool flag = this.connected;
-            if (flag)
+            if (this.connected)
             {
-                bool flag2 = !this.silent;
-                if (flag2)
+                if (!this.silent)
                 {
                     Console.WriteLine(StringTable.ci(364652194));
                 }
@@ -110,11 +103,9 @@ namespace PrinterSensor
 
         private void StartSession()
         {
-            bool flag = this.userName.Trim().Length > 0;
-            if (flag)
+            if (this.userName.Trim().Length > 0)
             {
-                bool flag2 = !this.silent;
-                if (flag2)
+                if (!this.silent)
                 {
                     Console.WriteLine(StringTable.ci(364652354));
                 }
@@ -125,11 +116,9 @@ namespace PrinterSensor
 
         private void EndSession()
         {
-            bool flag = this.session != null;
-            if (flag)
+            if (this.session != null)
             {
-                bool flag2 = !this.silent;
-                if (flag2)
+                if (!this.silent)
                 {
                     Console.WriteLine(StringTable.ci(364652396));
                 }
