@@ -29,10 +29,10 @@ namespace PingJitter
     {
         private static PingMonitor m_Pinger;
         private static DebugWriter theDebug = new DebugWriter();
-        private static string Query = string.Empty;
+        private static string host = string.Empty;
         private static int n = 5;
         private static double Total = 0.0;
-        private static int LastTime = 0;
+        private static int replyCount = 0;
         private static List<double> jitterValues = new List<double>();
         private static double previousTrip = -1.0;
         private static int nDrops = 0;
@@ -65,7 +65,7 @@ namespace PingJitter
             {
                 ShowHelp();
             }
-            Query = commandLineArgs[0];
+            host = commandLineArgs[0];
             foreach (string item in commandLineArgs)
             {
                 if (Operators.CompareString(item, StringResolver.ResolveString(113761613), TextCompare: false) == 0)
@@ -109,7 +109,7 @@ namespace PingJitter
 
         private static void CallPinger()
         {
-            m_Pinger = new PingMonitor(Query, Globals.RunByService());
+            m_Pinger = new PingMonitor(host, Globals.RunByService());
             m_Pinger.AddResultHandler(new PingMonitor.ResultHandler(ProcessSuccessPingfromCaller));
             m_Pinger.AddErrorHandler(new PingMonitor.ErrorHandler(ProcessFailurePingfromCaller));
             m_Pinger.StartPing(-1.0);
@@ -131,7 +131,7 @@ namespace PingJitter
                 Total += jitter;
                 checked
                 {
-                    LastTime++;
+                    replyCount++;
                     nDrops = 0;
                 }
             }
@@ -144,12 +144,12 @@ namespace PingJitter
             }
             if (nDrops == n)
             {
-                Globals.HandleError(string.Format(StringResolver.ResolveString(113761662), Query), theDebug, exitIfManaged: false, ExitResult: false);
+                Globals.HandleError(string.Format(StringResolver.ResolveString(113761662), host), theDebug, exitIfManaged: false, ExitResult: false);
                 autoEvent.Set();
             }
             else
             {
-                if (LastTime < n)
+                if (replyCount < n)
                 {
                     checked
                     {
@@ -165,7 +165,7 @@ namespace PingJitter
                     m_Pinger.StartPing(previousTrip);
                     return;
                 }
-                double average = Total / LastTime;
+                double average = Total / replyCount;
                 double sumOfSquares = 0.0;
                 foreach (double item in jitterValues)
                 {
