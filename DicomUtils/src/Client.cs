@@ -24,13 +24,13 @@ namespace DicomUtils {
         public static Client Create(Config config) {
             // Deadline is process start plus the configured timeout minus ten seconds, e.g.
             // timeout 60 gives start + 50 s, regardless of how long setup already took.
-            DateTime runningTime = Process.GetCurrentProcess().StartTime + TimeSpan.FromSeconds((int) config["timeout"]) - TimeSpan.FromSeconds(TIMEOUT_REDUCTION_S);
-            return new Client(config["host"] as String, (int) config["port"], config["SourceAET"] as string, config["TargetAET"] as string, runningTime);
+            DateTime deadline = Process.GetCurrentProcess().StartTime + TimeSpan.FromSeconds((int) config["timeout"]) - TimeSpan.FromSeconds(TIMEOUT_REDUCTION_S);
+            return new Client(config["host"] as String, (int) config["port"], config["SourceAET"] as string, config["TargetAET"] as string, deadline);
         }
 
         private readonly int _clientId;
         private readonly DicomClient _client;
-        private readonly ProxyLogger _proxyLoggerLogger;
+        private readonly ProxyLogger _proxyLogger;
         private readonly string _host;
         private readonly int _port;
         private readonly string _caller;
@@ -52,13 +52,13 @@ namespace DicomUtils {
             _client = new DicomClient();
             // Wraps the client's own logger so entries are cached and prefixed, e.g. id 7 gives
             // "C007".
-            _proxyLoggerLogger = new ProxyLogger(_client.Logger, $"C{_clientId:000}");
-            _client.Logger = _proxyLoggerLogger;
+            _proxyLogger = new ProxyLogger(_client.Logger, $"C{_clientId:000}");
+            _client.Logger = _proxyLogger;
             // Zero for both invoked and performed operations is passed on to the client before any
             // request is queued.
             _client.NegotiateAsyncOps(0, 0);
         }
-        public List<LogEntry> LogEntries { get { return _proxyLoggerLogger.LogStorage; } }
+        public List<LogEntry> LogEntries { get { return _proxyLogger.LogStorage; } }
 
         public void Send(DicomRequest request) {
             _client.AddRequest(request);
@@ -78,7 +78,7 @@ namespace DicomUtils {
             // Recomputed at each send, so later sends get only what is left of the shared deadline
             // and may be negative.
             TimeSpan timeout = (_maxTime - DateTime.Now);
-            _proxyLoggerLogger.Log(LogLevel.Info, $"Max Remaining Time: {timeout.TotalMilliseconds} ms");
+            _proxyLogger.Log(LogLevel.Info, $"Max Remaining Time: {timeout.TotalMilliseconds} ms");
             // Below 100 ms nothing is sent and a TimeoutException is thrown instead.
             if (timeout > TimeSpan.FromMilliseconds(MIN_SEND_TIME_MS)) { // prevent exceptions that may have to do with timeout values that are too low
                 Task t = _client.SendAsync(_host, _port, false, _caller, _callee);
@@ -86,11 +86,11 @@ namespace DicomUtils {
                 // TimeoutException, not a late result.
                 if (!t.Wait(timeout)) {
                     _client.Abort();
-                    _proxyLoggerLogger.Error("Aborted request after execution timeout.");
+                    _proxyLogger.Error("Aborted request after execution timeout.");
                     throw new TimeoutException();
                 }
             } else {
-                _proxyLoggerLogger.Error("Skipped request because remaining time is to short.");
+                _proxyLogger.Error("Skipped request because remaining time is to short.");
                 throw new TimeoutException();
             }
             // ResponseTime is only updated after a completed send; on timeout it keeps the
