@@ -25,8 +25,7 @@ namespace Lordalix {
             string errMsg;
             // On bad arguments an error result is printed and nothing is sent.
             if (!config.parseArguments(args, out errMsg)) {
-                Prtg resultErrConfig = new Prtg("error " + errMsg, true);
-                Console.WriteLine(resultErrConfig);
+                Console.WriteLine(new Prtg("error " + errMsg, true));
                 return;
             }
 
@@ -66,30 +65,25 @@ namespace Lordalix {
 
                 // Timeout is configured in seconds and converted to milliseconds here; the default
                 // 60 waits one minute.
-                bool waitForAssociation = dClient.WaitForAssociation(timeout*1000);
-                if (!waitForAssociation)
+                if (!dClient.WaitForAssociation(timeout*1000))
                     throw new TimeoutException();
 
 
             }
             catch (DicomNetworkException e) {
-                Prtg result1 = new Prtg("DicomNetwork error " + e.Message, true);
-                Console.WriteLine(result1.ToString());
+                Console.WriteLine(new Prtg("DicomNetwork error " + e.Message, true));
                 return;
             }
             catch (DicomException e) {
-                Prtg result1 = new Prtg("Dicom error " + e.Message, true);
-                Console.WriteLine(result1.ToString());
+                Console.WriteLine(new Prtg("Dicom error " + e.Message, true));
                 return;
             }
             catch (TimeoutException e) {
-                Prtg result1 = new Prtg("Timeout " + e.Message, true);
-                Console.WriteLine(result1.ToString());
+                Console.WriteLine(new Prtg("Timeout " + e.Message, true));
                 return;
             }
             catch (SystemException e) {
-                Prtg result1 = new Prtg("error " + e.Message, true);
-                Console.WriteLine(result1.ToString());
+                Console.WriteLine(new Prtg("error " + e.Message, true));
                 return;
             }
 
