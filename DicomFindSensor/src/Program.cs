@@ -17,7 +17,6 @@ namespace Lordalix
         {
             Prtg output;
             Config.Config config = Config.Config.Instance;
-            Stopwatch sw = new Stopwatch();
 
             double response = 0;
 
@@ -25,7 +24,7 @@ namespace Lordalix
 
             long time = 0;
 
-            long timex = 0;
+            long lastEntryTime = 0;
 
             List<double> spaces = new List<double>();
 
@@ -43,11 +42,11 @@ namespace Lordalix
             config.Items.Add(new ConfigItem("Key", "key", "Search Parameter", "*"));
             config.Items.Add(new ConfigItemInteger("Timeout", "timeout", "Timeout limit", 60));
 
-            string outstr;
+            string error;
 
-            if (!config.parseArguments(args, out outstr))
+            if (!config.parseArguments(args, out error))
             {
-                output = new Prtg("error " + outstr, true);
+                output = new Prtg("error " + error, true);
 
                 Console.WriteLine(output);
             }
@@ -59,7 +58,7 @@ namespace Lordalix
                 string key = config["Key"] as string;
                 string type = config["Type"] as string;
                 string modal = config["Modality"] as string;
-                int port2 = (int)config["port"];
+                int portNumber = (int)config["port"];
                 int timeout = (int)config["Timeout"];
 
                 DicomClient client = new DicomClient();
@@ -110,13 +109,13 @@ namespace Lordalix
                     }
                     else if (dcr.HasDataset && dcr.Status.Equals(DicomStatus.Pending))
                     {
-                        // A timex of 0 marks that no entry has arrived yet. The first entry is
-                        // timed from the moment of sending, and timex then records its arrival.
-                        if (timex == 0)
+                        // A lastEntryTime of 0 marks that no entry has arrived yet. The first entry is
+                        // timed from the moment of sending, and lastEntryTime then records its arrival.
+                        if (lastEntryTime == 0)
                         {
-                            var x = DateTime.Now.Subtract(DateTime.FromBinary(time));
-                            spaces.Add(x.TotalMilliseconds);
-                            timex = DateTime.Now.ToBinary();                            
+                            var span = DateTime.Now.Subtract(DateTime.FromBinary(time));
+                            spaces.Add(span.TotalMilliseconds);
+                            lastEntryTime = DateTime.Now.ToBinary();                            
                             count++;
 
                         }
@@ -125,9 +124,9 @@ namespace Lordalix
                             // Later entries are measured from the previous entry's arrival. For
                             // example, entries arriving at 50, 70 and 90 ms after sending give 50,
                             // 20 and 20.
-                            var x = DateTime.Now.Subtract(DateTime.FromBinary(timex));
-                            spaces.Add(x.TotalMilliseconds);
-                            timex = DateTime.Now.ToBinary();
+                            var span = DateTime.Now.Subtract(DateTime.FromBinary(lastEntryTime));
+                            spaces.Add(span.TotalMilliseconds);
+                            lastEntryTime = DateTime.Now.ToBinary();
                             count++;
 
                         }
@@ -145,9 +144,7 @@ namespace Lordalix
                     // timed.
                     time = DateTime.Now.ToBinary();
 
-                    client.Send(host, port2, false, callingAET, calledAET);
-
-                    var t = DateTime.Now.Subtract(DateTime.FromBinary(time));
+                    client.Send(host, portNumber, false, callingAET, calledAET);
 
                     // Min, Average and Max below throw on an empty sequence, so a query that
                     // returned no entries must be turned into an error here rather than reach the
@@ -156,9 +153,7 @@ namespace Lordalix
 
                     // Timeout is configured in seconds, and WaitForAssociation takes milliseconds,
                     // so 60 becomes 60000.
-                    bool success = client.WaitForAssociation(timeout * 1000);
-
-                    if (!success)
+                    if (!client.WaitForAssociation(timeout * 1000))
                     {
                         throw new TimeoutException();
                     }
