@@ -25,11 +25,11 @@ namespace Lordalix
             Lordalix.Config.Config config = Lordalix.Config.Config.Instance;
 
             // Distinct worklist entries with per-entry counts. resps holds response intervals in
-            // milliseconds, and time and timex hold DateTime binary stamps.
+            // milliseconds, and time and lastEntryTime hold DateTime binary stamps.
             List<DicomMwlSensor.MWLEntry> modalities = new List<DicomMwlSensor.MWLEntry>();
             List<double> resps = new List<double>();
             long time = 0;
-            long timex = 0;
+            long lastEntryTime = 0;
             int count = 0;
 
             //Define Connection parameter
@@ -87,7 +87,7 @@ namespace Lordalix
                 if (rp.HasDataset)
                 {
                     //DICOM WLM has only 1 items list entry with all the information
-                    if (timex == 0)
+                    if (lastEntryTime == 0)
                     {
                         // The first response is timed from the moment the request was sent, and
                         // each later one from the previous response. So resps holds gaps between
@@ -95,13 +95,13 @@ namespace Lordalix
                         // ms and 150 ms, giving 120 and 30.
                         TimeSpan span = DateTime.Now.Subtract(DateTime.FromBinary(time));
                         resps.Add(span.TotalMilliseconds);
-                        timex = DateTime.Now.ToBinary();
+                        lastEntryTime = DateTime.Now.ToBinary();
                     }
                     else
                     {
-                        TimeSpan span = DateTime.Now.Subtract(DateTime.FromBinary(timex));
+                        TimeSpan span = DateTime.Now.Subtract(DateTime.FromBinary(lastEntryTime));
                         resps.Add(span.TotalMilliseconds);
-                        timex = DateTime.Now.ToBinary();
+                        lastEntryTime = DateTime.Now.ToBinary();
                     }
                     // Only the first item of the Scheduled Procedure Step Sequence is read for
                     // station AE, station name and modality.
@@ -142,8 +142,7 @@ namespace Lordalix
                 client.Send(host, port, false, callingAET, calledAET);
                 // Timeout is configured in seconds and the wait takes milliseconds, so 60 becomes
                 // 60000.
-                bool isAlive = client.WaitForAssociation(timeout*1000);
-                if (!isAlive)
+                if (!client.WaitForAssociation(timeout*1000))
                     throw new TimeoutException();
 
                 //Results
