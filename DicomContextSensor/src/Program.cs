@@ -160,8 +160,7 @@ namespace Lordalix
                 // The timeout option is given in seconds and the wait takes milliseconds, so the
                 // default of 60 becomes 60000. A false return is turned into a TimeoutException so
                 // it lands in its own catch below.
-                var result = client.WaitForAssociation(timeout*1000);
-                if (!result)
+                if (!client.WaitForAssociation(timeout*1000))
                     throw new TimeoutException();
 
                 // Output is written only after the association wait succeeds, so every outcome
