@@ -21,9 +21,7 @@ namespace Lordalix
             Prtg prtg;
             Config.Config co = Config.Config.Instance;
 
-            Stopwatch stopwatch = new System.Diagnostics.Stopwatch();
-
-            List<long> t_values = new List<long>();
+            List<long> responseTimes = new List<long>();
             long time_start=0; 
             long time_duration=0;
 
@@ -60,8 +58,8 @@ namespace Lordalix
             int count = (int)co["count"];
             int delay = (int)co["delay"];
             string hl7type = co["type"] as string;
-            string version = co["message"] as string;
-            string PID = co["pid"] as string;
+            string triggerEvent = co["message"] as string;
+            string processingId = co["pid"] as string;
             int port = (int)co["port"];
             int timeout = (int)co["Timeout"];
             SimpleMLLPClient client = null;
@@ -71,20 +69,20 @@ namespace Lordalix
                 //create parser
                 PipeParser parser = new PipeParser();
                 
-                // Type and version are joined with "_" into the NHapi class name, e.g. "ADT" and
-                // "A01" give ADT_A01, so an extra separator in the version would name a structure
+                // Type and trigger event are joined with "_" into the NHapi class name, e.g. "ADT" and
+                // "A01" give ADT_A01, so an extra separator in the trigger event would name a structure
                 // that does not exist.
-                if(version.Contains("-") || version.Contains("_"))
+                if(triggerEvent.Contains("-") || triggerEvent.Contains("_"))
                 { 
-                    prtg = new Prtg("Input error: " + version + " should be like this: A01", true);
+                    prtg = new Prtg("Input error: " + triggerEvent + " should be like this: A01", true);
                     Console.WriteLine(prtg.ToString());
                     return;
                 }
 
                 //set MSH Message Structure ID
-                string st = hl7type + "_" + version;
+                string messageStructure = hl7type + "_" + triggerEvent;
                 //get data type
-                string type = "NHapi.Model.V25.Message." + st + ", NHapi.Model.V25";
+                string type = "NHapi.Model.V25.Message." + messageStructure + ", NHapi.Model.V25";
 
                 // Only v2.5 message classes are looked up. If the name matches no class, GetType
                 // returns null and CreateInstance throws ArgumentNullException, which the
@@ -95,7 +93,7 @@ namespace Lordalix
                 Terser terser = new Terser(hl7message);
 
                 //get pointer of MSH segment
-                ISegment msh = (ISegment)terser.getSegment("MSH");
+                ISegment msh = terser.getSegment("MSH");
                                            
                 // MSH-1 carries the field separator and MSH-2 the encoding characters: component,
                 // repetition, escape and subcomponent separators.
@@ -106,8 +104,8 @@ namespace Lordalix
                 terser.Set("/MSH-5", recvApp);
                 terser.Set("/MSH-6", recvFac);
                 terser.Set("/MSH-7", DateTime.Now.ToString("yyyyMMddHHmm"));
-                terser.Set("/MSH-9", st);
-                terser.Set("/MSH-11", PID);
+                terser.Set("/MSH-9", messageStructure);
+                terser.Set("/MSH-11", processingId);
                 // The version is fixed to 2.5 to match the NHapi.Model.V25 class built above.
                 terser.Set("/MSH-12", "2.5");
 
@@ -130,18 +128,18 @@ namespace Lordalix
                     // message or the delay below.
                     time_duration = (long)DateTime.Now.Subtract(DateTime.FromBinary(time_start)).TotalMilliseconds;
  
-                    t_values.Add(time_duration);
+                    responseTimes.Add(time_duration);
 
                     //set type of response
                     string type_response = "NHapi.Model.V" + message.Version.Remove(message.Version.IndexOf('.'), 1) +
                         ".Message.ACK, NHapi.Model.V" + message.Version.Remove(message.Version.IndexOf('.'), 1);
 
-                    Type myType_r = Type.GetType(type_response);
-                    IMessage ackmsg = (IMessage)Activator.CreateInstance(myType_r);
-                    Terser terser_r = new Terser(message);
+                    Type ackType = Type.GetType(type_response);
+                    IMessage ackmsg = (IMessage)Activator.CreateInstance(ackType);
+                    Terser replyTerser = new Terser(message);
 
                     //get pointer of MSH segment
-                    ISegment msh_seg = (ISegment)terser_r.getSegment("MSH");
+                    ISegment msh_seg = replyTerser.getSegment("MSH");
 
                     // Component 1 of MSH-9 is the message type, so any reply that is not an ACK
                     // ends the run with an HL7 error.
@@ -192,14 +190,14 @@ namespace Lordalix
             prtg = new Prtg("OK");
            
             //remove first slow result
-            if (t_values.Count > 1)
-                t_values.RemoveAt(0);
+            if (responseTimes.Count > 1)
+                responseTimes.RemoveAt(0);
 
             // Min, Max and Average need at least one value; count is at least 1, so the list holds
             // one here.
-            prtg.Results.Add(new Result("MSH Response Min", t_values.Min()) { Unit = UnitType.TimeResponse, ValueLookup = "", DecimalMode = DecimalModeType.all });
-            prtg.Results.Add(new Result("MSH Response Max", t_values.Max()) { Unit = UnitType.TimeResponse, ValueLookup = "", DecimalMode = DecimalModeType.all });
-            prtg.Results.Add(new Result("MSH Response Avg", t_values.Average()) { Unit = UnitType.TimeResponse, ValueLookup = "", DecimalMode = DecimalModeType.all });
+            prtg.Results.Add(new Result("MSH Response Min", responseTimes.Min()) { Unit = UnitType.TimeResponse, ValueLookup = "", DecimalMode = DecimalModeType.all });
+            prtg.Results.Add(new Result("MSH Response Max", responseTimes.Max()) { Unit = UnitType.TimeResponse, ValueLookup = "", DecimalMode = DecimalModeType.all });
+            prtg.Results.Add(new Result("MSH Response Avg", responseTimes.Average()) { Unit = UnitType.TimeResponse, ValueLookup = "", DecimalMode = DecimalModeType.all });
 
             Console.WriteLine(prtg.ToString());
 
