@@ -156,23 +156,23 @@ namespace Lordalix
 
                 // Per-entry channels come first, then the timing statistics and the total.
                 result = new Prtg("OK");
-                foreach (DicomMwlSensor.MWLEntry entrys in modalities)
+                foreach (DicomMwlSensor.MWLEntry entry in modalities)
                 {
                     // The display code picks which entry field names each channel. Unknown codes
                     // fall back to the station name.
                     switch (dicomDisplayField)
                     {
                         case "AET":
-                            result.Results.Add(new Result(entrys.Aet, entrys.Count) { Unit = UnitType.Count, ValueLookup = "" });
+                            result.Results.Add(new Result(entry.Aet, entry.Count) { Unit = UnitType.Count, ValueLookup = "" });
                             break;
                         case "MOD":
-                            result.Results.Add(new Result(entrys.Type, entrys.Count) { Unit = UnitType.Count, ValueLookup = "" });
+                            result.Results.Add(new Result(entry.Type, entry.Count) { Unit = UnitType.Count, ValueLookup = "" });
                             break;
                         case "NAM":
-                            result.Results.Add(new Result(entrys.Name, entrys.Count) { Unit = UnitType.Count, ValueLookup = "" });
+                            result.Results.Add(new Result(entry.Name, entry.Count) { Unit = UnitType.Count, ValueLookup = "" });
                             break;
                         default:
-                            result.Results.Add(new Result(entrys.Name, entrys.Count) { Unit = UnitType.Count, ValueLookup = "" });
+                            result.Results.Add(new Result(entry.Name, entry.Count) { Unit = UnitType.Count, ValueLookup = "" });
                             break;
                     }
                 }
